@@ -1,0 +1,161 @@
+using System.Text;
+
+namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
+{
+    /// <summary>
+    /// クラス名(Class name)     ：SddjImportSearchBendProgram クラス<br />
+    ///                                                                               <br />
+    /// 機能概要(Functional overview) ：プログラムの取得<br />
+    /// </summary>
+    public class FuncSddjImportSearchBendProgram : BaseFunction
+    {
+        #region 定数
+        /// <summary>
+        /// Log
+        /// </summary>
+        private static readonly log4net.ILog log
+          = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        /// <summary>
+        /// プログラム検索条件SQL
+        /// </summary>
+        private const string QueryCond
+            = "(F.NAME='{0}' AND C.NAME='{1}' AND PP.MachineName='{2}')";
+
+        /// <summary>
+        /// 検索条件が一回のSQL発行で処理する件数
+        /// </summary>
+        private const int MaxConditionCnt = 20;
+
+        /// <summary>
+        /// 一つのプログラムを構成する各文字列。Folder、Component、マシン名。を
+        /// 連結する文字。連結に使っている文字の文言は「書式コード」だけである
+        /// </summary>
+        private const char SINGLED_SEPARATOR = '\f';
+
+        /// <summary>
+        /// 各プログラムを連結する文字。連結に使っている文字の文言は「改行文字」だけである
+        /// </summary>
+        private const char LINESEPARATOR = '\n';
+        #endregion
+        #region 変数
+
+        #endregion
+        #region プロパティ
+
+        #endregion
+        #region 初期化・終了処理
+
+        /// <summary>
+        /// SddjImportSearchBendProgramコンストラクター
+        /// </summary>
+        /// <param name="funcData">データストア</param>
+        public FuncSddjImportSearchBendProgram(Function.DataStore.FuncData funcData)
+
+            : base(funcData)
+        {
+        }
+
+        #endregion
+        #region パブリックメソッド
+
+        public string SddjImportSearchBendProgram(Fenvilin.VSDD.CommandServer.Engine.CommandContext commandContext, string searchCondition) {
+
+            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch") as DBHandling.IDbSddjImportNonTargetSearch;
+
+            // 検索条件を分割
+            string[] splitCond = searchCondition.Split(LINESEPARATOR);
+
+            StringBuilder sbCondPart = new StringBuilder();
+            StringBuilder sbRet = new StringBuilder();
+
+            // 検索条件毎にSQL発行
+            int condCnt = 0;
+            foreach (string oneCondText in splitCond)
+            {
+                if (string.IsNullOrEmpty(oneCondText))
+                {
+                    continue;
+                }
+
+                // 条件が複数ある場合は、間に「OR」を挟む
+                if (sbCondPart.Length > 0)
+                {
+                    sbCondPart.AppendLine(" OR ");
+                }
+
+                // 検索条件（フォルダパス、コンポーネント名、マシン名）を取得
+                string[] oneCond = oneCondText.Split(SINGLED_SEPARATOR);
+                string target = oneCond[0];    // フォルダパス
+                target = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(target);
+                string target1 = oneCond[1];   // BEND
+                string target2 = oneCond[2];   // マシン名
+
+                // 検索条件を組み立てて、検索
+                string cond = string.Format(QueryCond, EscapeSqlLiteral(target), EscapeSqlLiteral(target1), EscapeSqlLiteral(target2));
+                sbCondPart.Append(cond);
+                condCnt++;
+
+                if (condCnt % MaxConditionCnt == 0)
+                {
+                    getBendProgramPart(dbSddjImport, sbCondPart.ToString(), ref sbRet);
+
+                    sbCondPart = new StringBuilder();
+                }
+            }
+
+            if (sbCondPart.Length > 0)
+            {
+                getBendProgramPart(dbSddjImport, sbCondPart.ToString(), ref sbRet);
+            }
+
+            return sbRet.ToString();
+        }
+        #endregion
+        #region プライベートメソッド
+        /// <summary>
+        /// 曲げプログラムを取得
+        /// </summary>
+        private void getBendProgramPart(
+            Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.IDbSddjImportNonTargetSearch dbSddjImport,
+            string condition,
+            ref StringBuilder sbRet)
+        {
+            // 入力された検索条件でDBを検索
+            using (Fenvilin.VSDD.CommandServer.MDB.Accessor.VSDDDataReader drSearchResult = dbSddjImport.SearchBendProgram(condition))
+            {
+                while (drSearchResult.Read())
+                {
+                    // フォルダパス
+                    string folPath = (string)drSearchResult.GetValue(0);
+                    folPath = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderVsddToSddj(folPath);
+                    sbRet.Append(folPath);
+                    sbRet.Append(SINGLED_SEPARATOR);
+
+                    // コンポーネント名
+                    string compName = (string)drSearchResult.GetValue(1);
+                    sbRet.Append(compName);
+                    sbRet.Append(SINGLED_SEPARATOR);
+
+                    // マシン名
+                    string base1 = (string)drSearchResult.GetValue(2);
+                    sbRet.Append(base1);
+
+                    sbRet.Append(LINESEPARATOR);
+                }   // end of while Loop
+            }
+        }
+
+        /// <summary>
+        /// SQL文字列リテラル用にシングルクォートをエスケープ
+        /// </summary>
+        /// <param name="value">値</param>
+        /// <returns>エスケープ後の値</returns>
+        private static string EscapeSqlLiteral(string value)
+        {
+            return value == null ? value : value.Replace("'", "''");
+        }
+
+        #endregion
+
+    }
+}

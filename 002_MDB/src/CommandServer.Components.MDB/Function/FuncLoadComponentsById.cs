@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
+using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
+using Fenvilin.VSDD.CommandServer.Engine;
+using Fenvilin.VSDD.CommandServer.MDB.Accessor;
+using Fenvilin.VSDD.Commons;
+using Fenvilin.VSDD.Components;
+using Fenvilin.VSDD.Shell;
+using vSDDDocument = Fenvilin.VSDD.Components.Document;
+
+namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
+{
+    /// <summary>
+    /// コンポーネントのロードを行うファンクションです。
+    /// </summary>
+    public class FuncLoadComponentsById : BaseFunction
+    {
+        /// <summary>
+        /// ログを記録するためのメソッドを持つログクラス。
+        /// </summary>
+        private static readonly log4net.ILog logger
+            = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="funcData"></param>
+        public FuncLoadComponentsById(FuncData funcData) : base(funcData) { }
+
+        /// <summary>
+        /// コンポーネントのロードを行います。
+        /// </summary>
+        /// <param name="ctx"></param>
+        /// <param name="elementIds"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public IList<Component> LoadComponentsById(CommandContext ctx,
+                                                   IList<string> elementIds)
+        {
+            if (elementIds == null) { return null; }
+            var dbComponent = FuncData.DBManager.GetServerHandlingComponent();
+            var dbDocument = FuncData.DBManager.GetServerHandlingDocument();
+            if (dbComponent == null || dbDocument == null)
+            {
+                throw new Exception();
+            }
+
+            var foundEntityMap = new FoundEntityMap(true, true, true);
+
+            IDictionary<string, string> idPathMap = new Dictionary<string, string>();
+
+            IList<Component> components;
+            var componentIdsInClause = new StringBuilder();
+            string componentIdInSql;
+
+            foreach (var componentId in elementIds)
+            {
+                if (string.IsNullOrEmpty(componentId)) { continue; }
+                var path = dbComponent.FindComponentPath(componentId);
+                if (string.IsNullOrEmpty(path)) { continue; }
+                if (!idPathMap.ContainsKey(componentId))
+                {
+                    idPathMap.Add(componentId, path);
+                }
+                var replacedComponentId = componentId.Replace("'", "''");
+                componentIdsInClause
+                    .Append(",'")
+                    .Append(replacedComponentId)
+                    .Append("'");
+            }
+
+            if (componentIdsInClause.Length > 0)
+            {
+                componentIdInSql = componentIdsInClause.ToString().Substring(1);
+            }
+            else
+            {
+                componentIdInSql = "null";
+            }
+
+            using (var dataReader = dbComponent.LoadComponentsById(componentIdInSql))
+            {
+                while (dataReader.Read())
+                {
+                    string objectId = dataReader.GetString("ObjectID");
+                    string componentPath = idPathMap[objectId];
+                    vSDDElement entity
+                        = foundEntityMap.GetEntity(objectId, dataReader, componentPath);
+                    string attrName = dataReader.GetString("AttributeName");
+                    if (string.IsNullOrEmpty(attrName)) { continue; }
+                    string attrValue = dataReader.GetString("AttributeValue");
+                    if (string.IsNullOrEmpty(attrValue)) { continue; }
+                    entity.SetInitialData("Attribute", new vSDDAttribute(attrName, attrValue));
+                }
+            }
+
+            using (var dataReader = dbDocument.LoadComponentsById(componentIdInSql))
+            {
+                while (dataReader.Read())
+                {
+                    string ownerId = dataReader.GetString("OwnerID");
+                    string parentPath = idPathMap[ownerId];
+                    string name = dataReader.GetString("Name");
+                    string type = dataReader.GetString("Type");
+                    string fileName = name + vSDDPath.TypeSeparatorChar + type;
+                    string path = vSDDPath.Combine(parentPath, fileName);
+                    string objectId = dataReader.GetString("ObjectID");
+                    foundEntityMap.GetDocumentEntityOf(ownerId, objectId, dataReader, path);
+                }
+            }
+
+            components = new List<Component>(elementIds.Count);
+            foreach (var elementId in elementIds)
+            {
+                if (!string.IsNullOrEmpty(elementId) && 
+                    foundEntityMap.ContainsKey(elementId))
+                {
+                    Component component
+                        = foundEntityMap.GetEntity(elementId, null, null) as Component;
+                    components.Add(component);
+                }
+                else
+                {
+                    components.Add(null);
+                }
+            }
+
+            return components;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
+using Fenvilin.VSDD.CommandServer.Engine;
+using Fenvilin.VSDD.Components;
+using Fenvilin.VSDD.Components.Persistences;
+using Fenvilin.VSDD.Shell;
+using log4net;
+using System.Reflection;
+
+namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
+{
+    public class FuncLoadDisplaySingleLineSetting : BaseFunction
+    {
+        #region コンストラクタ
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="funcData"></param>
+        public FuncLoadDisplaySingleLineSetting(FuncData funcData)
+            : base(funcData)
+        {
+        }
+        #endregion
+
+        #region public int LoadDisplaySingleLineSetting(CommandContext commandContext)
+        public int LoadDisplaySingleLineSetting(CommandContext commandContext)
+        {
+            return new vSDDSystem().LoadServiceSettingDisplaySingleLine();
+        }
+        #endregion
+
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+    }
+}
