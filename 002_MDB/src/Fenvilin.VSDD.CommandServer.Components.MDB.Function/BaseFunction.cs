@@ -122,11 +122,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             /// サービス種別
             /// </summary>
             /// <remarks></remarks>
-            public Int32 ServiceType
+            public Fenvilin.VSDD.Components.ServiceType ServiceType
             {
                 get
                 {
-                    return _funcData.ServiceType;
+                    return (Fenvilin.VSDD.Components.ServiceType)_funcData.ServiceType;
                 }
             }
                 #endregion

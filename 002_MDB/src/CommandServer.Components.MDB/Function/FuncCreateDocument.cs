@@ -10,6 +10,7 @@ using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common;
 using Fenvilin.VSDD.Components.Persistences;
+using Fenvilin.VSDD.CommandServer.Components.Persistences;
 
 namespace Fenvilin.VSDD.CommandServer
 {

@@ -44,7 +44,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 {
                     var entityKeys =
                         funcLoadUpdateTarget.LoadUpdateTarget(commandContext, "ComponentVerify",
-                            folderKey, null, true, false);
+                            folderKey, (IEntityKey)null, true, false);
                     foreach (var entityKey in entityKeys)
                     {
                         pathDuplicateListBuilder.Add(elementPath, entityKey.Path);

@@ -50,7 +50,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 ComBuildFolderPathMap comFunc = new ComBuildFolderPathMap(FuncData);
                 
-                Hashtable folderPathMap = comFunc.BuildFolderPathMap(false, folderKey, recursive);
+                IDictionary folderPathMap = comFunc.BuildFolderPathMap(false, folderKey, recursive);
                 
 				foreach (DictionaryEntry dicEntry in folderPathMap)
 				{

@@ -1113,7 +1113,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                             }
 
                             funcSetCopyProgram.doUpdateToolSetupAdditionals(null, string.Empty, programId, instanceName, assySetupName, processName, machineName,
-                                programName, layoutName, assignmentName, line, programInformations);
+                                programName, layoutName, assignmentName, line, new Dictionary<string, string>(programInformations));
                         }
                     }
                 }
@@ -1521,7 +1521,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				bWithRelated = true;
 			}
 			IEntityKey key = new EntityKey(null, elementPath);
-			funcLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", key, null, true, bWithRelated);
+			funcLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", key, (IEntityKey)null, true, bWithRelated);
 
 		}
 

@@ -319,7 +319,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// <summary>
         /// ログ出力用にパスワードを伏せる
         /// </summary>
-        private static string maskPassword(string arg)
+        private string maskPassword(string arg)
         {
             return arg.Replace(quoteArgument(DBManager.SqlServerPass), "\"********\"");
         }

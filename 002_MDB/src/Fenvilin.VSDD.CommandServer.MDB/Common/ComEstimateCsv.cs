@@ -670,7 +670,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 
                 FuncPISearch funcPISearch = new FuncPISearch(this._funcData);
                 CommandContext context = null;
-                List<Dictionary<string, object>> resultDictionaryList = funcPISearch.PISearch(context, pISearchConditionRoot);
+                List<string> resultDictionaryList = funcPISearch.PISearch(context, pISearchConditionRoot);
                 if (resultDictionaryList.Count == 0)
                 {
                     semComponentId = componentId;

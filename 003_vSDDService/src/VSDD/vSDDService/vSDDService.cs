@@ -38,7 +38,7 @@ namespace vSDDService
         /// </summary>
         public vSDDService()
         {
-            log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\log.config"));
+            log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.Combine(Path.GetDirectoryName(typeof(vSDDService).Assembly.Location), "log.config")));
 
             // 初期化処理
             InitializeComponent();

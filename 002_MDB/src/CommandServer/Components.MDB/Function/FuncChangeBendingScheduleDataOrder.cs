@@ -15,7 +15,6 @@ using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.Components.Persistences;
 using log4net;
 using Fenvilin.VSDD.CommandServer.Engine;
-using Fenvilin.VSDD.CommandServer.Shell.SaxParserSax;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 {

@@ -4,15 +4,12 @@ using System.Data;
 using System.Text;
 
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
-using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.Common;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Persistences;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
-using Fenvilin.VSDD.CommandServer.Shell;
 using Fenvilin.VSDD.Commons;
-using Fenvilin.VSDD.CommandServer.Shell.SaxParserSax;
 using Fenvilin.VSDD.Commons.Exceptions;
 using Fenvilin.VSDD.Components.Persistences;
 using Fenvilin.VSDD.CommandServer.Persistences;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Fenvilin.VSDD.CommandServer.Components;
-using Fenvilin.VSDD.CommandServer.Components.Sdd;
 using Fenvilin.VSDD.CommandServer.Components.Persistences;
 using Fenvilin.VSDD.CommandServer.Components.MdbPersistences;
 using Fenvilin.VSDD.Shell.PISearchConditions;

@@ -7,7 +7,6 @@ using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.CommandServer.Components.Persistences;
-using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.Common;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common.Constants;
 

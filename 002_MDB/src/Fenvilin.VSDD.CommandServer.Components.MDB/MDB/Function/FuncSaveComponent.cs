@@ -88,7 +88,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 }
                 else
                 {
-                    funcLoadUpdateTarget.LoadUpdateTarget(commandContext, "ComponentVerify", new EntityKey(null, path), null, true, withRelation);
+                    funcLoadUpdateTarget.LoadUpdateTarget(commandContext, "ComponentVerify", new EntityKey(null, path), (IEntityKey)null, true, withRelation);
                 }
             }
             catch( PathDuplicateException ex )

@@ -12,7 +12,6 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
     using Fenvilin.VSDD.Shell;
     using Fenvilin.VSDD.Commons;
     using Fenvilin.VSDD.Shell.Utility;
-    using System.ComponentModel;
     using System.Diagnostics;
     using System.Linq;
     using System.Runtime.CompilerServices;

@@ -5,7 +5,7 @@ using System.Text;
 using Fenvilin.VSDD.Components.ProcessInformation;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
+using static Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
 using Fenvilin.VSDD.Shell.PISearchConditions;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling

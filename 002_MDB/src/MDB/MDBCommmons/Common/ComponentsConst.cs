@@ -137,6 +137,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 
 
 
+        /// <summary>
+        /// ToolSetupsColumNames の列インデックス
+        /// </summary>
+        internal enum ToolSetups { ProcessTimeInSeconds = 4, CreationTime = 9, UpdateTime = 10, SetupNumber = 15 }
+
         internal static string[] ToolSetupsColumNames =
         {
           "ComponentID",

@@ -3,7 +3,7 @@ using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.CommandServer.Sdd;
 using System.Collections.Generic;
 
-namespace Fenvilin.VSDD.CommandServer.Components.MDB.Finder
+namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 {
     internal class ComSddController
     {

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Fenvilin.VSDD.CommandServer.Components.MDB.Finder
+namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 {
     internal class ComSddScheduleController
     {

@@ -103,7 +103,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 Hashtable condition = new Hashtable();
                 condition.Add("[@ComponentID]", sbComponentIdList.ToString());
                 // ロックテーブル検索
-                List<Dictionary<string, string>> seachResult = cmnDbAccessor.selectLockComponentsByComponents(condition);
+                List<IDictionary<string, string>> seachResult = cmnDbAccessor.selectLockComponentsByComponents(condition);
                 // 削除結果件数をチェック
                 if (seachResult.Count == 0)
                 {

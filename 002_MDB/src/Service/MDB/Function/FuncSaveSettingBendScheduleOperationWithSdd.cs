@@ -7,7 +7,6 @@ using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.Engine;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Operation;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common;
 

@@ -46,7 +46,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 IEntityKey key = new EntityKey(null, elementPath);
                 try
                 {
-                    IList<IEntityKey> targetKeys = fLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", key, null, true, false);
+                    IList<IEntityKey> targetKeys = fLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", key, (IEntityKey)null, true, false);
 
                     if ((targetKeys != null) && (targetKeys.Count > 0))
                     {

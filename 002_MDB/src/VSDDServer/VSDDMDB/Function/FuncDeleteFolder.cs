@@ -15,7 +15,6 @@ using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.Sdd.AccreditAuthentication;
 using Fenvilin.VSDD.CommandServer.Engine.Logging;
 using Fenvilin.VSDD.Commons;
-using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.Common;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.Components.Persistences;
 using Fenvilin.VSDD.CommandServer.Engine;

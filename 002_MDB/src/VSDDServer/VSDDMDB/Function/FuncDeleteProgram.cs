@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Transactions;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common.Exception;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common;
 using Fenvilin.VSDD.CommandServer.Engine;

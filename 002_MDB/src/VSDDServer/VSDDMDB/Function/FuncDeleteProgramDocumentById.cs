@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Transactions;
 using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common.Exception;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common;

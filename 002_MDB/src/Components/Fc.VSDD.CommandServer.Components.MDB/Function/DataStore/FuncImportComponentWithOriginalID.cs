@@ -601,7 +601,7 @@ public class FuncImportComponentWithOriginalID : BaseFunction
         {
             IList<IEntityKey> entityKeyList = funcLoadUpdateTarget.LoadUpdateTarget(commandContext,
                                                   "ComponentVerify", entityKeyNoId,
-                                                  null, true, false);
+                                                  (IEntityKey)null, true, false);
 
             // 指定パスがユニークIDがDBに存在しないが、指定パスが存在する場合
             if(!isExistDuplicateID)

@@ -49,14 +49,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 throw new Exception();
             }
 
-            if (Persistences.IdUtil.IsRootFolderId(folderId))
+            if (Fenvilin.VSDD.CommandServer.Components.Persistences.IdUtil.IsRootFolderId(folderId))
             {
                 return folderId;
             }
             if (folderId == null)
             {
                 folderId = folderDb.FindFolderId(folderPath);
-                if (Persistences.IdUtil.IsRootFolderId(folderId))
+                if (Fenvilin.VSDD.CommandServer.Components.Persistences.IdUtil.IsRootFolderId(folderId))
                 {
                     // ルートフォルダは更新しない。
                     return folderId;

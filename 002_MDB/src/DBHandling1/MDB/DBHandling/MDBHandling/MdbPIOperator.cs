@@ -14,7 +14,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
     /// <summary>
     /// PIに対するデータベース操作
     /// </summary>
-    public class MdbPIOperator : IDbPIOperator, IDbHandling
+    public partial class MdbPIOperator : IDbPIOperator, IDbHandling
     {        
         /// <summary>
         /// DB参照オブジェクト.

@@ -227,13 +227,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
         /// <returns></returns>
         private static string getOSLanguage()
         {
-            string re = "";
-            ManagementClass os = new ManagementClass("Win32_OperatingSystem");
-            foreach (ManagementObject instance in os.GetInstances())
-            {
-                re = instance["OSLanguage"].ToString();
-            }
-            return re;
+            return System.Globalization.CultureInfo.InstalledUICulture.LCID.ToString();
         }
         #endregion
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.Shell;
+using vSDDDocument = Fenvilin.VSDD.Components.Document;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 {

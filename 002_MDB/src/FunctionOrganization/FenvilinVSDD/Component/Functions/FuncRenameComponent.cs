@@ -147,7 +147,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             //コンポーネントの名称変更不可のチェック
             updateTarget.LoadUpdateTarget(commandContext, "ComponentVerify",
-                                          new EntityKey(String.Empty, dest), null, true, withRelation);
+                                          new EntityKey(String.Empty, dest), (IEntityKey)null, true, withRelation);
 
             if (RequireLock)
             {

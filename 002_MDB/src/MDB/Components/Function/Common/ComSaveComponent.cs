@@ -1219,7 +1219,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
         {
             {
                 FuncLoadUpdateTarget funcLoadUpdateTarget = new FuncLoadUpdateTarget(FuncData);
-                IList<IEntityKey> trgetList = funcLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", new EntityKey(null, newPath), null, false, false);
+                IList<IEntityKey> trgetList = funcLoadUpdateTarget.LoadUpdateTarget(null, "ComponentVerify", new EntityKey(null, newPath), (IEntityKey)null, false, false);
                 if (trgetList != null && trgetList.Count > 0)
                 {
                     PathDuplicateListBuilder listBuilder = new PathDuplicateListBuilder();

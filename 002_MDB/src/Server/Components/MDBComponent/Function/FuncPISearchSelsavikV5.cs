@@ -182,7 +182,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             }
 
             // 状態検索による検索結果の絞り込み処理
-            IList<string> removeOnlyPartTargetProcessIdList =
+            List<string> removeOnlyPartTargetProcessIdList =
                 ComDisableProcessing.GetRemoveOnlyPartTargetProcessIdList(this.DBManager, disableProcessingStatus,
                     rets);
             ComDisableProcessing.DeleteSearchResultProcessEnable(

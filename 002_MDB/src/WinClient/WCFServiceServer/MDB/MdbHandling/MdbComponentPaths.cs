@@ -19,7 +19,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
 	//----------------------------------------------------
 	// 変更日	： 
 	//----------------------------------------------------
-	class MdbComponentPaths : Accessor.IDbComponentPaths
+	class MdbComponentPaths : IDbComponentPaths
 	{
 		#region private メンバフィールド
 		private MdbAccessor _accessor;

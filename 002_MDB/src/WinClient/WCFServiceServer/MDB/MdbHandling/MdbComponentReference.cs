@@ -18,7 +18,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
 	// 変更日	： 
 	//----------------------------------------------------
 
-	class MdbComponentReference : Accessor.IDbComponentReference
+	class MdbComponentReference : IDbComponentReference
 	{
 		private static readonly log4net.ILog logger =
 	log4net.LogManager.GetLogger( System.Reflection.MethodBase.GetCurrentMethod().DeclaringType );

@@ -184,7 +184,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 System.IO.Directory.CreateDirectory(partsDir);
 
                 // 対象のﾃﾞｰﾀのID
-                foreach (string idItemStr in Common.DBHandlingUtil.makeIDListStrSeparate(sheetList))
+                foreach (string idItemStr in Fenvilin.VSDD.CommandServer.Components.MDB.Common.DBHandlingUtil.makeIDListStrSeparate(sheetList))
                 {
                     if (string.IsNullOrEmpty(idItemStr))
                     {

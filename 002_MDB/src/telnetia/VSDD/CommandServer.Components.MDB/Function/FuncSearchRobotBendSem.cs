@@ -91,7 +91,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             // ｺﾝﾎﾟｰﾈﾝﾄIDを分割して処理を行う
             System.Collections.Generic.IList<string> queryResult
                                             = new System.Collections.Generic.List<string>();
-            foreach (string idItemStr in Common.DBHandlingUtil.makeIDListStrSeparate(compIdGroupList))
+            foreach (string idItemStr in Fenvilin.VSDD.CommandServer.Components.MDB.Common.DBHandlingUtil.makeIDListStrSeparate(compIdGroupList))
             {
                 // 曲げ部品ID,部品IDのﾘｽﾄを取得する
                 component.GetRobotBendSemId(idItemStr,

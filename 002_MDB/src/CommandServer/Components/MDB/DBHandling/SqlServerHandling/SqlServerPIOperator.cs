@@ -13,7 +13,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
     /// <summary>
     /// ProcessInformationのオペレータ(SQL Server)
     /// </summary>
-    public class SqlServerPIOperator : IDbPIOperator, IDbHandling
+    public partial class SqlServerPIOperator : IDbPIOperator, IDbHandling
     {
         /// <summary>
         /// IDbHandling のプロパティ Accessor

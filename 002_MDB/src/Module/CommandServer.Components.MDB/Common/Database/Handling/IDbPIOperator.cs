@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Fenvilin.VSDD.Shell.PISearchConditions;
 using Fenvilin.VSDD.Components.ProcessInformation;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
+using static Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
+using static Fenvilin.VSDD.CommandServer.Components.MDB.Common.ComDisableProcessing;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using Fenvilin.VSDD.Components;
 

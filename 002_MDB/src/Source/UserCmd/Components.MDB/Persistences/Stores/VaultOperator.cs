@@ -2018,7 +2018,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                 bool isSm3D = false;
                 bool isBmf = false;
                 ComGetSubComponentTypes comGetSubComponentTypes = new ComGetSubComponentTypes(this.funcData);
-                string[] subTypes = comGetSubComponentTypes.GetSubComponentTypes(null, null, elementPath);
+                string[] subTypes = comGetSubComponentTypes.GetSubComponentTypes(null, null, elementPath).ToArray();
                 foreach (var subType in subTypes)
                 {
                     if (string.Compare(subType, "SM", StringComparison.CurrentCultureIgnoreCase) == 0)

@@ -644,13 +644,5 @@ FROM
             return _accessor.Select(sql);
         }
         #endregion // インターフェイス実装
-
-        /// <summary>
-        /// SQL文字列リテラル用に単一引用符をエスケープする
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

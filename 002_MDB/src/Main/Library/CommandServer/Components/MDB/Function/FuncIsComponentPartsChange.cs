@@ -552,7 +552,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             string result = string.Empty;
             log.Debug(this.dbcomponent.FindComponentPath(sheetId));
             var dir = Path.Combine(Path.GetTempPath(), "FENVILIN3i" + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + DateTime.Now.ToString("yyyyMMddHHmmss"));
-            Dictionary<string, object>[] constDocuments = this.dbDocument.GetDocuments(sheetId);
+            Dictionary<string, object>[] constDocuments = this.dbDocument.GetDocuments(sheetId).ToArray();
             foreach (Dictionary<string, object> dictionary in constDocuments)
             {
                 if (string.Compare(Path.GetExtension(dictionary["Name"].ToString()), ".UTLX", true) == 0)

@@ -5,6 +5,7 @@ using log4net;
 using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.Components.Persistences;
+using Fenvilin.VSDD.CommandServer.Components.Persistences;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores;

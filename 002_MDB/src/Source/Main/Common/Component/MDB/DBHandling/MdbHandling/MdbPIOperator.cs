@@ -21,7 +21,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
     /// <summary>
     /// Operation on Access
     /// </summary>
-    public class MdbPIOperator : IDbPIOperator, IDbHandling
+    public partial class MdbPIOperator : IDbPIOperator, IDbHandling
     {
         #region private
 
@@ -30,29 +30,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
         /// </summary>
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        /// <summary>
-        ///  Accessor for Access DB
-        /// </summary>
-        private MdbAccessor _accessor;
-
         #endregion
 
         #region Properties
 
-        /// <summary>
-        /// Access DB Accessor Accessor
-        /// </summary>
-        public IDbAccessor Accessor
-        {
-            get
-            {
-                return _accessor;
-            }
-            set
-            {
-                _accessor = (MdbAccessor)value;
-            }
-        }
 
         #endregion Properties
 

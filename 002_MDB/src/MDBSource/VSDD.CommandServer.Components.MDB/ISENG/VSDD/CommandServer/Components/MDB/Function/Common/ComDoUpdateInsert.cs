@@ -48,8 +48,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
     /// <param name="clientRequest">クライアントからの要求であれば true</param>
     /// <returns>処理結果行数</returns>
     public int doUpdateInsert(string TableName, PISearchCondition Cond, Dictionary<string, object> Values,
-                              out bool Inserted, string computerName, string userName, string applicationName,
-                              bool clientRequest) {
+                              out bool Inserted, string computerName = null, string userName = null, string applicationName = null,
+                              bool clientRequest = false) {
       Inserted = false;
       int result = 0;
       if (string.IsNullOrEmpty(TableName)) {

@@ -1,0 +1,291 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.ServiceModel;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
+using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores;
+using Fenvilin.VSDD.CommandServer.Engine;
+using log4net;
+
+namespace Fenvilin.VSDD.VsddWcfService
+{
+    #region VsddWcfService
+
+    /// <summary>
+    /// vSDDのWCFサービス(http)
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class VsddWcfService : IVsddWcfService
+    {
+        #region Private Fields
+
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>コンポーネントライブラリのモジュール名</summary>
+        private const string ComponentsModule = "Fenvilin.VSDD.CommandServer.Components.MDB.dll";
+
+        /// <summary>サービス種別(Components)</summary>
+        private const int ComponentsServiceType = 1;
+
+        /// <summary>AfterWork のデッドロック時リトライ回数</summary>
+        private const int AfterWorkMaxRetryCount = 3;
+
+        #endregion
+
+        #region コマンド実行
+
+        /// <summary>
+        /// コマンドを実行します。
+        /// </summary>
+        public byte[] ExecuteCommand(string clientName, string userName, string applicationName, string commandName, byte[] arguments)
+        {
+            object[] args = Deserialize(arguments);
+            Stream largeData;
+            object result = Execute(clientName, userName, applicationName, commandName, args, out largeData);
+            if (largeData != null)
+            {
+                largeData.Dispose();
+            }
+            return Serialize(new object[] { result, args });
+        }
+
+        /// <summary>
+        /// FuncData を作成し、Func&lt;コマンド名&gt; の &lt;コマンド名&gt; メソッドを実行して、コミットまたはロールバックします。
+        /// </summary>
+        /// <param name="largeData">コマンドが設定した LargeData</param>
+        /// <returns>メソッドの戻り値(args には ref/out 引数の呼出し後の値が入る)</returns>
+        internal static object Execute(string clientName, string userName, string applicationName, string commandName, object[] args, out Stream largeData)
+        {
+            log.InfoFormat("Command {0} ({1}/{2}/{3})", commandName, clientName, userName, applicationName);
+            try
+            {
+                return Run(clientName, userName, applicationName, commandName, args, out largeData);
+            }
+            catch (Exception ex) when (!(ex is FaultException))
+            {
+                log.Error(commandName + " : " + ex.Message, ex);
+                throw new FaultException(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// コマンドを実行します(本体)。
+        /// </summary>
+        private static object Run(string clientName, string userName, string applicationName, string commandName, object[] args, out Stream largeData)
+        {
+            FuncData funcData = new FuncData();
+            funcData.ServiceType = ComponentsServiceType;
+            funcData.ClientName = clientName;
+            funcData.UserName = userName;
+            funcData.ApplicationName = applicationName;
+            funcData.AppSettings = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings;
+            Assembly assm = Assembly.LoadFrom(Path.Combine(ComponentsUtil.GetRegistryValue("SOFTWARE\\FENVILIN\\VSDD Service@InstallLocation"), ComponentsModule));
+            funcData.DBManager = new DBManager(funcData.ServiceType, assm);
+            funcData.DBManager.Connection();
+            funcData.VaultOperator = new VaultOperator(funcData);
+            object result;
+            try
+            {
+                Type funcType = FindFuncType(assm, commandName);
+                object func = Activator.CreateInstance(funcType, funcData);
+                object[] callArgs;
+                MethodInfo method = FindMethod(funcType, commandName, args, out callArgs);
+                result = method.Invoke(func, callArgs);
+                Array.Copy(callArgs, callArgs.Length - args.Length, args, 0, args.Length);
+                largeData = ((BaseFunction)func).LargeData;
+                funcData.DBManager.Commit();
+                funcData.VaultOperator.Commit();
+                funcData.CommitSdd();
+            }
+            catch (Exception ex)
+            {
+                Exception cause = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                log.Error(commandName + " : " + cause.Message, cause);
+                funcData.DBManager.RollBack();
+                funcData.VaultOperator.RollBack();
+                funcData.RollBackSdd();
+                throw new FaultException(cause.Message);
+            }
+            finally
+            {
+                funcData.DBManager.DisConnection();
+                funcData.DisconnectSdd();
+            }
+            funcData.AfterWorkMethodList.Exec(funcData, AfterWorkMaxRetryCount);
+            return result;
+        }
+
+        /// <summary>
+        /// コマンド名から Func クラスを探します。
+        /// </summary>
+        private static Type FindFuncType(Assembly assm, string commandName)
+        {
+            foreach (Type type in assm.GetTypes())
+            {
+                if (type.Name == "Func" + commandName && typeof(BaseFunction).IsAssignableFrom(type))
+                {
+                    return type;
+                }
+            }
+            throw new ArgumentException("command not found: " + commandName);
+        }
+
+        /// <summary>
+        /// 引数に合う &lt;コマンド名&gt; メソッドを探し、呼出し引数(先頭に CommandContext)を作ります。
+        /// </summary>
+        private static MethodInfo FindMethod(Type funcType, string commandName, object[] args, out object[] callArgs)
+        {
+            foreach (MethodInfo method in funcType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                if (method.Name != commandName)
+                {
+                    continue;
+                }
+                int offset = parameters.Length == args.Length + 1 && parameters[0].ParameterType == typeof(CommandContext) ? 1 : 0;
+                if (parameters.Length != args.Length + offset)
+                {
+                    continue;
+                }
+                bool match = true;
+                for (int i = 0; i < args.Length && match; i++)
+                {
+                    Type type = parameters[i + offset].ParameterType;
+                    type = type.IsByRef ? type.GetElementType() : type;
+                    match = args[i] == null ? !type.IsValueType || Nullable.GetUnderlyingType(type) != null : type.IsInstanceOfType(args[i]);
+                }
+                if (match)
+                {
+                    callArgs = new object[parameters.Length];
+                    if (offset == 1)
+                    {
+                        callArgs[0] = new CommandContext();
+                    }
+                    Array.Copy(args, 0, callArgs, offset, args.Length);
+                    return method;
+                }
+            }
+            throw new ArgumentException("no method " + commandName + " takes these arguments");
+        }
+
+        /// <summary>
+        /// 引数配列をシリアライズします。
+        /// </summary>
+        internal static byte[] Serialize(object[] values)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, values);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// 引数配列を復元します。
+        /// </summary>
+        internal static object[] Deserialize(byte[] data)
+        {
+            if (data == null || data.Length == 0)
+            {
+                return new object[0];
+            }
+            using (MemoryStream stream = new MemoryStream(data))
+            {
+                return (object[])new BinaryFormatter().Deserialize(stream);
+            }
+        }
+
+        #endregion
+
+        #region サービスのスレッド
+
+        /// <summary>
+        /// 自動削除タスクの設定を確認します。
+        /// </summary>
+        public static void CheckAutoDeleteTaskSetting()
+        {
+        }
+
+        /// <summary>
+        /// バックアップ中に削除されたVaultのファイルを、バックアップ終了後に削除します。
+        /// </summary>
+        public static void CheckBackupMdbVault()
+        {
+        }
+
+        /// <summary>
+        /// SQL Serverサービスの監視スレッドを開始します。
+        /// </summary>
+        public static void StartSQLServerServiceThread()
+        {
+        }
+
+        /// <summary>
+        /// リストア後のレジストリ復元スレッドを開始します。
+        /// </summary>
+        public static void StartRestoreResistryThread()
+        {
+        }
+
+        /// <summary>
+        /// ライセンスチェックスレッドを開始します。
+        /// </summary>
+        public static void StartLicenceCheckThread()
+        {
+        }
+
+        #endregion
+    }
+
+    #endregion
+
+    #region VsddWcfNamedPipeService
+
+    /// <summary>
+    /// vSDDのWCFサービス(名前付きパイプ)
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class VsddWcfNamedPipeService : VsddWcfService
+    {
+    }
+
+    #endregion
+
+    #region VsddWcfStreamingService
+
+    /// <summary>
+    /// vSDDのWCFストリーミングサービス(http)
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class VsddWcfStreamingService : IVsddWcfStreamingService
+    {
+        /// <summary>
+        /// コマンドを実行し、LargeDataを返します。
+        /// </summary>
+        public Stream ExecuteStreamingCommand(string clientName, string userName, string applicationName, string commandName, byte[] arguments)
+        {
+            Stream largeData;
+            VsddWcfService.Execute(clientName, userName, applicationName, commandName, VsddWcfService.Deserialize(arguments), out largeData);
+            return largeData ?? new MemoryStream();
+        }
+    }
+
+    #endregion
+
+    #region VsddWcfNamedPipeStreamingService
+
+    /// <summary>
+    /// vSDDのWCFストリーミングサービス(名前付きパイプ)
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public class VsddWcfNamedPipeStreamingService : VsddWcfStreamingService
+    {
+    }
+
+    #endregion
+}

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the SQL Server stand-in and vSDDService in the foreground (Ctrl-C stops both).
+set -euo pipefail
+ROOT="$(cd "$(dirname "$0")" && pwd)"
+. "$ROOT/vsdd-env.sh"
+[ -f "$ROOT/bin/install/vSDDService.exe" ] || dotnet build "$ROOT/Backend.sln" -nologo -v:q
+STATE="${VSDD_STATE:-$ROOT/bin/run}"
+vsdd_prepare "$STATE" "$ROOT/bin/install"
+trap 'vsdd_stop "$STATE"' EXIT
+rm -f "$STATE/vSDDService.lock"
+mono-service --no-daemon -l:"$STATE/vSDDService.lock" -d:"$ROOT/bin/install" vSDDService.exe
