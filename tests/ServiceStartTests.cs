@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
 using System.Threading;
 using Fenvilin.VSDD.VsddWcfService;
@@ -13,6 +15,13 @@ namespace Fenvilin.VSDD.Tests
     /// </summary>
     public class ServiceStartTests
     {
+        private static byte[] Serialize(object[] args)
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, args);
+            return stream.ToArray();
+        }
+
         [Fact]
         public void ServiceOpensTheHostsThatAnswer()
         {
@@ -30,14 +39,15 @@ namespace Fenvilin.VSDD.Tests
                         new { Binding = (System.ServiceModel.Channels.Binding)new NetTcpBinding(SecurityMode.None), Address = "net.tcp://127.0.0.1:8734/vSDD/VsddWcfNamedPipeService" } })
                     {
                         var factory = new ChannelFactory<IVsddWcfService>(ep.Binding, ep.Address);
-                        Exception error = null;
-                        for (int i = 0; i < 100; i++)
+                        byte[] reply = null;
+                        for (int i = 0; i < 100 && reply == null; i++)
                         {
-                            try { factory.CreateChannel().ExecuteCommand("pc", "user", "test", "NoSuchCommand", new byte[0]); break; }
-                            catch (FaultException ex) { error = ex; break; }
-                            catch (CommunicationException ex) { error = ex; Thread.Sleep(200); }
+                            try { reply = factory.CreateChannel().ExecuteCommand("pc", "user", "test", "GetRootFolders", Serialize(new object[0])); }
+                            catch (EndpointNotFoundException) { Thread.Sleep(200); }
                         }
-                        Assert.IsAssignableFrom<FaultException>(error);
+                        var result = (object[])new BinaryFormatter().Deserialize(new MemoryStream(reply));
+                        Assert.IsType<Dictionary<string, string>>(result[0]);
+                        var error = Assert.ThrowsAny<FaultException>(() => factory.CreateChannel().ExecuteCommand("pc", "user", "test", "NoSuchCommand", Serialize(new object[0])));
                         Assert.Contains("NoSuchCommand", error.Message);
                         factory.Abort();
                     }

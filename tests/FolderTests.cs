@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.ServiceModel;
+using Fenvilin.VSDD.Components.Persistences;
+using Xunit;
+
+namespace Fenvilin.VSDD.Tests
+{
+    /// <summary>
+    /// J1/J2 フォルダ: 作成・一覧・名前変更・同名フォルダの検出と名前変更 (サービスのコマンド操作経由)
+    /// </summary>
+    public class FolderTests
+    {
+        private static string CreateFolder(string parentPath, string name)
+        {
+            object[] after;
+            Vsdd.Call("CreateFolder", new object[] { new EntityKey(null, parentPath), name, "comment", "" }, out after);
+            return (string)after[3];
+        }
+
+        [Fact]
+        public void CreateListAndRenameNestedFolders()
+        {
+            string top = Vsdd.NewName("top"), sub = Vsdd.NewName("sub");
+            string topId = CreateFolder("", top);
+            string subId = CreateFolder(top, sub);
+
+            var roots = (Dictionary<string, string>)Vsdd.Call("GetRootFolders");
+            Assert.Equal(topId, roots[top]);
+            Assert.DoesNotContain("RECYCLER", roots.Keys);
+
+            var subFolders = (IDictionary<string, IDictionary<string, object>>)Vsdd.Call("LoadSubFolders", new EntityKey(topId, top));
+            Assert.Equal(new[] { sub }, subFolders.Keys);
+            Assert.Equal(subId, subFolders[sub]["FolderID"]);
+
+            string renamed = Vsdd.NewName("renamed");
+            Assert.Equal(top + @"\" + renamed, Vsdd.Call("RenameFolder", new EntityKey(subId, null), renamed));
+            subFolders = (IDictionary<string, IDictionary<string, object>>)Vsdd.Call("LoadSubFolders", new EntityKey(null, top));
+            Assert.Equal(subId, subFolders[renamed]["FolderID"]);
+        }
+
+        [Fact]
+        public void SecondFolderOfTheSameNameIsRefused()
+        {
+            string name = Vsdd.NewName("same");
+            CreateFolder("", name);
+            var error = Assert.ThrowsAny<FaultException>(() => CreateFolder("", name));
+            Assert.Contains("folder already exists", error.Message);
+        }
+
+        [Fact]
+        public void DuplicateFoldersAreFoundAndRenamed()
+        {
+            string a = Vsdd.NewName("a"), b = Vsdd.NewName("b"), twin = Vsdd.NewName("twin");
+            CreateFolder("", a);
+            CreateFolder("", b);
+            string twinA = CreateFolder(a, twin);
+            string twinB = CreateFolder(b, twin);
+
+            var duplicates = (List<string>)Vsdd.Call("LoadDuplicateFolders");
+            List<string> mine = duplicates.FindAll(line => line.Contains(twin));
+            Assert.Equal(2, mine.Count);
+            Assert.Contains(mine, line => line.StartsWith(twinA) && line.Contains(a + @"\" + twin));
+
+            // 新しい名前が同名になる場合は変更しない
+            Assert.Equal(0, Vsdd.Call("RenameDuplicateFolders", new Dictionary<string, string> { { twinA, twin + "x" }, { twinB, twin + "x" } }));
+            Assert.Equal(1, Vsdd.Call("RenameDuplicateFolders", new Dictionary<string, string> { { twinB, twin + "b" } }));
+            duplicates = (List<string>)Vsdd.Call("LoadDuplicateFolders");
+            Assert.DoesNotContain(duplicates, line => line.Contains(twin));
+        }
+    }
+}
