@@ -10,19 +10,12 @@ namespace Fenvilin.VSDD.Tests
     /// </summary>
     public class FolderTests
     {
-        private static string CreateFolder(string parentPath, string name)
-        {
-            object[] after;
-            Vsdd.Call("CreateFolder", new object[] { new EntityKey(null, parentPath), name, "comment", "" }, out after);
-            return (string)after[3];
-        }
-
         [Fact]
         public void CreateListAndRenameNestedFolders()
         {
             string top = Vsdd.NewName("top"), sub = Vsdd.NewName("sub");
-            string topId = CreateFolder("", top);
-            string subId = CreateFolder(top, sub);
+            string topId = Vsdd.CreateFolder("", top);
+            string subId = Vsdd.CreateFolder(top, sub);
 
             var roots = (Dictionary<string, string>)Vsdd.Call("GetRootFolders");
             Assert.Equal(topId, roots[top]);
@@ -42,8 +35,8 @@ namespace Fenvilin.VSDD.Tests
         public void SecondFolderOfTheSameNameIsRefused()
         {
             string name = Vsdd.NewName("same");
-            CreateFolder("", name);
-            var error = Assert.ThrowsAny<FaultException>(() => CreateFolder("", name));
+            Vsdd.CreateFolder("", name);
+            var error = Assert.ThrowsAny<FaultException>(() => Vsdd.CreateFolder("", name));
             Assert.Contains("folder already exists", error.Message);
         }
 
@@ -51,10 +44,10 @@ namespace Fenvilin.VSDD.Tests
         public void DuplicateFoldersAreFoundAndRenamed()
         {
             string a = Vsdd.NewName("a"), b = Vsdd.NewName("b"), twin = Vsdd.NewName("twin");
-            CreateFolder("", a);
-            CreateFolder("", b);
-            string twinA = CreateFolder(a, twin);
-            string twinB = CreateFolder(b, twin);
+            Vsdd.CreateFolder("", a);
+            Vsdd.CreateFolder("", b);
+            string twinA = Vsdd.CreateFolder(a, twin);
+            string twinB = Vsdd.CreateFolder(b, twin);
 
             var duplicates = (List<string>)Vsdd.Call("LoadDuplicateFolders");
             List<string> mine = duplicates.FindAll(line => line.Contains(twin));

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using Fenvilin.VSDD.Commons;
+using Fenvilin.VSDD.Components.Persistences;
 using Fenvilin.VSDD.VsddWcfService;
 using Xunit;
 
@@ -37,6 +39,21 @@ namespace Fenvilin.VSDD.Tests
                 after = (object[])result[1];
                 return result[0];
             }
+        }
+
+        /// <summary>フォルダを作成し、フォルダIDを返す (CreateFolder コマンド)。</summary>
+        public static string CreateFolder(string parentPath, string name)
+        {
+            object[] after;
+            Call("CreateFolder", new object[] { new EntityKey(null, parentPath), name, "comment", "" }, out after);
+            return (string)after[3];
+        }
+
+        /// <summary>フォルダに部品を作成し、部品のパスを返す (CreateComponent コマンド)。</summary>
+        public static string CreateComponent(string folderPath, string title, string type)
+        {
+            Call("CreateComponent", new EntityKey(null, folderPath), title, type, "", "comment");
+            return vSDDPath.Combine(folderPath, title + vSDDPath.TypeSeparatorChar + type);
         }
 
         /// <summary>衝突しない名前を作る。</summary>
