@@ -168,7 +168,8 @@ namespace SqlServerStandIn
                     string name = r.Unicode(r.Byte());
                     r.Byte();
                     values.Add(ReadValue(r));
-                    if (values.Count > 2) parameters[name.ToLowerInvariant()] = values[values.Count - 1];
+                    // names compare as SQL Server compares text: trailing spaces do not count ("@FolderId " is @FolderId)
+                    if (values.Count > 2) parameters[name.TrimEnd(' ').ToLowerInvariant()] = values[values.Count - 1];
                 }
                 if (!string.Equals(proc, "sp_executesql", StringComparison.OrdinalIgnoreCase))
                     throw new SqlError(2812, "Could not find stored procedure '" + proc + "'.");

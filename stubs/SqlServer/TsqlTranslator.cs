@@ -277,6 +277,7 @@ namespace SqlServerStandIn
             else if (t[0].Is("DELETE")) t = RewriteDelete(t);
             else if (first.Is("UPDATE")) t = RewriteUpdate(t);
             RewriteTop(t);
+            RewriteSelectAliases(t);
             RewriteFunctions(t);
             RewriteArithmetic(t);
             foreach (var p in t.Where(x => x.Kind == TokenKind.Param)) r.Parameters.Add(p.Text.ToLowerInvariant());
@@ -658,6 +659,37 @@ namespace SqlServerStandIn
                 }
                 t.Insert(end, W("LIMIT"));
                 t.InsertRange(end + 1, limit);
+            }
+        }
+
+        /// <summary>
+        /// Select-list items written alias = expr → expr AS alias.
+        /// </summary>
+        private static void RewriteSelectAliases(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("SELECT")) continue;
+                int p = i + 1;
+                if (p < t.Count && (t[p].Is("DISTINCT") || t[p].Is("ALL"))) p++;
+                int end = p, depth = 0;
+                for (; end < t.Count; end++)
+                {
+                    if (t[end].IsSym("(")) depth++;
+                    else if (t[end].IsSym(")") && --depth < 0) break;
+                    else if (depth == 0 && (t[end].Is("FROM") || t[end].Is("INTO") || t[end].Is("WHERE") || t[end].Is("UNION") || t[end].Is("EXCEPT")
+                                            || t[end].Is("INTERSECT") || t[end].Is("ORDER") || t[end].Is("GROUP") || t[end].Is("LIMIT"))) break;
+                }
+                var items = SplitTopLevel(t, p, end);
+                foreach (var item in items)
+                {
+                    if (item.Count > 2 && item[0].IsName && item[1].IsSym("="))
+                    {
+                        t.RemoveRange(p, 2);
+                        t.InsertRange(p + item.Count - 2, new[] { W("AS"), item[0] });
+                    }
+                    p += item.Count + 1;
+                }
             }
         }
 

@@ -119,7 +119,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 }
                 else
                 {
-                    string val = escapeVal((string)dic.Key, (string)dic.Value, osLang);
+                    string val = escapeVal((string)dic.Key, dic.Value.ToString(), osLang);
                     re = re.Replace((string)dic.Key, val);
                 }
             }
