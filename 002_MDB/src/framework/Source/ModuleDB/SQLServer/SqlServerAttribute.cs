@@ -150,7 +150,7 @@ WHERE
         {
             string strQuery =
 @"
-delete A.* from Attributes as A, Schemas as S
+delete A from Attributes as A, Schemas as S
 where A.SchemaAttributeNo = S.SchemaAttributeNo
   and S.SchemaName = '@schemaName'
   and S.AttributeName = '@attributeName'";
@@ -171,7 +171,7 @@ where A.SchemaAttributeNo = S.SchemaAttributeNo
         {
             string strQuery =
 @"
-delete A.* from Attributes as A, Schemas as S
+delete A from Attributes as A, Schemas as S
 where A.SchemaAttributeNo = S.SchemaAttributeNo
   and S.SchemaName = '@schemaName'";
 
@@ -339,8 +339,9 @@ where S.SchemaAttributeNo = A.SchemaAttributeNo
         public int UpdateAttribute(Hashtable updData, bool withComponentUpdate)
         {
             string strQuery = @"
-update Attributes as A, Schemas as S
+update A
 set A.AttributeValue = '@value'
+from Attributes as A, Schemas as S
 where A.OwnerID = '@ownerId'
 and A.SchemaAttributeNo = S.SchemaAttributeNo
 and S.SchemaName = '@schemaName' and S.AttributeName = '@attributeName'";
