@@ -190,7 +190,7 @@ namespace Fenvilin.VSDD.Tests
             finally
             {
                 // 他のテストのためにスキーマと属性を戻す
-                var restore = new List<string>();
+                var restore = new List<string> { "DELETE FROM Schemas", "DELETE FROM Attributes" };
                 foreach (string row in schemas)
                 {
                     string[] v = row.Split(',');
@@ -201,7 +201,6 @@ namespace Fenvilin.VSDD.Tests
                     string[] v = row.Split(new[] { ',' }, 3);
                     restore.Add(string.Format("INSERT INTO Attributes VALUES ('{0}', {1}, '{2}')", v[0], v[1], v[2].Replace("'", "''")));
                 }
-                Execute("DELETE FROM Schemas");
                 Execute(restore.ToArray());
             }
             Assert.Contains("Material", SchemaNames(ComponentSchema));
