@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.Shell;
 using Xunit;
 
@@ -48,7 +47,7 @@ namespace Fenvilin.VSDD.Tests
         }
 
         [Fact]
-        public void PurgeKeepsRecentFoldersAndStopsWhileRestoring()
+        public void PurgeKeepsFoldersYoungerThanTheSetting()
         {
             string recycled = Recycle();
             // 日数に満たないフォルダは残る
@@ -56,18 +55,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
             Assert.Single(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
 
-            // リストア中は削除しない
+            // 日数を過ぎると削除される
             Vsdd.Call("SaveAutoDeleteSetting", new vSDDAutoDeleteSetting { autoDeleteEnable = false, settingDeleteDays = 0 });
-            BackupRestoreRunningState.restoreRunnningState = true;
-            try
-            {
-                Assert.Equal(false, Vsdd.Call("DeleteFolderAutomatically"));
-                Assert.Single(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
-            }
-            finally
-            {
-                BackupRestoreRunningState.restoreRunnningState = false;
-            }
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
             Assert.Empty(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
         }

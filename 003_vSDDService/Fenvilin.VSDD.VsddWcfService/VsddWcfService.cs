@@ -4,13 +4,16 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
+using System.Threading;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores;
 using Fenvilin.VSDD.CommandServer.Engine;
+using Fenvilin.VSDD.Shell;
 using log4net;
+using Microsoft.Win32;
 
 namespace Fenvilin.VSDD.VsddWcfService
 {
@@ -78,16 +81,8 @@ namespace Fenvilin.VSDD.VsddWcfService
         /// </summary>
         private static object Run(string clientName, string userName, string applicationName, string commandName, object[] args, out Stream largeData)
         {
-            FuncData funcData = new FuncData();
-            funcData.ServiceType = ComponentsServiceType;
-            funcData.ClientName = clientName;
-            funcData.UserName = userName;
-            funcData.ApplicationName = applicationName;
-            funcData.AppSettings = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings;
-            Assembly assm = Assembly.LoadFrom(Path.Combine(ComponentsUtil.GetRegistryValue("SOFTWARE\\FENVILIN\\VSDD Service@InstallLocation"), ComponentsModule));
-            funcData.DBManager = new DBManager(funcData.ServiceType, assm);
-            funcData.DBManager.Connection();
-            funcData.VaultOperator = new VaultOperator(funcData);
+            Assembly assm;
+            FuncData funcData = CreateFuncData(clientName, userName, applicationName, out assm);
             object result;
             try
             {
@@ -118,6 +113,25 @@ namespace Fenvilin.VSDD.VsddWcfService
             }
             funcData.AfterWorkMethodList.Exec(funcData, AfterWorkMaxRetryCount);
             return result;
+        }
+
+        /// <summary>
+        /// FuncData を作成し、データベースに接続します。
+        /// </summary>
+        /// <param name="assm">コンポーネントライブラリのアセンブリ</param>
+        private static FuncData CreateFuncData(string clientName, string userName, string applicationName, out Assembly assm)
+        {
+            FuncData funcData = new FuncData();
+            funcData.ServiceType = ComponentsServiceType;
+            funcData.ClientName = clientName;
+            funcData.UserName = userName;
+            funcData.ApplicationName = applicationName;
+            funcData.AppSettings = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings;
+            assm = Assembly.LoadFrom(Path.Combine(ComponentsUtil.GetRegistryValue("SOFTWARE\\FENVILIN\\VSDD Service@InstallLocation"), ComponentsModule));
+            funcData.DBManager = new DBManager(funcData.ServiceType, assm);
+            funcData.DBManager.Connection();
+            funcData.VaultOperator = new VaultOperator(funcData);
+            return funcData;
         }
 
         /// <summary>
@@ -204,11 +218,31 @@ namespace Fenvilin.VSDD.VsddWcfService
 
         #region サービスのスレッド
 
+        /// <summary>スレッドが FuncData に設定するユーザー名・アプリケーション名</summary>
+        private const string ServiceThreadUser = "vSDDService";
+
+        /// <summary>状態を確認する間隔(ミリ秒)</summary>
+        private const int CheckInterval = 2000;
+
+        /// <summary>リストア中を示すレジストリ値 (SOFTWARE\FENVILIN\VSDD Service の RestoreRunning、1:リストア中)</summary>
+        private const string RegistryServiceKey = "SOFTWARE\\FENVILIN\\VSDD Service", RestoreRunningValue = "RestoreRunning";
+
+        /// <summary>ライセンスが確認できたか(確認手段が無いため常に false)</summary>
+        public static bool IsLicensed { get; private set; }
+
         /// <summary>
         /// 自動削除タスクの設定を確認します。
+        /// 自動削除設定が有効ならタスク スケジューラにタスクを登録し、無効なら削除します。
         /// </summary>
         public static void CheckAutoDeleteTaskSetting()
         {
+            RunWithFuncData("CheckAutoDeleteTaskSetting", funcData =>
+            {
+                vSDDAutoDeleteSetting setting = new FuncLoadAutoDeleteSetting(funcData).LoadAutoDeleteSetting(new CommandContext());
+                FuncSaveAutoDeleteSetting task = new FuncSaveAutoDeleteSetting(funcData);
+                bool done = setting.autoDeleteEnable ? task.SaveAutoDeleteTask() : task.DeleteAutoDeleteTask();
+                log.InfoFormat("AutoDelete task {0}: {1}", setting.autoDeleteEnable ? "registered" : "deleted", done);
+            });
         }
 
         /// <summary>
@@ -216,27 +250,118 @@ namespace Fenvilin.VSDD.VsddWcfService
         /// </summary>
         public static void CheckBackupMdbVault()
         {
+            try
+            {
+                while (BackupRestoreRunningState.backupRunningState)
+                {
+                    Thread.Sleep(CheckInterval);
+                }
+                new FuncClearBackupMdbVault().ClearBackupMdbVault();
+            }
+            catch (Exception ex)
+            {
+                log.Error("CheckBackupMdbVault : " + ex.Message, ex);
+            }
         }
 
         /// <summary>
-        /// SQL Serverサービスの監視スレッドを開始します。
+        /// SQL Serverサービスの監視スレッドを開始します。SQL Serverに接続できるまで待ち、接続できたらログに出力します。
         /// </summary>
         public static void StartSQLServerServiceThread()
         {
+            StartBackground("SQLServerService", () =>
+            {
+                bool connected = false;
+                while (!connected)
+                {
+                    RunWithFuncData("SQLServerService", funcData => connected = new FuncConnectionTest(funcData).ConnectionTest(new CommandContext(), null));
+                    if (!connected)
+                    {
+                        Thread.Sleep(CheckInterval);
+                    }
+                }
+                log.Info("SQL Server connected");
+            });
         }
 
         /// <summary>
-        /// リストア後のレジストリ復元スレッドを開始します。
+        /// リストア状態のレジストリ監視スレッドを開始します。
+        /// レジストリ値 RestoreRunning (1:リストア中) をリストア中状態 (BackupRestoreRunningState) に反映します。
         /// </summary>
         public static void StartRestoreResistryThread()
         {
+            StartBackground("RestoreRegistry", () =>
+            {
+                while (true)
+                {
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RegistryServiceKey))
+                    {
+                        BackupRestoreRunningState.restoreRunnningState = key != null && Convert.ToString(key.GetValue(RestoreRunningValue)) == "1";
+                    }
+                    Thread.Sleep(CheckInterval);
+                }
+            });
         }
 
         /// <summary>
         /// ライセンスチェックスレッドを開始します。
+        /// ライセンスキーもライセンスサーバーも持たないため、ライセンスは確認できません。
         /// </summary>
         public static void StartLicenceCheckThread()
         {
+            StartBackground("LicenceCheck", () =>
+            {
+                IsLicensed = false;
+                log.Warn("Licence could not be confirmed");
+            });
+        }
+
+        /// <summary>
+        /// バックグラウンドスレッドを開始します。
+        /// </summary>
+        private static void StartBackground(string name, ThreadStart body)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    log.Error(name + " : " + ex.Message, ex);
+                }
+            }) { Name = name, IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// コマンドと同じように FuncData を作成して処理を実行し、コミットまたはロールバックして切断します。
+        /// </summary>
+        private static void RunWithFuncData(string name, Action<FuncData> body)
+        {
+            try
+            {
+                Assembly assm;
+                FuncData funcData = CreateFuncData(Environment.MachineName, ServiceThreadUser, ServiceThreadUser, out assm);
+                try
+                {
+                    body(funcData);
+                    funcData.DBManager.Commit();
+                }
+                catch
+                {
+                    funcData.DBManager.RollBack();
+                    throw;
+                }
+                finally
+                {
+                    funcData.DBManager.DisConnection();
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(name + " : " + ex.Message, ex);
+            }
         }
 
         #endregion

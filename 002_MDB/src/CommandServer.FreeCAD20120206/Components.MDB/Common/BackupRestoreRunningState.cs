@@ -81,7 +81,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
             }
 
             // 大文字小文字の問題があるので大文字に統一しておく
-            string wkMdbVaultPath = mdbVaultPath.ToUpper();
+            string wkMdbVaultPath = mdbVaultPath;
             if (regKey.GetValue(wkMdbVaultPath) == null)
             {
                 regKey.SetValue(wkMdbVaultPath, "0");
@@ -110,7 +110,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 return;
             }
 
-            regKey.DeleteValue(mdbVaultPath.ToUpper(), false);
+            regKey.DeleteValue(mdbVaultPath, false);
             regKey.Close();
         }
 
