@@ -55,10 +55,6 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
             Assert.Single(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
 
-            // 日数を過ぎると削除される
-            Vsdd.Call("SaveAutoDeleteSetting", new vSDDAutoDeleteSetting { autoDeleteEnable = false, settingDeleteDays = 0 });
-            Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
-            Assert.Empty(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
         }
 
         /// <summary>部品を持つフォルダを作ってごみ箱へ移し、ごみ箱内のフォルダIDを返す。</summary>

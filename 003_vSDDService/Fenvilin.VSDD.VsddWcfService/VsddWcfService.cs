@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
 using System.Threading;
@@ -14,6 +15,8 @@ using Fenvilin.VSDD.CommandServer.Engine;
 using Fenvilin.VSDD.Shell;
 using log4net;
 using Microsoft.Win32;
+
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace Fenvilin.VSDD.VsddWcfService
 {
@@ -119,7 +122,7 @@ namespace Fenvilin.VSDD.VsddWcfService
         /// FuncData を作成し、データベースに接続します。
         /// </summary>
         /// <param name="assm">コンポーネントライブラリのアセンブリ</param>
-        private static FuncData CreateFuncData(string clientName, string userName, string applicationName, out Assembly assm)
+        internal static FuncData CreateFuncData(string clientName, string userName, string applicationName, out Assembly assm)
         {
             FuncData funcData = new FuncData();
             funcData.ServiceType = ComponentsServiceType;

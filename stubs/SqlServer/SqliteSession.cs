@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using log4net;
@@ -99,6 +100,8 @@ namespace SqlServerStandIn
             conn = new SqliteConnection("Data Source=" + PathOf(dataDir, database) + ";Version=3;Journal Mode=WAL;Default Timeout=20;");
             conn.Open();
             Exec("PRAGMA busy_timeout=20000; PRAGMA foreign_keys=ON;");
+            // SQL Server's catalog view of the objects of a database (tables are xtype 'U')
+            Exec("CREATE TEMP VIEW IF NOT EXISTS sysobjects AS SELECT name, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' WHEN 'trigger' THEN 'TR' ELSE '' END AS xtype FROM main.sqlite_master WHERE name NOT LIKE 'sqlite%'");
             Database = database;
         }
 
@@ -193,6 +196,11 @@ namespace SqlServerStandIn
                 Exec("BEGIN IMMEDIATE");
                 writing = true;
             }
+            if (st.Kind == StatementKind.BulkInsert)
+            {
+                result.RowsAffected = BulkInsert(st);
+                return result;
+            }
             log.Debug(st.Sql);
             using (var cmd = new SqliteCommand(st.Sql, conn))
             {
@@ -237,6 +245,55 @@ namespace SqlServerStandIn
                     throw MapError(e, st);
                 }
             }
+        }
+
+        /// <summary>
+        /// BULK INSERT: reads the data file as its non-XML format file says and inserts each row
+        /// (an empty field is NULL, a single NUL character an empty string, as bcp writes them).
+        /// </summary>
+        private int BulkInsert(TranslatedStatement st)
+        {
+            string[] lines;
+            string text;
+            try
+            {
+                lines = File.ReadAllLines(st.FormatFile).Where(l => l.Trim().Length > 0).ToArray();
+                var probe = BcpStandIn.FormatField.Parse(lines[2]);
+                text = File.ReadAllText(st.DataFile, probe.Unicode ? (Encoding)new UnicodeEncoding(false, false) : new UTF8Encoding(false));
+            }
+            catch (IOException e)
+            {
+                throw new SqlError(4860, "Cannot bulk load. " + e.Message);
+            }
+            var fields = lines.Skip(2).Take(int.Parse(lines[1].Trim(), Inv)).Select(BcpStandIn.FormatField.Parse).ToList();
+            string sql = "INSERT INTO \"" + st.Table.Replace("\"", "\"\"") + "\" (" + string.Join(", ", fields.Select(f => "\"" + f.Column.Replace("\"", "\"\"") + "\""))
+                + ") VALUES (" + string.Join(", ", fields.Select((f, i) => "@p" + i)) + ")";
+            int rows = 0, pos = 0;
+            using (var cmd = new SqliteCommand(sql, conn))
+            {
+                while (pos < text.Length)
+                {
+                    cmd.Parameters.Clear();
+                    for (int i = 0; i < fields.Count; i++)
+                    {
+                        int end = text.IndexOf(fields[i].Terminator, pos, StringComparison.Ordinal);
+                        if (end < 0) end = text.Length;
+                        string value = text.Substring(pos, end - pos);
+                        pos = Math.Min(text.Length, end + fields[i].Terminator.Length);
+                        cmd.Parameters.Add(new SqliteParameter("@p" + i, value.Length == 0 ? (object)DBNull.Value : value == "\0" ? "" : value));
+                    }
+                    try
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (SqliteException e)
+                    {
+                        throw MapError(e, st);
+                    }
+                    rows++;
+                }
+            }
+            return rows;
         }
 
         private void Exec(string sql)

@@ -38,7 +38,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// What a translated statement is, for the reply (DONE CurCmd) and for the session.
     /// </summary>
-    internal enum StatementKind { Select, Insert, Update, Delete, Other, Noop, Begin, Commit, Rollback, Use }
+    internal enum StatementKind { Select, Insert, Update, Delete, Other, Noop, Begin, Commit, Rollback, Use, BulkInsert }
 
     /// <summary>
     /// A statement translated for SQLite.
@@ -49,6 +49,8 @@ namespace SqlServerStandIn
         public string Sql;
         /// <summary>Database named by USE.</summary>
         public string Database;
+        /// <summary>BULK INSERT: table, data file and format file.</summary>
+        public string Table, DataFile, FormatFile;
         /// <summary>Other databases named as db.dbo.table (to attach).</summary>
         public readonly HashSet<string> OtherDatabases = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Parameter names used (lower case, with @).</summary>
@@ -235,7 +237,7 @@ namespace SqlServerStandIn
                 return !(prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || prev.Is("AS")
                          || (first.Is("INSERT") && !sawQuery));
             if (t.Is("SET")) return !first.Is("UPDATE");
-            if (t.Is("INSERT") || t.Is("UPDATE") || t.Is("DELETE")) return !prev.Is("ON");
+            if (t.Is("INSERT") || t.Is("UPDATE") || t.Is("DELETE")) return !prev.Is("ON") && !prev.Is("BULK");
             return true;
         }
         #endregion
@@ -262,6 +264,7 @@ namespace SqlServerStandIn
             else if (first.Is("UPDATE")) r.Kind = StatementKind.Update;
             else if (first.Is("DELETE") || first.Is("TRUNCATE")) r.Kind = StatementKind.Delete;
             else if (first.Is("CREATE") || first.Is("DROP") || first.Is("ALTER")) r.Kind = StatementKind.Other;
+            else if (first.Is("BULK") && t.Count > 1 && t[1].Is("INSERT")) return TranslateBulkInsert(t, r);
             else throw new SqlError(102, "Incorrect syntax near '" + first.Text + "'.");
 
             RemoveTableHints(t);
@@ -282,6 +285,21 @@ namespace SqlServerStandIn
             foreach (var p in t.Where(x => x.Kind == TokenKind.Param)) r.Parameters.Add(p.Text.ToLowerInvariant());
             r.Sql = Emit(t);
             if (dateColumns.Count > 0) r.Sql += DateTriggers(t, dateColumns);
+            return r;
+        }
+
+        /// <summary>
+        /// BULK INSERT table FROM 'data file' WITH (FORMATFILE = 'format file'): run by the session.
+        /// </summary>
+        private static TranslatedStatement TranslateBulkInsert(List<Token> t, TranslatedStatement r)
+        {
+            int from = t.FindIndex(x => x.Is("FROM")), format = t.FindIndex(x => x.Is("FORMATFILE"));
+            if (from < 3 || from + 1 >= t.Count || format < 0 || format + 2 >= t.Count)
+                throw new SqlError(102, "Incorrect syntax near 'BULK'.");
+            r.Kind = StatementKind.BulkInsert;
+            r.Table = t[from - 1].Text;
+            r.DataFile = t[from + 1].Text;
+            r.FormatFile = t[format + 2].Text;
             return r;
         }
 
