@@ -49,17 +49,28 @@ namespace Fenvilin.VSDD.Tests
                 Attributes = new AttributeCollection { new AttributeData { Key = "Material", Value = "SPCC" } },
                 Documents = { new DocumentData { Name = title + ".SEM.12000", Comment = "", CreationTime = "2020/01/02 03:04:05", LastWriteTime = "2020/01/02 03:04:05" } },
             });
-            ComponentData data = null;
-            ComponentSetting setting = null;
-            string workDir = null, arcFile = null;
-            WithFuncData(funcData => new FuncImportComponent(funcData).GetComponentFromBytes(archive, ref data, ref setting, ref workDir, ref arcFile));
-            object[] after;
-            Vsdd.Call("ImportComponent", new object[] { new EntityKey(toId, to), title + ".zip", setting, data, workDir, "pc", "user", "app", false, false }, out after);
-
-            string newId = ((ComponentData)after[3]).ComponentId;
+            string newId = Import(archive, new EntityKey(toId, to), title);
             Assert.Equal(new[] { newId + ",imported" }, Rows("SELECT ComponentID, Comment FROM Components WHERE ComponentID = @Id", newId));
             Assert.Equal(new[] { title + ".SEM,12000" }, Rows("SELECT Name, Type FROM Documents WHERE OwnerID = @Id", newId));
             Assert.Equal("sem data", File.ReadAllText(Path.Combine(VaultRoot(), to + ".FOLDER", title + ".SEM", title + ".SEM.12000")));
+        }
+
+        [Fact]
+        public void ImportReplacesTheSameNameAndNeedsAnExistingFolder()
+        {
+            string folder = Vsdd.NewName("imp"), title = Vsdd.NewName("p");
+            string folderId = Vsdd.CreateFolder("", folder);
+            string work = Path.Combine(Path.GetTempPath(), Vsdd.NewName("work"));
+            Directory.CreateDirectory(work);
+            byte[] archive = Archive(work, new ComponentData { Name = title + ".SEM", Comment = "c", CreationTime = "2020/01/02 03:04:05", LastWriteTime = "2020/01/02 03:04:05" });
+            string first = Import(archive, new EntityKey(folderId, folder), title);
+            // 同じフォルダに同名で取り込むと置き換わる
+            string second = Import(archive, new EntityKey(folderId, folder), title);
+            Assert.NotEqual(first, second);
+            Assert.Equal(new[] { second }, Rows("SELECT ComponentID FROM Components WHERE Name = @Id", title));
+
+            var error = Assert.ThrowsAny<FaultException>(() => Import(archive, new EntityKey(null, Vsdd.NewName("none")), title));
+            Assert.Contains("folder does not exists", error.Message);
         }
 
         [Fact]
@@ -89,6 +100,18 @@ namespace Fenvilin.VSDD.Tests
             Assert.Empty(Directory.GetFileSystemEntries(dir));
             Assert.Equal(false, Vsdd.Call("IsExportablePath", Path.Combine(dir, "missing")));
             Assert.Equal(false, Vsdd.Call("IsExportablePath", ""));
+        }
+
+        /// <summary>アーカイブを作業フォルダへ展開し (GetComponentFromBytes)、ImportComponent コマンドで取り込んで部品IDを返す。</summary>
+        private static string Import(byte[] archive, EntityKey folder, string title)
+        {
+            ComponentData data = null;
+            ComponentSetting setting = null;
+            string workDir = null, arcFile = null;
+            WithFuncData(funcData => new FuncImportComponent(funcData).GetComponentFromBytes(archive, ref data, ref setting, ref workDir, ref arcFile));
+            object[] after;
+            Vsdd.Call("ImportComponent", new object[] { folder, title + ".zip", setting, data, workDir, "pc", "user", "app", false, false }, out after);
+            return ((ComponentData)after[3]).ComponentId;
         }
 
         /// <summary>部品定義XML (ルート) と作業フォルダの文書 (/Vault/) のZIPを作る。</summary>
