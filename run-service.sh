@@ -8,4 +8,6 @@ STATE="${VSDD_STATE:-$ROOT/bin/run}"
 vsdd_prepare "$STATE" "$ROOT/bin/install"
 trap 'vsdd_stop "$STATE"' EXIT
 rm -f "$STATE/vSDDService.lock"
+# stand-ins of the Windows tools the service starts (schtasks, bcp) are found on PATH
+export PATH="$ROOT/bin/install:$PATH"
 mono-service --no-daemon -l:"$STATE/vSDDService.lock" -d:"$ROOT/bin/install" vSDDService.exe

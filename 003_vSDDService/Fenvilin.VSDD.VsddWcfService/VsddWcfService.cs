@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
 using System.Threading;
@@ -15,8 +14,6 @@ using Fenvilin.VSDD.CommandServer.Engine;
 using Fenvilin.VSDD.Shell;
 using log4net;
 using Microsoft.Win32;
-
-[assembly: InternalsVisibleTo("Tests")]
 
 namespace Fenvilin.VSDD.VsddWcfService
 {
