@@ -143,11 +143,11 @@ namespace Fenvilin.VSDD.VsddWcfService
             foreach (MethodInfo method in funcType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
             {
                 ParameterInfo[] parameters = method.GetParameters();
-                if (method.Name != commandName)
+                if (!string.Equals(method.Name, commandName, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
-                int offset = parameters.Length == args.Length + 1 && parameters[0].ParameterType == typeof(CommandContext) ? 1 : 0;
+                int offset = parameters.Length > 0 && parameters[0].ParameterType == typeof(CommandContext) ? 1 : 0;
                 if (parameters.Length != args.Length + offset)
                 {
                     continue;

@@ -24,7 +24,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
         private const string SemHandlerChangeMatchSemGuid = "ChangeMatchSemGuid";
         private const string SemHandlerChangeSemGuid = "ChangeSemGuid";
         private const string SemHandlerResultFile = "Result";
-        private const string SemHandlerName = @"SEMHandler\SEMHandler.exe";
+        private static readonly string SemHandlerName = Path.Combine("SEMHandler", "SEMHandler.exe");
         private const string SemHandlerLoadModelUpdateTime = "GetModelUpdateTime";
 
 		/// <summary>

@@ -119,7 +119,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
       StringBuilder sbSql = new StringBuilder();
       string strOldProgramId = sbSql.ToString();
       try {
-        FuncData.DBManager.GetServerHandlingPIOperator().editInsertSQL(ref sbSql, tbl, values);
+        result = FuncData.DBManager.GetServerHandlingPIOperator().editInsertSQL(ref sbSql, tbl, values);
       }
       catch (System.Data.OleDb.OleDbException exdb) {
         log.Error("SQL_ERROR" + exdb.Message);
