@@ -27,7 +27,8 @@ namespace Fenvilin.VSDD.Tests
         /// <summary>
         /// 工程・加工・ツールセットアップの行を DoUpdateInsertWCF で登録し、プログラムIDを返す。
         /// </summary>
-        public static string Add(string componentId, string instanceName, string category, string machineName, string programName, bool currentInstance = true)
+        /// <param name="toolSetup">ツールセットアップに加える列の値</param>
+        public static string Add(string componentId, string instanceName, string category, string machineName, string programName, bool currentInstance = true, Dictionary<string, object> toolSetup = null)
         {
             string processId = Guid.NewGuid().ToString("N") + "i";
             var keys = new PIAndCondition();
@@ -37,10 +38,12 @@ namespace Fenvilin.VSDD.Tests
             keys.Conditions.Add(new PISequenceIDCondition { Value = "000000000001" });
             DoUpdateInsert("PartProcessing", keys, new Dictionary<string, object> { { "ComponentID", componentId }, { "ProcessID", processId }, { "SequenceID", "000000000001" }, { "Category", category }, { "ProcessName", category }, { "MachineName", machineName }, { "AssySetupName", "" } });
             keys.Conditions.Add(new PINodeNameCondition { Value = "001" });
+            var values = new Dictionary<string, object>(toolSetup ?? new Dictionary<string, object>())
+            {
+                { "ComponentID", componentId }, { "ProcessID", processId }, { "SequenceID", "000000000001" }, { "NodeName", "001" }, { "ProgramName", programName }, { "LayoutName", "" }
+            };
             object[] after;
-            var result = (Dictionary<bool, int>)Vsdd.Call("DoUpdateInsertWCF", new object[] { "ToolSetup", keys,
-                new Dictionary<string, object> { { "ComponentID", componentId }, { "ProcessID", processId }, { "SequenceID", "000000000001" }, { "NodeName", "001" }, { "ProgramName", programName }, { "LayoutName", "" } },
-                "test-pc", "tester", "Tests", null }, out after);
+            var result = (Dictionary<bool, int>)Vsdd.Call("DoUpdateInsertWCF", new object[] { "ToolSetup", keys, values, "test-pc", "tester", "Tests", null }, out after);
             Assert.Equal(1, result[true]);
             return (string)after[6];
         }
