@@ -10,7 +10,7 @@
 -- 制約:
 --   PRIMARY KEY : 各 ID 列。ComponentReference は重複登録時のエラー 2627 を
 --                 コードが捕捉して更新に切り替えるため複合キー。
---   UNIQUE      : Components(ParentID, Name, Type) / Folders(ParentID, Name)。
+--   UNIQUE      : Folders(ParentID, Name)。一意インデックス: Components(ParentID, Name, Type)。
 --                 移動・コピー時の名前重複をコードがエラー 2601 で判定する。
 --
 -- 末尾で、コードが存在を前提とする行を登録する:
@@ -102,9 +102,9 @@ CREATE TABLE [dbo].[Components] (
     AssySizeY           nvarchar(128)   NULL,
     AssySizeZ           nvarchar(128)   NULL,
     ApplicationVersion  nvarchar(20)    NULL,
-    PRIMARY KEY (ComponentID),
-    UNIQUE (ParentID, Name, Type)
+    PRIMARY KEY (ComponentID)
 );
+CREATE UNIQUE INDEX IX_Components_Name ON [dbo].[Components] (ParentID, Name, Type);
 
 CREATE TABLE [dbo].[ComponentPaths] (
     LeafID          nvarchar(36)    NOT NULL,

@@ -24,7 +24,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
         private const string SemHandlerChangeMatchSemGuid = "ChangeMatchSemGuid";
         private const string SemHandlerChangeSemGuid = "ChangeSemGuid";
         private const string SemHandlerResultFile = "Result";
-        private const string SemHandlerName = @"SEMHandler\SEMHandler.exe";
+        private static readonly string SemHandlerName = Path.Combine("SEMHandler", "SEMHandler.exe");
         private const string SemHandlerLoadModelUpdateTime = "GetModelUpdateTime";
 
 		/// <summary>
@@ -687,7 +687,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 				Process proc
 					= Process.Start( 
 					new ProcessStartInfo(
-					Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location),
+					Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
 					SemHandlerName ))
 					{Arguments = "\"" + SemHandlerChangeSemGuid + "\" \"" + tempSemFilePath + "\"",
 						CreateNoWindow = true,

@@ -264,7 +264,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             {
                 if (fileInfo.Extension.Equals(".11000"))
                 {
-					updateProcessInformation(destinationElementPath, null, destinationVaultFolderPath + "\\" + fileInfo.Name, isMOL);
+					updateProcessInformation(destinationElementPath, null, Path.Combine(destinationVaultFolderPath, fileInfo.Name), isMOL);
 				}
 				else
 				{
@@ -349,7 +349,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             {
                 var tempVaultPath = string.Empty;
                 var checkVaultFolderPath = vaultFolderPath;
-                if (checkVaultFolderPath.EndsWith("\\"))
+                if (checkVaultFolderPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
                     checkVaultFolderPath = Path.GetDirectoryName(checkVaultFolderPath);
                 }
