@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.Components;
@@ -125,6 +126,107 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new[] { p1, p2 }, (IList<string>)Vsdd.Call("GetElementPathsById", new List<string> { Parts.Pub(ids[0]), ids[1] }));
             Assert.Equal(new[] { "p1", "p2" }, (IList<string>)Vsdd.Call("GetComponentTitles", ids));
             Assert.Equal(((DateTime)Parts.Load(p1).Data["LastWriteTime"]).ToString("u"), Vsdd.Call("GetLastWriteTime", new EntityKey(null, p1)));
+        }
+
+        #endregion
+
+        #region J4 登録・編集
+
+        [Fact]
+        public void SaveListTPCommentAndAssemblySize()
+        {
+            string f = Parts.Folder(), p = f + @"\p.SEM";
+            var items = Parts.Items(p, "c1", null, "p.SEM", "11000", Parts.Sem("p",
+                "<Comment>c1</Comment><ProcessInformation part_name=\"p\" InstanceName=\"i1\" AssySizeX=\"10\" AssySizeY=\"20\" AssySizeZ=\"30\" />"));
+            ((IDictionary<string, vSDDAttribute>)items[1]["Attributes"]).Add("Material", new vSDDAttribute("Material", "SPCC"));
+            string id = Parts.Save(false, Parts.Pair(items))[p];
+            Component c = Parts.Load(p);
+            Assert.Equal(new object[] { id, "c1", "SPCC" }, new object[] { c.ID, c.Data["Comment"], c.Attributes["Material"].Value });
+            Assert.Equal(new[] { "i1" }, InstanceNames(id));
+            const string assySize = "SELECT AssySizeX, AssySizeY, AssySizeZ FROM Components WHERE ComponentID = @id";
+            Assert.Equal("10,20,30", Parts.Query(assySize, id)[0]);
+
+            // コメントは DB と SEM ファイルに書かれる
+            Assert.True((bool)Vsdd.Call("BulkChangeComment", new List<string> { p }, "c2"));
+            Assert.Equal("c2", Parts.Load(p).Data["Comment"]);
+            Assert.Contains("<Comment>c2</Comment>", Parts.Download(p + @"\p.SEM.11000"));
+
+            Vsdd.Call("ClearAssemblySize", Parts.Pub(id));
+            Assert.Equal(",,", Parts.Query(assySize, id)[0]);
+
+            string tp = f + @"\t.WELD-TP";
+            string tpId = (string)Vsdd.Call("SaveTP", tp, "tc", new List<IDictionary<string, object>> { TP("JOB1") });
+            Assert.Equal("tc", Parts.Load(tp).Data["Comment"]);
+            Assert.Equal(new[] { "DEFAULT" }, InstanceNames(tpId));
+            Assert.Equal(new[] { "JOB1" }, Parts.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", tpId));
+        }
+
+        [Fact]
+        public void SheetCommentUpdateAndRollback()
+        {
+            string f = Parts.Folder(), sheet = f + @"\s.SHEET", utlx = sheet + @"\s.UTLX.21000", vcam = sheet + @"\s.VCAM.30000";
+            string id = Parts.Save(false, Parts.Pair(Parts.Items(sheet, "c1", null,
+                "s.UTLX", "21000", "<UTLX><Comment>c1</Comment></UTLX>", "s.VCAM", "30000", "<VCAM><Comment>c1</Comment></VCAM>")))[sheet];
+
+            // シートのコメントは UTLX と VCAM にも書かれる (CamInfoUtil)
+            Vsdd.Call("BulkChangeComment", new List<string> { sheet }, "c2");
+            Assert.Contains("<Comment>c2</Comment>", Parts.Download(utlx));
+            Assert.Contains("<Comment>c2</Comment>", Parts.Download(vcam));
+
+            // 更新登録は同じIDで文書を置き換える
+            Assert.Equal(id, Parts.Save(true, Parts.Pair(Parts.Items(sheet, "c3", id, "s.UTLX", "21000", "u3")))[sheet]);
+            Component c = Parts.Load(sheet);
+            Assert.Equal(new[] { utlx }, c.Documents.Select(d => d.Path));
+            Assert.Equal(new object[] { "c3", "u3", "" }, new object[] { c.Data["Comment"], Parts.Download(utlx), Parts.Download(vcam) });
+
+            // 同じ呼出しの後の部品が失敗すると (同名の MOL があるフォルダへの SEM)、先の更新も DB・保管庫とも戻る
+            Vsdd.CreateComponent(f, "m", "MOL");
+            var error = Assert.Throws<FaultException>(() => Parts.Save(true,
+                Parts.Pair(Parts.Items(sheet, "c4", id, "s.UTLX", "21000", "u4")),
+                Parts.Pair(Parts.Items(f + @"\m.SEM", "c", null, "m.SEM", "11000", Parts.Sem("m")))));
+            Assert.Contains("path duplicated", error.Message);
+            Assert.Equal(new object[] { "c3", "u3" }, new object[] { Parts.Load(sheet).Data["Comment"], Parts.Download(utlx) });
+            Assert.Null(Parts.Load(f + @"\m.SEM"));
+        }
+
+        [Fact]
+        public void SaveTPChecksItsItems()
+        {
+            string f = Parts.Folder(), tp = f + @"\t.WELD-TP";
+            var cases = new Dictionary<string, IDictionary<string, object>[]>
+            {
+                { "MachineName is not specified.", new[] { TP("JOB1", machineName: "") } },
+                { "ProgramName is Invalid Format", new[] { TP("P1") } },
+                { "ProgramName is Duplicated", new[] { TP("JOB1"), TP("JOB1") } },
+                { "ProgramStatus is Invalid Format", new[] { TP("JOB1", status: "5") } },
+            };
+            foreach (var c in cases)
+            {
+                Assert.Contains(c.Key, Assert.Throws<FaultException>(() => Vsdd.Call("SaveTP", tp, "c", new List<IDictionary<string, object>>(c.Value))).Message);
+            }
+            Assert.Contains("folder does not exists", Assert.Throws<FaultException>(() => Vsdd.Call("SaveTP", f + @"x\t.WELD-TP", "c", new List<IDictionary<string, object>> { TP("JOB1") })).Message);
+            Assert.Null(Parts.Load(tp));
+
+            // 同じ機械の別プログラムは追加され、部品は同じIDのまま更新される
+            string id = (string)Vsdd.Call("SaveTP", tp, "c1", new List<IDictionary<string, object>> { TP("JOB1"), TP("JOB1", machineName: "M2") });
+            Assert.Equal(id, Vsdd.Call("SaveTP", tp, "c2", new List<IDictionary<string, object>> { TP("JOB2") }));
+            Assert.Equal("c2", Parts.Load(tp).Data["Comment"]);
+            var programs = Parts.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id ORDER BY ProgramName", id);
+            Assert.Equal(new[] { "JOB1", "JOB1", "JOB2" }, programs);
+        }
+
+        #endregion
+
+        #region 補助
+
+        private static List<string> InstanceNames(string id)
+        {
+            return ((Dictionary<string, List<string>>)Vsdd.Call("GetInstanceNameList", new List<string> { Parts.Pub(id) }))[Parts.Pub(id)];
+        }
+
+        private static IDictionary<string, object> TP(string programName, string machineName = "M1", string status = "1")
+        {
+            return new Dictionary<string, object> { { "MachineName", machineName }, { "AssySetupName", "A1" }, { "ProgramName", programName }, { "ProgramStatus", status } };
         }
 
         #endregion
