@@ -128,6 +128,27 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(((DateTime)Parts.Load(p1).Data["LastWriteTime"]).ToString("u"), Vsdd.Call("GetLastWriteTime", new EntityKey(null, p1)));
         }
 
+        [Fact]
+        public void LoadSortsAndReportsMissing()
+        {
+            string f = Parts.Folder(), missing = f + @"\x.SEM";
+            string a = Save(f + @"\a.SEM", "B"), b = Save(f + @"\b.SEM", "A");
+            var paths = new List<string> { a, missing, b };
+            Assert.Equal(new[] { a, null, b }, Paths(a, missing, b));
+            Func<string, int, IEnumerable<string>> sorted = (key, order) =>
+                ((IList<Component>)Vsdd.Call("LoadComponentsPlain", paths, key, order)).Select(c => c.Path);
+            Assert.Equal(new[] { b, a }, sorted("Attribute.Material", 0));
+            Assert.Equal(new[] { a, b }, sorted("Attribute.Material", 2));
+            Assert.Equal(new[] { b, a }, sorted("ComponentPath", 2));
+            Assert.Equal(new[] { a, b }, sorted("ComponentName", 1));
+
+            var ids = new List<string> { Parts.Load(a).ID, "0123456789abcdef0123456789abcdefc" };
+            Assert.Equal(new[] { a, null }, (IList<string>)Vsdd.Call("GetComponentPathsById", ids));
+            Assert.Equal(new[] { a, "" }, (IList<string>)Vsdd.Call("GetElementPathsById", ids));
+            Assert.Equal(new[] { "a", "" }, (IList<string>)Vsdd.Call("GetComponentTitles", ids));
+            Assert.Contains("Path not found.", Assert.Throws<FaultException>(() => Vsdd.Call("GetLastWriteTime", new EntityKey(null, missing))).Message);
+        }
+
         #endregion
 
         #region J4 登録・編集
@@ -217,11 +238,84 @@ namespace Fenvilin.VSDD.Tests
 
         #endregion
 
+        #region J5 複写・名前変更
+
+        [Fact]
+        public void CopyWithNewTitleAndBulkRename()
+        {
+            string f = Parts.Folder(), g = Parts.Folder();
+            string p = Parts.SaveSem(f, "p", "<ProcessInformation part_name=\"p\" InstanceName=\"i1\" />");
+            string id = Parts.Load(p).ID;
+
+            // 新しい名前で複写すると SEM ファイルの名前も変わり、GUID が振り直される
+            Assert.True((bool)Vsdd.Call("CopyWithNewTitle", p, g, "q"));
+            Component q = Parts.Load(g + @"\q.SEM");
+            Assert.Equal(new[] { g + @"\q.SEM\q.SEM.11000" }, q.Documents.Select(d => d.Path));
+            string copied = Parts.Download(g + @"\q.SEM\q.SEM.11000");
+            Assert.Contains("Name=\"q\"", copied);
+            Assert.Contains("Guid=", copied);
+            Assert.DoesNotContain("Guid=", Parts.Download(p + @"\p.SEM.11000"));
+            Assert.Equal(new[] { "q" }, (List<string>)Vsdd.Call("GetComponentTitlesUsedCopying", new List<string> { "q.SEM" }, g));
+
+            // 同じ名前で別のフォルダへ複写すると工程情報も SEM ファイルから登録される
+            Vsdd.Call("CopyWithNewTitle", p, g, "p");
+            Assert.Equal(new[] { "i1" }, InstanceNames(Parts.Load(g + @"\p.SEM").ID));
+
+            Vsdd.Call("BulkRenameComponents", new List<string> { p }, "r");
+            Assert.Null(Parts.Load(p));
+            Component r = Parts.Load(f + @"\r.SEM");
+            Assert.Equal(new[] { id, f + @"\r.SEM\r.SEM.11000" }, new[] { r.ID, r.Documents[0].Path });
+            Assert.Contains("Name=\"r\"", Parts.Download(f + @"\r.SEM\r.SEM.11000"));
+        }
+
+        [Fact]
+        public void CopyAndRenameRefuseNameClashes()
+        {
+            string f = Parts.Folder();
+            string p = Parts.SaveSem(f, "p"), e = Parts.SaveSem(f, "e");
+            Vsdd.CreateComponent(f, "m", "MOL");
+            Assert.Contains("PathDuplicateException", Assert.Throws<FaultException>(() => Vsdd.Call("CopyWithNewTitle", p, f, "e")).Message);
+            Assert.Contains("duplicate key", Assert.Throws<FaultException>(() => Vsdd.Call("BulkRenameComponents", new List<string> { p }, "e")).Message);
+            Assert.Contains("path duplicated", Assert.Throws<FaultException>(() => Vsdd.Call("BulkRenameComponents", new List<string> { p }, "m")).Message);
+            Assert.Contains("Name=\"p\"", Parts.Download(p + @"\p.SEM.11000"));
+            Assert.Contains("Name=\"e\"", Parts.Download(e + @"\e.SEM.11000"));
+        }
+
+        [Fact]
+        public void RelatedPartsMoveTogether()
+        {
+            string f = Parts.Folder(), g = Parts.Folder();
+            string sem = f + @"\s.SEM", sdd = f + @"\s.SDD";
+            Parts.Save(false, Parts.Pair(Parts.Items(sem, "c", null, "s.SEM", "11000", Parts.Sem("s")), Parts.Items(sdd, "c", null)));
+            // 関連部品 (SEM と SDD) は組で登録され、複写・名前変更も組で行われる
+            Assert.Equal(new[] { "s" }, (List<string>)Vsdd.Call("GetComponentTitlesUsedCopying", sem, f));
+            Vsdd.Call("CopyWithNewTitle", sem, g, "k");
+            Assert.Equal(new[] { g + @"\k.SEM", g + @"\k.SDD" }, Paths(g + @"\k.SEM", g + @"\k.SDD"));
+            Vsdd.Call("BulkRenameComponents", new List<string> { sem, sdd }, "n");
+            Assert.Equal(new[] { f + @"\n.SEM", f + @"\n.SDD", null, null }, Paths(f + @"\n.SEM", f + @"\n.SDD", sem, sdd));
+        }
+
+        #endregion
+
         #region 補助
 
         private static List<string> InstanceNames(string id)
         {
             return ((Dictionary<string, List<string>>)Vsdd.Call("GetInstanceNameList", new List<string> { Parts.Pub(id) }))[Parts.Pub(id)];
+        }
+
+        /// <summary>属性 Material を持つ部品を登録する。</summary>
+        private static string Save(string path, string material)
+        {
+            var items = Parts.Items(path, "c", null);
+            ((IDictionary<string, vSDDAttribute>)items[1]["Attributes"]).Add("Material", new vSDDAttribute("Material", material));
+            Parts.Save(false, Parts.Pair(items));
+            return path;
+        }
+
+        private static IEnumerable<string> Paths(params string[] paths)
+        {
+            return ((IList<Component>)Vsdd.Call("LoadComponents", new List<string>(paths))).Select(c => c == null ? null : c.Path);
         }
 
         private static IDictionary<string, object> TP(string programName, string machineName = "M1", string status = "1")
