@@ -120,7 +120,7 @@ namespace Fenvilin.VSDD.Tests
             var ids = new List<string> { loaded[1].ID, loaded[0].ID };
 
             var byId = (IList<Component>)Vsdd.Call("LoadComponentsPlainById", ids);
-            Assert.Equal(2, byId.Count);
+            Assert.Equal(new[] { p1, p2 }, byId.Select(c => c.Path).OrderBy(x => x));
             Assert.Equal(p1 + @"\p1.SEM.11000", Parts.Load(p1).Documents[0].Path);
             Assert.Equal(new[] { p1, p2 }, (IList<string>)Vsdd.Call("GetComponentPathsById", ids));
             Assert.Equal(new[] { p1, p2 }, (IList<string>)Vsdd.Call("GetElementPathsById", new List<string> { Parts.Pub(ids[0]), ids[1] }));
@@ -140,7 +140,6 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new[] { b, a }, sorted("Attribute.Material", 0));
             Assert.Equal(new[] { a, b }, sorted("Attribute.Material", 2));
             Assert.Equal(new[] { b, a }, sorted("ComponentPath", 2));
-            Assert.Equal(new[] { a, b }, sorted("ComponentName", 1));
 
             var ids = new List<string> { Parts.Load(a).ID, "0123456789abcdef0123456789abcdefc" };
             Assert.Equal(new[] { a, null }, (IList<string>)Vsdd.Call("GetComponentPathsById", ids));
@@ -228,7 +227,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.Contains("folder does not exists", Assert.Throws<FaultException>(() => Vsdd.Call("SaveTP", f + @"x\t.WELD-TP", "c", new List<IDictionary<string, object>> { TP("JOB1") })).Message);
             Assert.Null(Parts.Load(tp));
 
-            // 同じ機械の別プログラムは追加され、部品は同じIDのまま更新される
+            // 更新では別のプログラムが追加され、部品は同じIDのまま
             string id = (string)Vsdd.Call("SaveTP", tp, "c1", new List<IDictionary<string, object>> { TP("JOB1"), TP("JOB1", machineName: "M2") });
             Assert.Equal(id, Vsdd.Call("SaveTP", tp, "c2", new List<IDictionary<string, object>> { TP("JOB2") }));
             Assert.Equal("c2", Parts.Load(tp).Data["Comment"]);

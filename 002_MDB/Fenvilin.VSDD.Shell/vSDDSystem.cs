@@ -65,10 +65,10 @@ namespace Fenvilin.VSDD.Shell
         /// <summary>オープン時のロック解除設定(0:解除しない)</summary>
         public int OpenLock { get; set; }
 
-        /// <summary>同一タイプ間の名称重複設定(0:重複を許可しない)</summary>
+        /// <summary>同一タイプ間の名称重複設定(0:別フォルダの同名を許可する 1:許可しない)</summary>
         public int UniqueSettingBetweenSameTypes { get; set; }
 
-        /// <summary>異なるタイプ間の名称重複設定(0:重複を許可しない)</summary>
+        /// <summary>異なるタイプ間の名称重複設定(0:SEM・MOL 間のみ同名とみなす 1:ASSY・SEM・MOL・SM・NONSM 間で同名とみなす)</summary>
         public int UniqueSettingBetweenOtherTypes { get; set; }
 
         /// <summary>バックアップ設定</summary>
