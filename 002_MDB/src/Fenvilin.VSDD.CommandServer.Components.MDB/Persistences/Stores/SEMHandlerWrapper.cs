@@ -687,7 +687,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 				Process proc
 					= Process.Start( 
 					new ProcessStartInfo(
-					Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location),
+					Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
 					SemHandlerName ))
 					{Arguments = "\"" + SemHandlerChangeSemGuid + "\" \"" + tempSemFilePath + "\"",
 						CreateNoWindow = true,
