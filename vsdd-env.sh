@@ -8,7 +8,7 @@ vsdd_prepare() {
     mkdir -p "$state/db" "$state/data" "$state/registry"
     vsdd_stop "$state"
     mono "$root/bin/install/SqlServerStandIn.exe" --port 0 --data "$state/db" \
-        --schema "vSDD=$root/002_MDB/sql/vSDD.sql" --schema "PARAM=$root/002_MDB/sql/vSDD.sql" \
+        --schema "vSDD=$root/002_MDB/sql/vSDD.sql" --schema "PARAM=$root/002_MDB/sql/vSDD.sql" --schema "SDD=$root/stubs/SddDb/SDD.sql" \
         > "$state/standin.log" 2>&1 &
     echo $! > "$state/standin.pid"
     local port=""

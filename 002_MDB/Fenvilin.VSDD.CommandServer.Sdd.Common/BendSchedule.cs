@@ -397,14 +397,16 @@ FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @From", parameters);
         }
 
         /// <summary>
-        /// スケジュールデータを1件削除します(他のデータの加工順は変えません)。
+        /// スケジュールデータを1件削除し、後続データの加工順を詰めます
+        /// (vSDD側も削除後にSDDの加工順を1からの連番に詰めるため)。
         /// </summary>
         /// <param name="scheduleName">スケジュール名</param>
         /// <param name="order">加工順</param>
         public void DeleteData(string scheduleName, int order)
         {
-            _manager.Execute("DELETE FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @ScheduleName AND OrderNo = @OrderNo",
-                dataKey(scheduleName, order));
+            Dictionary<string, object> parameters = dataKey(scheduleName, order);
+            _manager.Execute("DELETE FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @ScheduleName AND OrderNo = @OrderNo", parameters);
+            _manager.Execute("UPDATE BVSDD_SDD_SCHEDULE_DATA SET OrderNo = OrderNo - 1 WHERE ScheduleName = @ScheduleName AND OrderNo > @OrderNo", parameters);
         }
 
         /// <summary>

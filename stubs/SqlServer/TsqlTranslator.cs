@@ -277,6 +277,7 @@ namespace SqlServerStandIn
             else if (t[0].Is("DELETE")) t = RewriteDelete(t);
             else if (first.Is("UPDATE")) t = RewriteUpdate(t);
             RewriteTop(t);
+            RewriteSelectAliases(t);
             RewriteFunctions(t);
             RewriteArithmetic(t);
             foreach (var p in t.Where(x => x.Kind == TokenKind.Param)) r.Parameters.Add(p.Text.ToLowerInvariant());
@@ -658,6 +659,41 @@ namespace SqlServerStandIn
                 }
                 t.Insert(end, W("LIMIT"));
                 t.InsertRange(end + 1, limit);
+            }
+        }
+
+        /// <summary>
+        /// Select-list items written alias = expr → expr AS alias.
+        /// </summary>
+        private static void RewriteSelectAliases(List<Token> t)
+        {
+            for (int i = t.Count - 1; i >= 0; i--)
+            {
+                if (!t[i].Is("SELECT")) continue;
+                int start = i + 1, end = start, d = 0;
+                if (start < t.Count && (t[start].Is("DISTINCT") || t[start].Is("ALL"))) start++;
+                for (end = start; end < t.Count; end++)
+                {
+                    if (t[end].IsSym("(")) d++;
+                    else if (t[end].IsSym(")") && --d < 0) break;
+                    else if (d == 0 && (t[end].Is("FROM") || t[end].Is("INTO") || t[end].Is("WHERE") || t[end].Is("GROUP") || t[end].Is("ORDER")
+                        || t[end].Is("HAVING") || t[end].Is("UNION") || t[end].Is("EXCEPT") || t[end].Is("INTERSECT") || t[end].Is("LIMIT"))) break;
+                }
+                for (int k = end - 1; k >= start; k--)
+                {
+                    bool itemStart = k == start || t[k - 1].IsSym(",");
+                    if (!itemStart || !t[k].IsName || k + 2 >= end || !t[k + 1].IsSym("=")) continue;
+                    int itemEnd = k + 2;
+                    for (d = 0; itemEnd < end && !(d == 0 && t[itemEnd].IsSym(",")); itemEnd++)
+                    {
+                        if (t[itemEnd].IsSym("(")) d++;
+                        else if (t[itemEnd].IsSym(")")) d--;
+                    }
+                    Token alias = t[k];
+                    t.Insert(itemEnd, W("AS"));
+                    t.Insert(itemEnd + 1, alias);
+                    t.RemoveRange(k, 2);
+                }
             }
         }
 
