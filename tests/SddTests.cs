@@ -205,6 +205,19 @@ namespace Fenvilin.VSDD.Tests
             // 統合展開のほうが新しければ変更なし
             Vsdd.Call("UpdateSemModelUpdateTime", id, "1", DateTime.Now.AddHours(2).ToString("u"));
             Assert.Equal(new List<object> { "1" }, Vsdd.Call("IsUnfoldChange", id, false, "", "", ""));
+
+            // フルパスのリストでは MOL か統合展開のある部品を調べる (無い部品は飛ばす)。SDD は引数で指定する
+            string mol = Vsdd.CreateComponent(folder, part, "MOL");
+            string full = vSDDPath.GetFullPath("pc", vSDDPath.ServiceName, mol);
+            var list = (List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { full, vSDDPath.GetFullPath("pc", vSDDPath.ServiceName, folder + @"\none.SEM") }, true, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass"));
+            Assert.Equal(2, list.Count);
+            Assert.Equal(full, ((Dictionary<string, string>)list[1])["Key"]);
+            Assert.Equal(Component.GetPublicId(SddDb.ComponentId(mol)), ((Dictionary<string, string>)list[1])["VsddId"]);
+            // SDD のフルパスは同名で最新の統合展開を持つ部品を調べ、vSDD のほうが新しいものを返す
+            Assert.Single((List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { vSDDPath.GetFullPath("pc", "SDD", part + ".SEM") }, false, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass")));
+            Vsdd.Call("UpdateSemModelUpdateTime", SddDb.ComponentId(mol), "1", DateTime.Now.AddHours(3).ToString("u"));
+            list = (List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { vSDDPath.GetFullPath("pc", "SDD", part + ".SEM") }, false, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass"));
+            Assert.Equal(SddDb.ComponentId(mol), ((Dictionary<string, string>)list[1])["VsddId"] + "c");
         }
 
         [Fact]
