@@ -85,6 +85,22 @@ FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @n ORDER BY OrderNo", "@n", sc
         }
 
         [Fact]
+        public void SearchByConditionsTakesSddData()
+        {
+            Func<Dictionary<string, string>, List<string>> search = conditions =>
+            {
+                conditions["ScheduleName"] = name;
+                var list = (IList<IDictionary<string, string>>)Vsdd.Call("SearchScheduleData", conditions, 0);
+                return list.Select(d => d["Name"] + ":" + d["ProductionQuantity"]).ToList();
+            };
+            // SDD だけのパーツのデータも SDD の検索結果から加わる
+            Assert.Equal(new List<string> { part + ":5", sddOnlyPart + ":7" }, search(new Dictionary<string, string>()).OrderBy(x => x[0]).ToList());
+            Assert.Equal(new List<string> { sddOnlyPart + ":7" }, search(new Dictionary<string, string> { { "DeliveryDateFrom", "2030/01/03" }, { "DeliveryDateTo", "2030/01/03" } }));
+            Assert.Equal(new List<string> { part + ":5" }, search(new Dictionary<string, string> { { "DeliveryDate", "2030/01/02" }, { "ProductionNumber", "P?" } }));
+            Assert.Equal(new List<string> { sddOnlyPart + ":7" }, search(new Dictionary<string, string> { { "PartsName", sddOnlyPart.Substring(0, 3) + "*" }, { "WorkCenterNo", "1" } }));
+        }
+
+        [Fact]
         public void LinkedScheduleIsRenamedCopiedAndDeletedInSdd()
         {
             Assert.True((bool)Vsdd.Call("IsExistSddBendSchedule", name));
