@@ -32,7 +32,7 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.CreateFolder("", folder);
             partPath = Vsdd.CreateComponent(folder, part, "SEM");
             SddDb.AddPart(part, null, null, null);
-            SddDb.Execute("SDD", "INSERT INTO WorkCenters (WorkCenterNo, MachineName) SELECT 1, 'HG1' WHERE NOT EXISTS (SELECT * FROM WorkCenters WHERE WorkCenterNo = 1)");
+            SddDb.Execute("SDD", "INSERT INTO BendPrograms (PartName, MachineName, LayoutName, ProgramName, PunchNo, DaiNo) VALUES (@p, 'HG1', 'L1', 'NC1', 'PU1', 'DI1')", "@p", part);
             SddDb.Execute("SDD", "INSERT INTO BVSDD_SDD_SCHEDULE (ScheduleName, WorkCenterNo, MachineName) VALUES (@n, 1, 'HG1')", "@n", name);
             scheduleId = ScheduleUtil.CreateScheduleId();
             SddDb.Execute("vSDD", @"INSERT INTO Schedules (ScheduleID, FolderID, ScheduleName, WorkCenterNo, WorkCenterName, MachineName, SelsavikType, Category, Comment, TopDeliveryDate, OperatingConditions, CreationTime, LastWriteTime)
@@ -77,10 +77,10 @@ FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @n ORDER BY OrderNo", "@n", sc
 
             Assert.Equal(9, SddData(name)[0][3]);
             Assert.Equal(5, SddDb.Rows("vSDD", "SELECT ProductionQuantity FROM ScheduleData WHERE ScheduleDataID = @d", "@d", data1)[0][0]);
-            // 一覧は SDD の値とパーツ情報を重ねて返す
+            // 一覧は SDD の値とパーツ・曲げ実行データの情報を重ねて返す
             var list = (IList<IDictionary<string, string>>)Vsdd.Call("SearchScheduleData", scheduleId);
-            Assert.Equal(new[] { "9", "2030-02-01 00:00:00Z", "sdd part", "1.6", "99" },
-                new[] { "ProductionQuantity", "DeliveryDate", "CommentCmp", "Thickness", "OperatingConditions" }.Select(k => Data(list, data1)[k]));
+            Assert.Equal(new[] { "9", "2030-02-01 00:00:00Z", "sdd part", "1.6", "NC1", "PU1", "99" },
+                new[] { "ProductionQuantity", "DeliveryDate", "CommentCmp", "Thickness", "ProgramName", "PunchName", "OperatingConditions" }.Select(k => Data(list, data1)[k]));
             Assert.Equal(sddOnlyPart, Data(list, data2)["PartName"]);
         }
 
