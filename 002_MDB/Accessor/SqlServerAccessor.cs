@@ -44,7 +44,9 @@ namespace Fenvilin.VSDD.CommandServer.MDB.Accessor
                 DataSource = server,
                 InitialCatalog = database,
                 UserID = user,
-                Password = password
+                Password = password,
+                // トランザクションはアクセッサ自身が持つため、環境トランザクションには参加しない
+                Enlist = false
             }.ConnectionString;
         }
 

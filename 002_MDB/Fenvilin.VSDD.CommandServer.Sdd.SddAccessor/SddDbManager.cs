@@ -67,7 +67,9 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
                 DataSource = serverName ?? string.Empty,
                 InitialCatalog = DatabaseName,
                 UserID = userName ?? string.Empty,
-                Password = password ?? string.Empty
+                Password = password ?? string.Empty,
+                // トランザクションは自身が持つため、環境トランザクションには参加しない
+                Enlist = false
             }.ConnectionString);
             _connection.Open();
             _transaction = _connection.BeginTransaction();
