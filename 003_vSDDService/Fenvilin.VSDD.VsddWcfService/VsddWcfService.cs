@@ -136,18 +136,22 @@ namespace Fenvilin.VSDD.VsddWcfService
         }
 
         /// <summary>
-        /// 引数に合う &lt;コマンド名&gt; メソッドを探し、呼出し引数(先頭に CommandContext)を作ります。
+        /// 引数に合う &lt;コマンド名&gt; メソッド(大文字小文字は区別しない)を探し、呼出し引数(先頭に CommandContext)を作ります。
+        /// コマンド名のメソッドを持たない Func クラス(FuncPISearchSelsavikV5.PISearch 等)では、CommandContext を先頭に取るメソッドから探します。
         /// </summary>
         private static MethodInfo FindMethod(Type funcType, string commandName, object[] args, out object[] callArgs)
         {
-            foreach (MethodInfo method in funcType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+            MethodInfo[] methods = funcType.GetMethods(BindingFlags.Public | BindingFlags.Instance);
+            bool byName = Array.Exists(methods, m => string.Equals(m.Name, commandName, StringComparison.OrdinalIgnoreCase));
+            foreach (MethodInfo method in methods)
             {
                 ParameterInfo[] parameters = method.GetParameters();
-                if (method.Name != commandName)
+                if (byName ? !string.Equals(method.Name, commandName, StringComparison.OrdinalIgnoreCase)
+                    : parameters.Length == 0 || parameters[0].ParameterType != typeof(CommandContext))
                 {
                     continue;
                 }
-                int offset = parameters.Length == args.Length + 1 && parameters[0].ParameterType == typeof(CommandContext) ? 1 : 0;
+                int offset = parameters.Length > 0 && parameters[0].ParameterType == typeof(CommandContext) ? 1 : 0;
                 if (parameters.Length != args.Length + offset)
                 {
                     continue;

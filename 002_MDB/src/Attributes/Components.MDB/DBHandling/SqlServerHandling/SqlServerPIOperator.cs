@@ -356,7 +356,7 @@ ORDER BY
             }
             else
             {
-                string conditionParentFolder1 = "AND (CX.ParentID IN (@ParentID1_1) OR CP.ParentID IN (@ParentID1_1)) ";
+                string conditionParentFolder1 = "AND (CX.ParentID IN (" + folderIdIn + ") OR CP.ParentID IN (" + folderIdIn + ")) ";
                 sqlCnanged = sqlCnanged.Replace("$CONDITION_PARENTFOLDER1$", conditionParentFolder1);
                 paramDic.Add("@ParentID1_1", folderIdIn);
             }
@@ -404,7 +404,7 @@ ORDER BY
             }
             else
             {
-                string conditionParentFolder2 = "AND (CX.ParentID IN (@ParentID2_1) OR CP.ParentID IN (@ParentID2_1)) ";
+                string conditionParentFolder2 = "AND (CX.ParentID IN (" + folderIdIn + ") OR CP.ParentID IN (" + folderIdIn + ")) ";
                 sqlCnanged = sqlCnanged.Replace("$CONDITION_PARENTFOLDER2$", conditionParentFolder2);
                 paramDic.Add("@ParentID2_1", folderIdIn);
             }
