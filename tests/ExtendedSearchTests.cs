@@ -105,6 +105,8 @@ namespace Fenvilin.VSDD.Tests
 
             var error = Assert.ThrowsAny<FaultException>(() => Vsdd.Call("ExtendSearchCount", Root("")));
             Assert.Contains("TargetFolder IsNullOrEmpty", error.Message);
+            error = Assert.ThrowsAny<FaultException>(() => Vsdd.Call("SheetSearch", Root(folder + @"\none"), 20190101, 0));
+            Assert.Contains("folder is not found", error.Message);
             error = Assert.ThrowsAny<FaultException>(() => count(new WcfAttributeCondition { AttributeName = "NoSuchAttribute", AttributeValue = "1" }));
             Assert.Contains("AttributeName is not Exist", error.Message);
         }

@@ -188,6 +188,11 @@ namespace Fenvilin.VSDD.Tests
             PISearchConditionRoot topOnly = SearchData.Root(folder);
             topOnly.IncludesSubFolders = false;
             Assert.Equal(1, Vsdd.Call("PICount", topOnly, 0));
+
+            // ブランク検索は SEM・MOL の部品だけを対象にする
+            SearchData.Part(folder, "sm", "SM", "DEFAULT", "Blanking", "EM2510", "PRG3");
+            Assert.Equal(3, SearchData.Rows((List<string>)Vsdd.Call("PISearch", SearchData.Root(folder), false)).Count);
+            Assert.Equal(new[] { "PRG1", "PRG2" }, SearchData.Column((List<string>)Vsdd.Call("PISearch", SearchData.Root(folder), true), "ProgramName").OrderBy(x => x));
         }
 
         [Fact]

@@ -1,8 +1,15 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.ServiceModel;
+using System.Threading;
 using Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling;
 using Fenvilin.VSDD.Components.Persistences;
+using Fenvilin.VSDD.VsddWcfService;
 using Xunit;
 
 namespace Fenvilin.VSDD.Tests
@@ -103,6 +110,43 @@ namespace Fenvilin.VSDD.Tests
 
             Assert.Equal(new[] { line1, line2 }, ((IList<string>)Vsdd.Call("SearchRobotBendSem", new List<string> { line1, press, line2 })).OrderBy(path => path));
             Assert.Empty((IList<string>)Vsdd.Call("SearchRobotBendSem", new List<string> { folder + @"\none.SEM" }));
+        }
+
+        [Fact]
+        public void PartsPlacedOnASheetAreFoundByTheRunningService()
+        {
+            string folder = SearchData.Folder();
+            string placed = Vsdd.CreateComponent(folder, "placed", "SEM"), free = Vsdd.CreateComponent(folder, "free", "SEM");
+            string sheet = Vsdd.CreateComponent(folder, "sheet", "SHEET");
+            SearchData.Document(sheet, "sheet.VCAM", "21000", "<Cam><Part><DataName>placed</DataName><Path>" + placed + "</Path></Part></Cam>");
+
+            // CamHandler2.exe (VCAM 解析) はサービスのプログラムの隣から起動されるため、mono-service で動くサービスに問い合わせる
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string lockFile = Path.Combine(Path.GetTempPath(), "vsdd-test-" + Guid.NewGuid().ToString("N") + ".lock");
+            using (Process service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " -d:" + dir + " vSDDService.exe") { UseShellExecute = false }))
+            {
+                try
+                {
+                    var factory = new ChannelFactory<IVsddWcfService>(new BasicHttpBinding(), "http://127.0.0.1:8733/vSDD/VsddWcfService");
+                    var request = new MemoryStream();
+                    new BinaryFormatter().Serialize(request, new object[] { new List<string> { placed, free } });
+                    byte[] reply = null;
+                    for (int i = 0; i < 100 && reply == null; i++)
+                    {
+                        try { reply = factory.CreateChannel().ExecuteCommand("test-pc", "tester", "Tests", "SearchPartAssignedSheet", request.ToArray()); }
+                        catch (EndpointNotFoundException) { Thread.Sleep(200); }
+                    }
+                    factory.Abort();
+                    Assert.False(service.HasExited, "the service could not start (is another one on port 8733?)");
+                    var result = (object[])new BinaryFormatter().Deserialize(new MemoryStream(reply));
+                    Assert.Equal(new[] { placed }, (IList<string>)result[0]);
+                }
+                finally
+                {
+                    Process.Start("kill", "-TERM " + service.Id).WaitForExit();
+                    service.WaitForExit(20000);
+                }
+            }
         }
     }
 }
