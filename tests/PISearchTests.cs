@@ -264,8 +264,13 @@ namespace Fenvilin.VSDD.Tests
                 SearchData.Root(folder, new PIComponentIDCondition { Value = blank }, new PICategoryCondition { Value = "Blanking" })), "ProgramName"));
             Assert.Empty(SearchData.Rows((List<string>)Vsdd.Call("GetPartMetaList",
                 SearchData.Root(folder, new PIComponentIDCondition { Value = blank }, new PICategoryCondition { Value = "Bending" }))));
-            // 部品単位の検索 (PICPSearch) は部品ごとに1行
+            // 部品単位の検索 (PICPSearch) は部品ごとに1行。図書付き (1) では部品図書の条件が使え、図書有無フラグ名は図書種類番号になる
             Assert.Equal(2, SearchData.Rows((List<string>)Vsdd.Call("PICPSearch", root, 0)).Count);
+            SearchData.Document(folder + @"\blank.SEM", "blank", "11000", "sem");
+            Assert.Equal(new[] { "blank" }, SearchData.Column((List<string>)Vsdd.Call("PICPSearch",
+                SearchData.Root(folder, new PIComponentDocumentTypeCondition { Value = "withSEM" }), 1), "Name"));
+            Assert.Empty(SearchData.Rows((List<string>)Vsdd.Call("PICPSearch",
+                SearchData.Root(folder, new PIComponentDocumentTypeCondition { Value = "withBlankLaser" }), 1)));
             Assert.Equal(new[] { "BPRG", "PRG1" }, SearchData.Column((List<string>)Vsdd.Call("PISearchSelsavikV5", root), "ProgramName").OrderBy(x => x));
         }
     }

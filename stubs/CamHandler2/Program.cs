@@ -11,6 +11,7 @@ namespace CamHandler2
     /// </summary>
     internal static class Program
     {
+        #region Main
         /// <summary>
         /// Writes the Path element texts of every XML file in PARTSDIR to TOKENFILE. Other commands and files are ignored.
         /// </summary>
@@ -41,5 +42,6 @@ namespace CamHandler2
             }
             return 0;
         }
+        #endregion
     }
 }
