@@ -71,7 +71,7 @@ namespace Fenvilin.VSDD.Tests
 
         private static SqlConnection Open(string database)
         {
-            var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = Server, InitialCatalog = database, UserID = "sdduser", Password = "sddpass" }.ConnectionString);
+            var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = Server, InitialCatalog = database, UserID = "sdduser", Password = "sddpass", Enlist = false }.ConnectionString);
             connection.Open();
             return connection;
         }

@@ -94,7 +94,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 }
             }
 
-            return sb.ToString();
+            return orCount > 1 ? "(" + sb.ToString() + ")" : sb.ToString();
         }
 
         //スキーマ一覧Dictionaryを作成する
