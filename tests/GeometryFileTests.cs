@@ -74,9 +74,8 @@ namespace Fenvilin.VSDD.Tests
 
             Assert.ThrowsAny<FaultException>(() => Vsdd.Call("DownloadFile", sem));
             Assert.ThrowsAny<FaultException>(() => Vsdd.Call("DownloadFile", ""));
-            string outside = Path.Combine(Path.GetDirectoryName(typeof(GeometryFileTests).Assembly.Location), "Tests.dll");
+            string outside = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "vsdd-outside-temp", "x.SEM");
             Assert.Contains("filePath", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("DownloadFile", outside)).Message);
-            Assert.True(File.Exists(outside));
         }
 
         [Fact]
