@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using Fenvilin.VSDD.Components.Persistences;
 using Xunit;
@@ -29,6 +30,23 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(top + @"\" + renamed, Vsdd.Call("RenameFolder", new EntityKey(subId, null), renamed));
             subFolders = (IDictionary<string, IDictionary<string, object>>)Vsdd.Call("LoadSubFolders", new EntityKey(null, top));
             Assert.Equal(subId, subFolders[renamed]["FolderID"]);
+        }
+
+        [Fact]
+        public void FolderUpdateAndTheComponentPathsOfAFolderTree()
+        {
+            string top = Vsdd.NewName("tree");
+            Vsdd.CreateFolder("", top);
+            Vsdd.CreateFolder(top, "sub");
+            string a = Vsdd.CreateComponent(top, "a", "SEM"), b = Vsdd.CreateComponent(top + @"\sub", "b", "SEM");
+
+            Assert.Equal(true, Vsdd.Call("UpdateFolder", new EntityKey(null, top), new Dictionary<string, object> { { "Comment", "changed" } }));
+            // 直下の部品のパス (ID → パス)、フォルダツリー全体の部品のパス、関連部品を除く部品のパス
+            Assert.Equal(new object[] { a }, ((IDictionary<string, object>)Vsdd.Call("LoadComponentPaths", new EntityKey(null, top), true)).Values);
+            var map = (IDictionary<string, string>)Vsdd.Call("BuildComponentPathMap", null, false, false, new EntityKey(null, top), true, true);
+            Assert.Equal(new[] { a, b }, map.Values.OrderBy(path => path));
+            Assert.Equal(new[] { a, b }, ((List<string>)Vsdd.Call("GetComponentPathsWithoutRelated", top, true)).OrderBy(path => path));
+            Assert.Equal(new[] { a }, (List<string>)Vsdd.Call("GetComponentPathsWithoutRelated", top, false));
         }
 
         [Fact]
