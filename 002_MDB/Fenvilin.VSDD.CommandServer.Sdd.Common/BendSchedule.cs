@@ -61,12 +61,6 @@ FROM BVSDD_SDD_SCHEDULE_DATA AS D
     LEFT JOIN BendPrograms AS B ON B.PartName = D.PartName AND B.MachineName = S.MachineName AND B.LayoutName = D.LayoutName
 WHERE 1 = 1";
 
-        /// <summary>存在確認の結果</summary>
-        private static ExistSddCheckStatus _existSddServer = ExistSddCheckStatus.NotChecked;
-
-        /// <summary>存在確認の排他</summary>
-        private static readonly object syncRoot = new object();
-
         /// <summary>SDDのデータベース</summary>
         private readonly SddDbManager _manager;
 
@@ -88,21 +82,15 @@ WHERE 1 = 1";
         #region SDDの存在確認
 
         /// <summary>
-        /// 連携SDDサーバー設定のSDDにスケジュールDBがあるかどうか(初回参照時に確認し、以降は確認結果を返します)
+        /// 連携SDDサーバー設定のSDDにスケジュールDBがあるかどうか(参照の都度、現在の設定で確認します)
         /// </summary>
         public static ExistSddCheckStatus IsExistSddServer
         {
             get
             {
-                lock (syncRoot)
-                {
-                    if (_existSddServer == ExistSddCheckStatus.NotChecked)
-                    {
-                        _existSddServer = checkSddServer();
-                        log.InfoFormat("SDD schedule database:{0}", _existSddServer);
-                    }
-                    return _existSddServer;
-                }
+                ExistSddCheckStatus status = checkSddServer();
+                log.DebugFormat("SDD schedule database:{0}", status);
+                return status;
             }
         }
 
