@@ -31,7 +31,7 @@ namespace Fenvilin.VSDD.Tests
 
             string recycled = Recycle();
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
-            Assert.Empty(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
+            Assert.Empty(Vsdd.Query("SELECT FolderID FROM Folders WHERE FolderID = @id", recycled));
         }
 
         [Fact]
@@ -53,7 +53,7 @@ namespace Fenvilin.VSDD.Tests
             // 日数に満たないフォルダは残る
             Vsdd.Call("SaveAutoDeleteSetting", new vSDDAutoDeleteSetting { autoDeleteEnable = false, settingDeleteDays = 1 });
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));
-            Assert.Single(Rows("SELECT FolderID FROM Folders WHERE FolderID = @Id", recycled));
+            Assert.Single(Vsdd.Query("SELECT FolderID FROM Folders WHERE FolderID = @id", recycled));
 
         }
 
@@ -64,18 +64,13 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.CreateFolder("", folder);
             string part = Vsdd.CreateComponent(folder, Vsdd.NewName("p"), "SEM");
             Vsdd.Call("BulkMoveToRecycleBin", new List<string> { part });
-            List<string> ids = Rows("SELECT F.FolderID FROM Folders F INNER JOIN Components C ON C.ParentID = F.FolderID WHERE F.ParentID = '1f' AND C.Name = @Id", vSDD(part));
+            List<string> ids = Vsdd.Query("SELECT F.FolderID FROM Folders F INNER JOIN Components C ON C.ParentID = F.FolderID WHERE F.ParentID = '1f' AND C.Name = @id", vSDD(part));
             return Assert.Single(ids);
         }
 
         private static string vSDD(string path)
         {
             return Fenvilin.VSDD.Commons.vSDDPath.GetElementTitle(Fenvilin.VSDD.Commons.vSDDPath.GetElementName(path));
-        }
-
-        private static List<string> Rows(string sql, string id)
-        {
-            return (List<string>)Vsdd.Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@Id", id } });
         }
     }
 

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function;
 using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.Shell.Settings;
-using Microsoft.Win32;
 using Xunit;
 using Service = Fenvilin.VSDD.VsddWcfService.VsddWcfService;
 
@@ -31,12 +31,12 @@ namespace Fenvilin.VSDD.Tests
             string keptId = Vsdd.CreateFolder("", kept);
             string csv = ComponentsConst.OutputFolderToBackupCsvPathComponents;
             if (Directory.Exists(csv)) Directory.Delete(csv, true);
-            WithFuncData(funcData => new FuncBackupRestore(funcData, ServiceType.Components).Backup());
+            Vsdd.WithFuncData(funcData => new FuncBackupRestore(funcData, ServiceType.Components).Backup());
             Assert.True(File.Exists(Path.Combine(ComponentsConst.OutputFolderToBackupFormatPath, "Components.fmt")));
             Assert.Contains(kept, File.ReadAllText(Path.Combine(csv, "Folders.csv"), System.Text.Encoding.Unicode));
 
             Vsdd.CreateFolder("", lost);
-            WithFuncData(funcData =>
+            Vsdd.WithFuncData(funcData =>
             {
                 var restore = new FuncBackupRestore(funcData, ServiceType.Components);
                 restore.RestoreSqlserver(csv);
@@ -73,7 +73,7 @@ namespace Fenvilin.VSDD.Tests
             string name = Vsdd.NewName("bk"), renamed = Vsdd.NewName("bk");
             string id = Vsdd.CreateFolder("", name);
             // フォルダのVault (文書を持つ部品の格納先)
-            string vault = Path.Combine(VaultRoot(), "Components"), oldFolder = Path.Combine(vault, name + ".FOLDER");
+            string vault = Path.Combine(vSDDInfo.VaultDirectoryPath, "Components"), oldFolder = Path.Combine(vault, name + ".FOLDER");
             Directory.CreateDirectory(Path.Combine(oldFolder, "p.SEM"));
             File.WriteAllText(Path.Combine(oldFolder, "p.SEM", "p.1"), "sem");
 
@@ -92,30 +92,6 @@ namespace Fenvilin.VSDD.Tests
             Assert.False(Directory.Exists(oldFolder));
             Assert.Equal("sem", File.ReadAllText(Path.Combine(vault, renamed + ".FOLDER", "p.SEM", "p.1")));
             Assert.Empty(BackupRestoreRunningState.LoadBackUpMdbVaultList());
-        }
-
-        /// <summary>サービスと同じ FuncData で処理を実行してコミットする。</summary>
-        private static void WithFuncData(Action<FuncData> body)
-        {
-            Assembly assm;
-            FuncData funcData = Service.CreateFuncData("test-pc", "tester", "Tests", out assm);
-            try
-            {
-                body(funcData);
-                funcData.DBManager.Commit();
-            }
-            finally
-            {
-                funcData.DBManager.DisConnection();
-            }
-        }
-
-        private static string VaultRoot()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FENVILIN\VSDD Service"))
-            {
-                return Path.Combine((string)key.GetValue("MDBBasePath"), "Vault");
-            }
         }
     }
 }

@@ -103,9 +103,9 @@ namespace Fenvilin.VSDD.Tests
 
             Vsdd.Call("LockComponent", fid, "Tests");
             const string locks = "SELECT COUNT(*) FROM ComponentLock WHERE ComponentID = @id";
-            Assert.Equal("1", Parts.Query(locks, fid)[0]);
+            Assert.Equal("1", Vsdd.Query(locks, fid)[0]);
             Vsdd.Call("DuplicateComponentsDeleteLockTable");
-            Assert.Equal("0", Parts.Query(locks, fid)[0]);
+            Assert.Equal("0", Vsdd.Query(locks, fid)[0]);
         }
 
         [Fact]

@@ -90,12 +90,6 @@ namespace Fenvilin.VSDD.Tests
             return File.ReadAllText((string)Vsdd.Call("GetDownloadDocumentPath", new EntityKey(null, documentPath)));
         }
 
-        /// <summary>DB を照会する (GetDBRecordByQueryForTest、パラメータ @id)。</summary>
-        public static List<string> Query(string sql, string id)
-        {
-            return (List<string>)Vsdd.Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@id", id } });
-        }
-
         /// <summary>部品の公開ID (末尾の種類文字を除いたもの)。</summary>
         public static string Pub(string id)
         {
@@ -164,7 +158,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new object[] { id, "c1", "SPCC" }, new object[] { c.ID, c.Data["Comment"], c.Attributes["Material"].Value });
             Assert.Equal(new[] { "i1" }, InstanceNames(id));
             const string assySize = "SELECT AssySizeX, AssySizeY, AssySizeZ FROM Components WHERE ComponentID = @id";
-            Assert.Equal("10,20,30", Parts.Query(assySize, id)[0]);
+            Assert.Equal("10,20,30", Vsdd.Query(assySize, id)[0]);
 
             // コメントは DB と SEM ファイルに書かれる
             Assert.True((bool)Vsdd.Call("BulkChangeComment", new List<string> { p }, "c2"));
@@ -172,13 +166,13 @@ namespace Fenvilin.VSDD.Tests
             Assert.Contains("<Comment>c2</Comment>", Parts.Download(p + @"\p.SEM.11000"));
 
             Vsdd.Call("ClearAssemblySize", Parts.Pub(id));
-            Assert.Equal(",,", Parts.Query(assySize, id)[0]);
+            Assert.Equal(",,", Vsdd.Query(assySize, id)[0]);
 
             string tp = f + @"\t.WELD-TP";
             string tpId = (string)Vsdd.Call("SaveTP", tp, "tc", new List<IDictionary<string, object>> { TP("JOB1") });
             Assert.Equal("tc", Parts.Load(tp).Data["Comment"]);
             Assert.Equal(new[] { "DEFAULT" }, InstanceNames(tpId));
-            Assert.Equal(new[] { "JOB1" }, Parts.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", tpId));
+            Assert.Equal(new[] { "JOB1" }, Vsdd.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", tpId));
         }
 
         [Fact]
@@ -231,7 +225,7 @@ namespace Fenvilin.VSDD.Tests
             string id = (string)Vsdd.Call("SaveTP", tp, "c1", new List<IDictionary<string, object>> { TP("JOB1"), TP("JOB1", machineName: "M2") });
             Assert.Equal(id, Vsdd.Call("SaveTP", tp, "c2", new List<IDictionary<string, object>> { TP("JOB2") }));
             Assert.Equal("c2", Parts.Load(tp).Data["Comment"]);
-            var programs = Parts.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id ORDER BY ProgramName", id);
+            var programs = Vsdd.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id ORDER BY ProgramName", id);
             Assert.Equal(new[] { "JOB1", "JOB1", "JOB2" }, programs);
         }
 

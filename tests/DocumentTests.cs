@@ -26,25 +26,6 @@ namespace Fenvilin.VSDD.Tests
             return path;
         }
 
-        /// <summary>ストリーミングサービスでコマンドを実行し、返った LargeData を読む。</summary>
-        internal static byte[] Stream(string command, params object[] args)
-        {
-            var request = new MemoryStream();
-            new BinaryFormatter().Serialize(request, args);
-            using (Stream stream = new VsddWcfStreamingService().ExecuteStreamingCommand("test-pc", "tester", "Tests", command, request.ToArray()))
-            {
-                var bytes = new MemoryStream();
-                stream.CopyTo(bytes);
-                return bytes.ToArray();
-            }
-        }
-
-        /// <summary>GetDBRecordByQueryForTest で 1 列目 (パラメータ @p) を読む。</summary>
-        internal static List<string> Query(string sql, string p)
-        {
-            return (List<string>)Vsdd.Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@p", p } });
-        }
-
         /// <summary>保管庫 (MDBBasePath\Vault) にあるファイル (フォルダ名 owner の直下) を探す。無ければ null。</summary>
         internal static string VaultFile(string owner, string fileName)
         {
@@ -78,12 +59,12 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(VaultFile(vSDDPath.GetElementName(part), "memo.90000")));
 
             Vsdd.Call("UploadDocument", new EntityKey(null, memo), TempFile(0, 255, 7, 10));
-            Assert.Equal(new byte[] { 0, 255, 7, 10 }, Stream("DownloadDocument", new EntityKey(null, memo), true));
+            Assert.Equal(new byte[] { 0, 255, 7, 10 }, Vsdd.Stream("DownloadDocument", new EntityKey(null, memo), true));
 
             Assert.Equal(part + @"\memo2.90001", Vsdd.Call("RenameDocument", new EntityKey(null, memo), "memo2", "90001"));
             var keys = (IList<IEntityKey>)Vsdd.Call("GetAttachedFileEntityKeyListByPath", part);
             Assert.Equal(new[] { part + @"\memo2.90001" }, keys.Select(k => k.Path));
-            Assert.Equal(new byte[] { 0, 255, 7, 10 }, Stream("DownloadDocument", new EntityKey(null, part + @"\memo2.90001"), true));
+            Assert.Equal(new byte[] { 0, 255, 7, 10 }, Vsdd.Stream("DownloadDocument", new EntityKey(null, part + @"\memo2.90001"), true));
             Assert.Null(VaultFile(vSDDPath.GetElementName(part), "memo.90000"));
         }
 
@@ -172,7 +153,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string part = NewPart("SHEET");
             string componentId = CreateDocument(part, "schedule", "21100", 0);
-            Func<string> attributes = () => string.Join(" ", Query("SELECT SchemaAttributeNo, AttributeValue FROM Attributes WHERE OwnerID = @p AND SchemaAttributeNo BETWEEN 10 AND 13 ORDER BY SchemaAttributeNo", componentId));
+            Func<string> attributes = () => string.Join(" ", Vsdd.Query("SELECT SchemaAttributeNo, AttributeValue FROM Attributes WHERE OwnerID = @id AND SchemaAttributeNo BETWEEN 10 AND 13 ORDER BY SchemaAttributeNo", componentId));
             Action<string> upload = xml => Vsdd.Call("UploadDocument", new EntityKey(null, part + @"\schedule.21100"), TempFile(System.Text.Encoding.UTF8.GetBytes(xml)));
 
             // 全シートが完了 (3): 状態・期限・開始 (最も早い)・終了 (最も遅い)

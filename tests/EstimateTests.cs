@@ -47,7 +47,7 @@ namespace Fenvilin.VSDD.Tests
         private static Part NewPart(string folder, string title, string type = "SEM")
         {
             var part = new Part { Path = Vsdd.CreateComponent(folder, title, type) };
-            part.Id = Programs.ComponentId(part.Path);
+            part.Id = Vsdd.ComponentId(part.Path);
             string sem = "<SEM Thickness=\"1.5\" PartSizeX=\"100\" PartSizeY=\"50\" PartSizeZ=\"20\" MergedUnfoldSizeX=\"120\" MergedUnfoldSizeY=\"60\" MassPropertiesDensity=\"0.00785\""
                 + " MergedUnfoldAreaWithHole=\"7000\" OuterLoopTotalLength=\"360\" " + string.Join(" ", SemCounts.Split(' ').Select(k => k + "=\"1\"")) + " />";
             Vsdd.Call("CreateDocument", new EntityKey(null, part.Path), title, "11000", TempFile(sem), "", "test-pc", "tester", "Tests");
@@ -122,7 +122,7 @@ namespace Fenvilin.VSDD.Tests
             var keys = new List<EntityKeyAndProgramID>
             {
                 new EntityKeyAndProgramID { Key = new EntityKey(part.Id, part.Path), BendProgramID = { part.BendId, null }, BlankProgramID = { part.BlankId } },
-                new EntityKeyAndProgramID { Key = new EntityKey(Programs.ComponentId(plain), plain) },
+                new EntityKeyAndProgramID { Key = new EntityKey(Vsdd.ComponentId(plain), plain) },
             };
             string[] lines = ((string)Vsdd.Call("GetMultiEstimateCriteriaCSVString", keys)).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
 

@@ -53,7 +53,7 @@ namespace Fenvilin.VSDD.Tests
             string sem = TempFile("b1.SEM", Encoding.UTF8.GetString((byte[])Vsdd.Call("DownloadFile", converted[2])));
 
             string path = NewPart(NewFolder(), "b1", sem);
-            string programId = Programs.Add(Programs.ComponentId(path), "I", "Bending", "HG", "B1");
+            string programId = Programs.Add(Vsdd.ComponentId(path), "I", "Bending", "HG", "B1");
             Assert.Equal("IGA of b1", File.ReadAllText((string)Vsdd.Call("GetIGAFilePath", programId)));
         }
 
@@ -83,7 +83,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string folder = NewFolder();
             string path = NewPart(folder, "g1", SemWithIga("first"));
-            string cid = Programs.ComponentId(path);
+            string cid = Vsdd.ComponentId(path);
             Programs.Add(cid, "OLD", "Bending", "HG", "B0", false);
             Assert.Contains("Fail to get instance name", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("GetIGAFilePath", "", path)).Message);
             Programs.Add(cid, "NOW", "Bending", "HG", "B1");
@@ -95,7 +95,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal("second", File.ReadAllText((string)Vsdd.Call("GetIGAFilePath", "", path)));
 
             string noIga = NewPart(folder, "g2", TempFile("g2.SEM", "<SEM />"));
-            string programId = Programs.Add(Programs.ComponentId(noIga), "I", "Bending", "HG", "B1");
+            string programId = Programs.Add(Vsdd.ComponentId(noIga), "I", "Bending", "HG", "B1");
             Assert.Contains("Error in SEM API. Error Code : 1", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("GetIGAFilePath", programId)).Message);
             Assert.Contains("Fail to get elementPath", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("GetIGAFilePath", "00000000000000000000000000000000")).Message);
         }
@@ -114,13 +114,13 @@ namespace Fenvilin.VSDD.Tests
                 { "IsExistSemFlatLayout", false }, { "IsChangedSemFlatLayout", false }, { "SemFlatLayoutUpdateTime", DateTime.MinValue },
             };
             Vsdd.Call("SaveComponent", tube, new List<IDictionary<string, object>> { item }, false, "test-pc", "tester", "Tests", false, null, 0, true);
-            string tubeId = Programs.ComponentId(tube);
+            string tubeId = Vsdd.ComponentId(tube);
 
             string xml = File.ReadAllText((string)Vsdd.Call("GetXmlFilePathForTube", tubeId));
             Assert.Contains("<ComponentID>" + tubeId.Substring(0, 32) + "</ComponentID>", xml);
             Assert.Contains("<PipeType>2</PipeType>", xml);
             Assert.Contains("<PipeLength>500</PipeLength>", xml);
-            Assert.Null(Vsdd.Call("GetXmlFilePathForTube", Programs.ComponentId(Vsdd.CreateComponent(folder, "t2", "SEM"))));
+            Assert.Null(Vsdd.Call("GetXmlFilePathForTube", Vsdd.ComponentId(Vsdd.CreateComponent(folder, "t2", "SEM"))));
         }
 
         [Fact]
@@ -131,9 +131,9 @@ namespace Fenvilin.VSDD.Tests
             string assy = Vsdd.CreateComponent(folder, "a1", "ASSY");
             string sdd = Vsdd.CreateComponent(folder, "s1", "SDD");
 
-            Assert.Equal(top, Vsdd.Call("GetTargePathForProductionDesigner", Programs.ComponentId(top)));
-            Assert.Equal(assy, Vsdd.Call("GetTargePathForProductionDesigner", Programs.ComponentId(assy)));
-            Assert.Equal("", Vsdd.Call("GetTargePathForProductionDesigner", Programs.ComponentId(sdd)));
+            Assert.Equal(top, Vsdd.Call("GetTargePathForProductionDesigner", Vsdd.ComponentId(top)));
+            Assert.Equal(assy, Vsdd.Call("GetTargePathForProductionDesigner", Vsdd.ComponentId(assy)));
+            Assert.Equal("", Vsdd.Call("GetTargePathForProductionDesigner", Vsdd.ComponentId(sdd)));
             Assert.Null(Vsdd.Call("LoadBmfToSemPath", "", "", "", "top", "HG", "", "mm", "1", "SPCC", "1"));
         }
     }

@@ -12,7 +12,6 @@ using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.Components.Persistences;
 using Fenvilin.VSDD.Components.Setting;
-using Microsoft.Win32;
 using Xunit;
 using Service = Fenvilin.VSDD.VsddWcfService.VsddWcfService;
 
@@ -31,15 +30,15 @@ namespace Fenvilin.VSDD.Tests
             string toId = Vsdd.CreateFolder("", to);
             string part = Vsdd.CreateComponent(from, title, "SEM");
             // 部品の文書ファイル (Vault: フォルダ名.FOLDER/部品名/文書名.種類)
-            string partVault = Path.Combine(VaultRoot(), from + ".FOLDER", title + ".SEM");
+            string partVault = Path.Combine(vSDDInfo.VaultDirectoryPath, "Components", from + ".FOLDER", title + ".SEM");
             Directory.CreateDirectory(partVault);
             File.WriteAllText(Path.Combine(partVault, title + ".SEM.12000"), "sem data");
 
             // J18 エクスポート: 部品のVaultを作業フォルダへ複写
             string work = Path.Combine(Path.GetTempPath(), Vsdd.NewName("work"));
             Directory.CreateDirectory(work);
-            string partId = Rows("SELECT ComponentID FROM Components WHERE Name = @Id", title).Single();
-            WithFuncData(funcData => new FuncExportVault(funcData).ExportVault(new EntityKey(partId, null), work));
+            string partId = Vsdd.Query("SELECT ComponentID FROM Components WHERE Name = @id", title).Single();
+            Vsdd.WithFuncData(funcData => new FuncExportVault(funcData).ExportVault(new EntityKey(partId, null), work));
             Assert.Equal("sem data", File.ReadAllText(Path.Combine(work, title + ".SEM.12000")));
 
             // J17 取込: 部品定義XMLと /Vault/ 配下の文書からなるアーカイブを読み、別フォルダへ取り込む
@@ -50,9 +49,9 @@ namespace Fenvilin.VSDD.Tests
                 Documents = { new DocumentData { Name = title + ".SEM.12000", Comment = "", CreationTime = "2020/01/02 03:04:05", LastWriteTime = "2020/01/02 03:04:05" } },
             });
             string newId = Import(archive, new EntityKey(toId, to), title);
-            Assert.Equal(new[] { newId + ",imported" }, Rows("SELECT ComponentID, Comment FROM Components WHERE ComponentID = @Id", newId));
-            Assert.Equal(new[] { title + ".SEM,12000" }, Rows("SELECT Name, Type FROM Documents WHERE OwnerID = @Id", newId));
-            Assert.Equal("sem data", File.ReadAllText(Path.Combine(VaultRoot(), to + ".FOLDER", title + ".SEM", title + ".SEM.12000")));
+            Assert.Equal(new[] { newId + ",imported" }, Vsdd.Query("SELECT ComponentID, Comment FROM Components WHERE ComponentID = @id", newId));
+            Assert.Equal(new[] { title + ".SEM,12000" }, Vsdd.Query("SELECT Name, Type FROM Documents WHERE OwnerID = @id", newId));
+            Assert.Equal("sem data", File.ReadAllText(Path.Combine(vSDDInfo.VaultDirectoryPath, "Components", to + ".FOLDER", title + ".SEM", title + ".SEM.12000")));
         }
 
         [Fact]
@@ -67,7 +66,7 @@ namespace Fenvilin.VSDD.Tests
             // 同じフォルダに同名で取り込むと置き換わる
             string second = Import(archive, new EntityKey(folderId, folder), title);
             Assert.NotEqual(first, second);
-            Assert.Equal(new[] { second }, Rows("SELECT ComponentID FROM Components WHERE Name = @Id", title));
+            Assert.Equal(new[] { second }, Vsdd.Query("SELECT ComponentID FROM Components WHERE Name = @id", title));
 
             var error = Assert.ThrowsAny<FaultException>(() => Import(archive, new EntityKey(null, Vsdd.NewName("none")), title));
             Assert.Contains("folder does not exists", error.Message);
@@ -108,7 +107,7 @@ namespace Fenvilin.VSDD.Tests
             ComponentData data = null;
             ComponentSetting setting = null;
             string workDir = null, arcFile = null;
-            WithFuncData(funcData => new FuncImportComponent(funcData).GetComponentFromBytes(archive, ref data, ref setting, ref workDir, ref arcFile));
+            Vsdd.WithFuncData(funcData => new FuncImportComponent(funcData).GetComponentFromBytes(archive, ref data, ref setting, ref workDir, ref arcFile));
             object[] after;
             Vsdd.Call("ImportComponent", new object[] { folder, title + ".zip", setting, data, workDir, "pc", "user", "app", false, false }, out after);
             return ((ComponentData)after[3]).ComponentId;
@@ -131,34 +130,6 @@ namespace Fenvilin.VSDD.Tests
                     }
                 }
                 return stream.ToArray();
-            }
-        }
-
-        private static void WithFuncData(Action<FuncData> body)
-        {
-            Assembly assm;
-            FuncData funcData = Service.CreateFuncData("test-pc", "tester", "Tests", out assm);
-            try
-            {
-                body(funcData);
-                funcData.DBManager.Commit();
-            }
-            finally
-            {
-                funcData.DBManager.DisConnection();
-            }
-        }
-
-        private static List<string> Rows(string sql, string id)
-        {
-            return (List<string>)Vsdd.Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@Id", id } });
-        }
-
-        private static string VaultRoot()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FENVILIN\VSDD Service"))
-            {
-                return Path.Combine((string)key.GetValue("MDBBasePath"), "Vault", "Components");
             }
         }
     }

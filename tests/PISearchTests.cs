@@ -110,17 +110,6 @@ namespace Fenvilin.VSDD.Tests
             return Rows(csv).ConvertAll(row => row[name]);
         }
 
-        /// <summary>ストリーミングサービス (VsddWcfStreamingService) でコマンドを実行し、返ったストリームを読む。</summary>
-        public static string Stream(string command, params object[] args)
-        {
-            var request = new MemoryStream();
-            new BinaryFormatter().Serialize(request, args);
-            using (Stream stream = new VsddWcfService.VsddWcfStreamingService().ExecuteStreamingCommand("test-pc", "tester", "Tests", command, request.ToArray()))
-            using (var reader = new StreamReader(stream))
-            {
-                return reader.ReadToEnd();
-            }
-        }
     }
 
     /// <summary>
@@ -240,8 +229,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new[] { "SPRG" }, SearchData.Column((List<string>)Vsdd.Call("GetPIListSelsavikV5", false, root, false), "ProgramName"));
 
             // 100万件を超えるときだけ一時 CSV に書き出して LargeData で返す。それ以下はストリームは空で、一覧は応答に入る
-            Assert.Equal("", SearchData.Stream("GetPIList", false, root, false, 0));
-            Assert.Equal("", SearchData.Stream("GetProgramList", SearchData.Id(folder + @"\press.SEM")));
+            Assert.Empty(Vsdd.Stream("GetPIList", false, root, false, 0));
+            Assert.Empty(Vsdd.Stream("GetProgramList", SearchData.Id(folder + @"\press.SEM")));
         }
 
         [Fact]

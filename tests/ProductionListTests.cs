@@ -34,8 +34,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(1, Vsdd.Call("GetBlankProgram", root, 0, true));
 
             // 一時 CSV (LargeData) に書き出すのは 100 万件を超えるときだけ: ストリーミングサービスの応答は空
-            Assert.Equal("", SearchData.Stream("GetBendingDataList", false, root, false, 0));
-            Assert.Equal("", SearchData.Stream("GetSimpleDataList", root));
+            Assert.Empty(Vsdd.Stream("GetBendingDataList", false, root, false, 0));
+            Assert.Empty(Vsdd.Stream("GetSimpleDataList", root));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Fenvilin.VSDD.Tests
                 values["NodeName"] = nodeName;
             }
             Vsdd.Call("doUpdateToolSetupAdditionals", part, null, "DEFAULT", "Bending", machine, "JOB01", "", assignment, "0", values);
-            return DocumentTests.Query("SELECT T.ProgramID FROM ToolSetup T, Components C WHERE T.ComponentID = C.ComponentID AND C.Name = @p ORDER BY T.NodeName",
+            return Vsdd.Query("SELECT T.ProgramID FROM ToolSetup T, Components C WHERE T.ComponentID = C.ComponentID AND C.Name = @id ORDER BY T.NodeName",
                 vSDDPath.GetElementTitle(part)).Last();
         }
 

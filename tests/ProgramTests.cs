@@ -12,18 +12,6 @@ namespace Fenvilin.VSDD.Tests
     /// </summary>
     internal static class Programs
     {
-        /// <summary>部品のIDを返す (LoadComponent コマンド)。</summary>
-        public static string ComponentId(string path)
-        {
-            return (string)((IDictionary<string, object>)Vsdd.Call("LoadComponent", new EntityKey(null, path)))["ComponentID"];
-        }
-
-        /// <summary>SQLの結果行を「列,列,...」で返す (GetDBRecordByQueryForTest コマンド、パラメータは @id)。</summary>
-        public static List<string> Query(string sql, string id)
-        {
-            return (List<string>)Vsdd.Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@id", id } });
-        }
-
         /// <summary>
         /// 工程・加工・ツールセットアップの行を DoUpdateInsertWCF で登録し、プログラムIDを返す。
         /// </summary>
@@ -67,7 +55,7 @@ namespace Fenvilin.VSDD.Tests
             string folder = Vsdd.NewName("prog");
             Vsdd.CreateFolder("", folder);
             string path = Vsdd.CreateComponent(folder, "p1", type);
-            componentId = Programs.ComponentId(path);
+            componentId = Vsdd.ComponentId(path);
             return path;
         }
 
@@ -81,7 +69,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.True((bool)Vsdd.Call("SetProgramStatus", path, "INST", "", "Bending", "HG", "JOB01", 2));
             Vsdd.Call("UpdateProgramDisabledByKeys", path, null, "INST", "Bending", "HG", "JOB01", "", "", "0", true);
 
-            Assert.Equal(new[] { "JOB01,001,2,1" }, Programs.Query(ProgramColumns + "ProgramID = @id", programId));
+            Assert.Equal(new[] { "JOB01,001,2,1" }, Vsdd.Query(ProgramColumns + "ProgramID = @id", programId));
             Assert.True((bool)Vsdd.Call("IsExistDisableProgram", cid));
             var disabled = (List<IDictionary<string, string>>)Vsdd.Call("LoadDisabledPrograms");
             Assert.Contains(disabled, p => p["ProgramID"] == programId && p["Name"] == "p1" && p["InstanceName"] == "INST" && p["MachineName"] == "HG");
@@ -93,14 +81,14 @@ namespace Fenvilin.VSDD.Tests
             string cid;
             NewPart("SEM", out cid);
             string programId = Programs.Add(cid, "INST", "Bending", "HG", "JOB01");
-            string[] row = Programs.Query("SELECT ProcessID, SequenceID FROM ToolSetup WHERE ProgramID = @id", programId)[0].Split(',');
+            string[] row = Vsdd.Query("SELECT ProcessID, SequenceID FROM ToolSetup WHERE ProgramID = @id", programId)[0].Split(',');
             var key = new PIAndCondition();
             key.Conditions.Add(new PIProgramIDCondition { Value = programId });
 
             // キーに合う行があれば更新 (挿入しない)
             var values = new Dictionary<string, object> { { "ComponentID", cid }, { "ProcessID", row[0] }, { "SequenceID", row[1] }, { "ProgramComment", "changed" } };
             Assert.Equal(1, Programs.DoUpdateInsert("ToolSetup", key, values)[false]);
-            Assert.Equal(new[] { "changed" }, Programs.Query("SELECT ProgramComment FROM ToolSetup WHERE ProgramID = @id", programId));
+            Assert.Equal(new[] { "changed" }, Vsdd.Query("SELECT ProgramComment FROM ToolSetup WHERE ProgramID = @id", programId));
 
             Assert.Contains("Is not a valid table name", Assert.ThrowsAny<FaultException>(() => Programs.DoUpdateInsert("Folders", key, new Dictionary<string, object>())).Message);
             Assert.Contains("Datetime type is required", Assert.ThrowsAny<FaultException>(() =>
@@ -119,14 +107,14 @@ namespace Fenvilin.VSDD.Tests
 
             // 無いプログラムは JOBnn の番号をノード名として追加する
             Assert.True((bool)Vsdd.Call("SetProgramStatus", path, "INST", "", "Bending", "HG", "JOB07", 3));
-            Assert.Equal(new[] { "JOB01,001,,", "JOB07,07,3," }, Programs.Query(ProgramColumns + "ComponentID = @id ORDER BY ProgramName", cid));
+            Assert.Equal(new[] { "JOB01,001,,", "JOB07,07,3," }, Vsdd.Query(ProgramColumns + "ComponentID = @id ORDER BY ProgramName", cid));
 
             Assert.False((bool)Vsdd.Call("SetProgramStatus", path, "INST", "", "Bending", "HG", "JOB01", 4));
             Assert.False((bool)Vsdd.Call("SetProgramStatus", path + "x", "INST", "", "Bending", "HG", "JOB01", 1));
             Assert.Contains("ProgramName is not 'JOBNN'", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("SetProgramStatus", path, "INST", "", "Bending", "HG", "PRG1", 1)).Message);
             // 全引数版は elementPath を使う
             Assert.True((bool)Vsdd.Call("SetProgramStatus", "ignored", "INST", "", "Bending", "HG", "JOB01", 1, path));
-            Assert.Equal(new[] { "JOB01,001,1," }, Programs.Query(ProgramColumns + "ComponentID = @id AND NodeName = '001'", cid));
+            Assert.Equal(new[] { "JOB01,001,1," }, Vsdd.Query(ProgramColumns + "ComponentID = @id AND NodeName = '001'", cid));
         }
 
         [Fact]
@@ -136,8 +124,8 @@ namespace Fenvilin.VSDD.Tests
             string path = NewPart("SEM", out cid);
             string bend = Programs.Add(cid, "INST", "Bending", "HG", "B1");
             string weld = Programs.Add(cid, "INST", "Welding", "R1", "W1");
-            Func<string> flags = () => string.Join("|", Programs.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ComponentID = @id ORDER BY ProgramName", cid))
-                + "|" + Programs.Query("SELECT DisableProcessing FROM Components WHERE ComponentID = @id", cid)[0];
+            Func<string> flags = () => string.Join("|", Vsdd.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ComponentID = @id ORDER BY ProgramName", cid))
+                + "|" + Vsdd.Query("SELECT DisableProcessing FROM Components WHERE ComponentID = @id", cid)[0];
 
             Assert.Contains("ID can not be specified from key", Assert.ThrowsAny<FaultException>(() =>
                 Vsdd.Call("UpdateProgramDisabledByKeys", path, null, "INST", "Bending", "HG", "B9", "", "", "0", true)).Message);
@@ -166,8 +154,8 @@ namespace Fenvilin.VSDD.Tests
 
             Vsdd.Call("UpdateProgramNameFromComponentName", sem);
             Vsdd.Call("UpdateProgramNameFromComponentName", sdd);
-            Assert.Equal(new[] { "B1" }, Programs.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", sem));
-            Assert.Equal(new[] { "p1" }, Programs.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", sdd));
+            Assert.Equal(new[] { "B1" }, Vsdd.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", sem));
+            Assert.Equal(new[] { "p1" }, Vsdd.Query("SELECT ProgramName FROM ToolSetup WHERE ComponentID = @id", sdd));
         }
 
         [Fact]
@@ -180,10 +168,10 @@ namespace Fenvilin.VSDD.Tests
 
             Assert.True((bool)Vsdd.Call("SaveSettingEnableControlProgram", 0));
             Assert.Equal(0, Vsdd.Call("LoadSettingEnableControlProgram"));
-            Assert.Equal(new[] { "1" }, Programs.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ProgramID = @id", programId));
+            Assert.Equal(new[] { "1" }, Vsdd.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ProgramID = @id", programId));
             Assert.True((bool)Vsdd.Call("SaveSettingEnableControlProgram", 1));
             Assert.Equal(1, Vsdd.Call("LoadSettingEnableControlProgram"));
-            Assert.Equal(new[] { "0" }, Programs.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ProgramID = @id", programId));
+            Assert.Equal(new[] { "0" }, Vsdd.Query("SELECT ProgramDisabled FROM ToolSetup WHERE ProgramID = @id", programId));
         }
     }
 }

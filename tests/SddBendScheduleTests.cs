@@ -37,7 +37,7 @@ namespace Fenvilin.VSDD.Tests
             scheduleId = ScheduleUtil.CreateScheduleId();
             SddDb.Execute("vSDD", @"INSERT INTO Schedules (ScheduleID, FolderID, ScheduleName, WorkCenterNo, WorkCenterName, MachineName, SelsavikType, Category, Comment, TopDeliveryDate, OperatingConditions, CreationTime, LastWriteTime)
 VALUES (@s, @f, @n, 1, 'WC1', 'HG1', 0, 'Bending', '', '2030-01-02', 99, GETDATE(), GETDATE())", "@s", scheduleId, "@f", BendFolderId, "@n", name);
-            data1 = AddData(1, SddDb.ComponentId(partPath), part, 5, new DateTime(2030, 1, 2));
+            data1 = AddData(1, Vsdd.ComponentId(partPath), part, 5, new DateTime(2030, 1, 2));
             data2 = AddData(2, "", sddOnlyPart, 7, new DateTime(2030, 1, 3));
         }
 

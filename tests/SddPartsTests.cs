@@ -77,7 +77,7 @@ namespace Fenvilin.VSDD.Tests
 
             // 他のクライアントがロックしていればロック中
             Assert.False((bool)Vsdd.Call("IsLockedPartsIntegratedSDD", part, false));
-            Vsdd.Call("LockComponentTree", SddDb.ComponentId(inA), "other-pc", "other", "app");
+            Vsdd.Call("LockComponentTree", Vsdd.ComponentId(inA), "other-pc", "other", "app");
             Assert.True((bool)Vsdd.Call("IsLockedPartsIntegratedSDD", part, false));
 
             Assert.True((bool)Vsdd.Call("DeletePartsIntegratedSDD", part + "-COPY1", "pc", "u", "app"));
@@ -91,7 +91,7 @@ namespace Fenvilin.VSDD.Tests
             string from = Vsdd.NewName("from"), to = Vsdd.NewName("to"), part = Vsdd.NewName("p"), placed = Vsdd.NewName("q");
             Vsdd.CreateFolder("", from);
             Vsdd.CreateFolder("", to);
-            string id = SddDb.ComponentId(PartWithDocument(from, part, "SEM"));
+            string id = Vsdd.ComponentId(PartWithDocument(from, part, "SEM"));
             string placedPath = PartWithDocument(to, placed, "SEM");
             SddDb.AddPart(part, null, null, to);
             SddDb.AddPart(placed, null, null, to);
@@ -110,7 +110,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string from = Vsdd.NewName("from"), to = Vsdd.NewName("to"), part = Vsdd.NewName("p");
             Vsdd.CreateFolder("", from);
-            string id = SddDb.ComponentId(PartWithDocument(from, part, "SEM"));
+            string id = Vsdd.ComponentId(PartWithDocument(from, part, "SEM"));
             SddDb.AddPart(part, null, null, to);
 
             Assert.Contains("sddPassword", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("BulkMove2SameFolderExecute", SddDb.Server, "sdduser", "")).Message);
@@ -126,7 +126,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string folder = Vsdd.NewName("f"), part = Vsdd.NewName("p");
             Vsdd.CreateFolder("", folder);
-            string id = SddDb.ComponentId(PartWithDocument(folder, part, "SEM"));
+            string id = Vsdd.ComponentId(PartWithDocument(folder, part, "SEM"));
             // withSEM は vSDD のコードでは書かれない列 (SEMを持つ部品の印) なので、テストが書く
             SddDb.Execute("vSDD", "UPDATE Components SET withSEM = '1' WHERE ComponentID = @c", "@c", id);
             string nc = Path.GetTempFileName();
@@ -188,7 +188,7 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.CreateFolder("", folder);
             string sem = PartWithDocument(folder, part, "SEM");
             string sdd = Vsdd.CreateComponent(folder, part, "SDD");
-            string sddId = SddDb.ComponentId(sdd);
+            string sddId = Vsdd.ComponentId(sdd);
             AddToolSetup(sddId, "Blanking", "LC1", part);
             AddToolSetup(sddId, "Blanking", "LC2", part);
             Func<List<object[]>> machines = () => SddDb.Rows("vSDD", "SELECT PP.MachineName FROM ToolSetup TS INNER JOIN PartProcessing PP ON PP.ComponentID = TS.ComponentID AND PP.ProcessID = TS.ProcessID AND PP.SequenceID = TS.SequenceID WHERE TS.ComponentID = @c", "@c", sddId);

@@ -63,12 +63,6 @@ namespace Fenvilin.VSDD.Tests
             if (folder != null) Execute("SDD", "INSERT INTO PartFolders (PartName, FolderName) VALUES (@p, @f)", "@p", partName, "@f", folder);
         }
 
-        /// <summary>部品の ComponentID (LoadComponent コマンド)。</summary>
-        public static string ComponentId(string path)
-        {
-            return (string)((IDictionary<string, object>)Vsdd.Call("LoadComponent", new EntityKey(null, path)))["ComponentID"];
-        }
-
         private static SqlConnection Open(string database)
         {
             var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = Server, InitialCatalog = database, UserID = "sdduser", Password = "sddpass", Enlist = false }.ConnectionString);
@@ -115,7 +109,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string folder = Vsdd.NewName("f"), part = Vsdd.NewName("p");
             Vsdd.CreateFolder("", folder);
-            string id = SddDb.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
+            string id = Vsdd.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
             var bend = new ProcessInformationData { InstanceName = "", MachineName = "HG1", ProcessName = "Bending", ProgramName = part, LayoutName = "L1" };
             object[] after;
             Vsdd.Call("SaveSddInsertoolSetup", new object[] { id, bend, new List<DocumentData>(), "pc", "u", "app" }, out after);
@@ -146,7 +140,7 @@ namespace Fenvilin.VSDD.Tests
             SddDb.UseIntegratedSdd();
             string folder = Vsdd.NewName("f"), part = Vsdd.NewName("p");
             Vsdd.CreateFolder("", folder);
-            string id = SddDb.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
+            string id = Vsdd.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
             SddDb.AddPart(part, DateTime.Now.AddHours(1), DateTime.Now.AddHours(1), "SddFolder");
 
             Assert.Equal(new List<string> { "1", id }, Vsdd.Call("IsGeometryChange", new List<string> { id }));
@@ -159,10 +153,10 @@ namespace Fenvilin.VSDD.Tests
             SddDb.UseIntegratedSdd();
             string folder = Vsdd.NewName("f"), same = Vsdd.NewName("s"), flat = Vsdd.NewName("b"), none = Vsdd.NewName("n"), sheet = Vsdd.NewName("u");
             Vsdd.CreateFolder("", folder);
-            string sameId = SddDb.ComponentId(Vsdd.CreateComponent(folder, same, "SEM"));
-            string flatId = SddDb.ComponentId(Vsdd.CreateComponent(folder, flat, "SEM"));
-            string noneId = SddDb.ComponentId(Vsdd.CreateComponent(folder, none, "SEM"));
-            string sheetId = SddDb.ComponentId(Vsdd.CreateComponent(folder, sheet, "UTLX"));
+            string sameId = Vsdd.ComponentId(Vsdd.CreateComponent(folder, same, "SEM"));
+            string flatId = Vsdd.ComponentId(Vsdd.CreateComponent(folder, flat, "SEM"));
+            string noneId = Vsdd.ComponentId(Vsdd.CreateComponent(folder, none, "SEM"));
+            string sheetId = Vsdd.ComponentId(Vsdd.CreateComponent(folder, sheet, "UTLX"));
             // 1分以内の差は同じ時刻、SDDに無いパーツ・SEMを持たない種別は対象外
             SddDb.AddPart(same, DateTime.Now.AddSeconds(30), null, null);
             SddDb.AddPart(sheet, DateTime.Now.AddHours(1), null, null);
@@ -188,7 +182,7 @@ namespace Fenvilin.VSDD.Tests
             SddDb.UseIntegratedSdd();
             string folder = Vsdd.NewName("f"), part = Vsdd.NewName("p");
             Vsdd.CreateFolder("", folder);
-            string id = SddDb.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
+            string id = Vsdd.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
             DateTime iga = DateTime.Now.AddHours(1);
             SddDb.AddPart(part, iga, null, "SddFolder");
 
@@ -212,12 +206,12 @@ namespace Fenvilin.VSDD.Tests
             var list = (List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { full, vSDDPath.GetFullPath("pc", vSDDPath.ServiceName, folder + @"\none.SEM") }, true, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass"));
             Assert.Equal(2, list.Count);
             Assert.Equal(full, ((Dictionary<string, string>)list[1])["Key"]);
-            Assert.Equal(Component.GetPublicId(SddDb.ComponentId(mol)), ((Dictionary<string, string>)list[1])["VsddId"]);
+            Assert.Equal(Component.GetPublicId(Vsdd.ComponentId(mol)), ((Dictionary<string, string>)list[1])["VsddId"]);
             // SDD のフルパスは同名で最新の統合展開を持つ部品を調べ、vSDD のほうが新しいものを返す
             Assert.Single((List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { vSDDPath.GetFullPath("pc", "SDD", part + ".SEM") }, false, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass")));
-            Vsdd.Call("UpdateSemModelUpdateTime", SddDb.ComponentId(mol), "1", DateTime.Now.AddHours(3).ToString("u"));
+            Vsdd.Call("UpdateSemModelUpdateTime", Vsdd.ComponentId(mol), "1", DateTime.Now.AddHours(3).ToString("u"));
             list = (List<object>)Vsdd.Call("IsUnfoldChange", new List<string> { vSDDPath.GetFullPath("pc", "SDD", part + ".SEM") }, false, false, SddDb.Server, "sdduser", Encryption.Encrypt("sddpass"));
-            Assert.Equal(SddDb.ComponentId(mol), ((Dictionary<string, string>)list[1])["VsddId"] + "c");
+            Assert.Equal(Vsdd.ComponentId(mol), ((Dictionary<string, string>)list[1])["VsddId"] + "c");
         }
 
         [Fact]
@@ -249,8 +243,8 @@ namespace Fenvilin.VSDD.Tests
             string folder = Vsdd.NewName("f"), part = Vsdd.NewName("p"), gone = Vsdd.NewName("g"), sheet = Vsdd.NewName("s") + ".UTLX";
             Vsdd.CreateFolder("", folder);
             Vsdd.CreateComponent(folder, vSDDPath.GetElementTitle(sheet), "UTLX");
-            string vsddPart = SddDb.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
-            string notSem = SddDb.ComponentId(Vsdd.CreateComponent(folder, part, "ASSY"));
+            string vsddPart = Vsdd.ComponentId(Vsdd.CreateComponent(folder, part, "SEM"));
+            string notSem = Vsdd.ComponentId(Vsdd.CreateComponent(folder, part, "ASSY"));
             SddDb.AddPart(part, null, null, null);
             Func<SheetComponentParts, SheetComponentParts, string> register = (a, b) => Assert.ThrowsAny<FaultException>(() =>
                 Vsdd.Call("RegisterSheetPartsRef", sheet, folder, new List<SheetComponentParts> { a, b }, SddDb.Server, "sdduser", "sddpass")).Message;

@@ -18,7 +18,7 @@ namespace Fenvilin.VSDD.Tests
             string folder = Vsdd.NewName("semtime");
             Vsdd.CreateFolder("", folder);
             path = Vsdd.CreateComponent(folder, "m1", "SEM");
-            return Programs.ComponentId(path);
+            return Vsdd.ComponentId(path);
         }
 
         /// <summary>部品の全プログラムの (プログラム名, 更新時刻) を返す。</summary>
@@ -68,7 +68,7 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.Call("UpdateSemModelUpdateTime", cid, "0", "2020-01-02 03:04:05Z");
             Vsdd.Call("UpdateSemModelUpdateTime", cid, "2", "2030-01-01 00:00:00Z");
             Assert.Equal("FlatLayout|2020-01-02 03:04:05Z|MergedUnfold|" + merged, Vsdd.Call("LoadSemModelUpdateTime", cid));
-            Assert.Single(Programs.Query("SELECT ComponentID FROM SemModelUpdateTime WHERE ComponentID = @id", cid));
+            Assert.Single(Vsdd.Query("SELECT ComponentID FROM SemModelUpdateTime WHERE ComponentID = @id", cid));
 
             Assert.ThrowsAny<FaultException>(() => Vsdd.Call("UpdateSemModelUpdateTime", cid, "0", "2020/01/02"));
         }

@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore;
 using Fenvilin.VSDD.Commons;
 using Fenvilin.VSDD.Components.Persistences;
 using Fenvilin.VSDD.VsddWcfService;
@@ -54,6 +58,47 @@ namespace Fenvilin.VSDD.Tests
         {
             Call("CreateComponent", new EntityKey(null, folderPath), title, type, "", "comment");
             return vSDDPath.Combine(folderPath, title + vSDDPath.TypeSeparatorChar + type);
+        }
+
+        /// <summary>ストリーミングサービスでコマンドを実行し、返った LargeData を読む。</summary>
+        public static byte[] Stream(string command, params object[] args)
+        {
+            var request = new MemoryStream();
+            new BinaryFormatter().Serialize(request, args);
+            using (Stream stream = new VsddWcfService.VsddWcfStreamingService().ExecuteStreamingCommand("test-pc", "tester", "Tests", command, request.ToArray()))
+            {
+                var bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
+        }
+
+        /// <summary>SQL の結果行を「列,列,...」で返す (GetDBRecordByQueryForTest コマンド、パラメータは @id)。</summary>
+        public static List<string> Query(string sql, string id)
+        {
+            return (List<string>)Call("GetDBRecordByQueryForTest", sql, new Dictionary<string, object> { { "@id", id } });
+        }
+
+        /// <summary>部品パスから部品ID (LoadComponent コマンド) を得る。</summary>
+        public static string ComponentId(string path)
+        {
+            return (string)((IDictionary<string, object>)Call("LoadComponent", new EntityKey(null, path)))["ComponentID"];
+        }
+
+        /// <summary>サービスと同じ FuncData で処理を実行してコミットする。</summary>
+        public static void WithFuncData(Action<FuncData> body)
+        {
+            Assembly assm;
+            FuncData funcData = VsddWcfService.VsddWcfService.CreateFuncData("test-pc", "tester", "Tests", out assm);
+            try
+            {
+                body(funcData);
+                funcData.DBManager.Commit();
+            }
+            finally
+            {
+                funcData.DBManager.DisConnection();
+            }
         }
 
         /// <summary>衝突しない名前を作る。</summary>

@@ -17,7 +17,7 @@ namespace Fenvilin.VSDD.Tests
         {
             string folder = Vsdd.NewName("weld");
             Vsdd.CreateFolder("", folder);
-            return Programs.ComponentId(Vsdd.CreateComponent(folder, "w1", "SEM"));
+            return Vsdd.ComponentId(Vsdd.CreateComponent(folder, "w1", "SEM"));
         }
 
         /// <summary>溶接プログラム1件分のキー(と追加の値)</summary>
@@ -36,11 +36,11 @@ namespace Fenvilin.VSDD.Tests
         {
             string cid = NewPart();
             Assert.True((bool)Vsdd.Call("SaveWeldProgramList", cid, new[] { Weld("WJ1", "SetupName", "S1"), Weld("WJ2", "SetupName", "S2") }));
-            Assert.Equal(new[] { "W,Weld,R1,S1,WJ1,", "W,Weld,R1,S2,WJ2," }, Programs.Query(Rows, cid));
+            Assert.Equal(new[] { "W,Weld,R1,S1,WJ1,", "W,Weld,R1,S2,WJ2," }, Vsdd.Query(Rows, cid));
 
             Assert.True((bool)Vsdd.Call("ChangeWeldProgramList", cid, new[] { Weld("WJ1", "NewSetupName", "S9", "NewProgramName", "WJ9") }));
             Assert.True((bool)Vsdd.Call("DeleteWeldProgramList", cid, new[] { Weld("WJ2") }));
-            Assert.Equal(new[] { "W,Weld,R1,S9,WJ9," }, Programs.Query(Rows, cid));
+            Assert.Equal(new[] { "W,Weld,R1,S9,WJ9," }, Vsdd.Query(Rows, cid));
         }
 
         [Fact]
@@ -50,13 +50,13 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.Call("SaveWeldProgramList", cid, new[] { Weld("WJ1", "SetupName", "S1") });
             // 同じキーは更新: 加工の区分は Welding になる
             Assert.True((bool)Vsdd.Call("SaveWeldProgramList", cid.Substring(0, 32), new[] { null, Weld("WJ1", "ProgramComment", "second") }));
-            Assert.Equal(new[] { "W,Welding,R1,S1,WJ1,second" }, Programs.Query(Rows, cid));
+            Assert.Equal(new[] { "W,Welding,R1,S1,WJ1,second" }, Vsdd.Query(Rows, cid));
 
             // 無いプログラムの削除は何もしない、最後のプログラムの削除で工程・加工も消える
             Assert.True((bool)Vsdd.Call("DeleteWeldProgramList", cid, new[] { Weld("WJX") }));
-            Assert.Single(Programs.Query(Rows, cid));
+            Assert.Single(Vsdd.Query(Rows, cid));
             Assert.True((bool)Vsdd.Call("DeleteWeldProgramList", cid, new[] { Weld("WJ1") }));
-            Assert.Empty(Programs.Query("SELECT ProcessID FROM ProcessInstance WHERE ComponentID = @id UNION SELECT ProcessID FROM PartProcessing WHERE ComponentID = @id", cid));
+            Assert.Empty(Vsdd.Query("SELECT ProcessID FROM ProcessInstance WHERE ComponentID = @id UNION SELECT ProcessID FROM PartProcessing WHERE ComponentID = @id", cid));
         }
 
         [Fact]
