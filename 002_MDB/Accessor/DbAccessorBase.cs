@@ -163,7 +163,7 @@ namespace Fenvilin.VSDD.CommandServer.MDB.Accessor
         /// <returns>検索結果</returns>
         public VSDDDataReader Select(string sql, Dictionary<string, object> parameters)
         {
-            using (DbCommand command = createCommand(sql, parameters))
+            using (DbCommand command = CreateCommand(sql, parameters))
             using (DbDataReader reader = command.ExecuteReader())
             {
                 return new VSDDDataReader(reader);
@@ -216,7 +216,7 @@ namespace Fenvilin.VSDD.CommandServer.MDB.Accessor
         /// </summary>
         private int execute(string sql, Dictionary<string, object> parameters)
         {
-            using (DbCommand command = createCommand(sql, parameters))
+            using (DbCommand command = CreateCommand(sql, parameters))
             {
                 return command.ExecuteNonQuery();
             }
@@ -225,7 +225,7 @@ namespace Fenvilin.VSDD.CommandServer.MDB.Accessor
         /// <summary>
         /// 現在のトランザクションに属するコマンドを生成します。
         /// </summary>
-        private DbCommand createCommand(string sql, Dictionary<string, object> parameters)
+        protected DbCommand CreateCommand(string sql, Dictionary<string, object> parameters)
         {
             log.Debug(sql);
             DbCommand command = _connection.CreateCommand();

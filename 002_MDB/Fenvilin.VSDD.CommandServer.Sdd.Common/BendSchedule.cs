@@ -110,7 +110,7 @@ WHERE 1 = 1";
                 SddDbManager manager = new SddDbManager(setting.SDDServerName, setting.SqlServerLoginUser, setting.SqlServerLoginPassword);
                 try
                 {
-                    manager.Select("SELECT COUNT(*) AS ScheduleCount FROM BVSDD_SDD_SCHEDULE", null);
+                    manager.SelectRows("SELECT COUNT(*) AS ScheduleCount FROM BVSDD_SDD_SCHEDULE", null);
                 }
                 finally
                 {
@@ -137,7 +137,7 @@ WHERE 1 = 1";
         public string LoadScheduleNameMaxSerialNo()
         {
             string prefix = ScheduleNamePrefix + DateTime.Today.ToString("yyMMdd", CultureInfo.InvariantCulture);
-            List<Dictionary<string, object>> rows = _manager.Select(
+            List<Dictionary<string, object>> rows = _manager.SelectRows(
                 "SELECT MAX(ScheduleName) AS ScheduleName FROM BVSDD_SDD_SCHEDULE WHERE ScheduleName LIKE @Pattern",
                 new Dictionary<string, object> { { "@Pattern", prefix + "___S" } });
             object max = rows.Count == 0 ? null : rows[0]["ScheduleName"];
@@ -151,7 +151,7 @@ WHERE 1 = 1";
         /// <returns>存在する場合 true</returns>
         public bool IsExist(string scheduleName)
         {
-            return 0 < _manager.Select("SELECT ScheduleName FROM BVSDD_SDD_SCHEDULE WHERE ScheduleName = @ScheduleName",
+            return 0 < _manager.SelectRows("SELECT ScheduleName FROM BVSDD_SDD_SCHEDULE WHERE ScheduleName = @ScheduleName",
                 new Dictionary<string, object> { { "@ScheduleName", scheduleName } }).Count;
         }
 
@@ -162,7 +162,7 @@ WHERE 1 = 1";
         /// <returns>機械名。工程が無い場合は空文字</returns>
         public string LoadMachineName(string workCenterNo)
         {
-            List<Dictionary<string, object>> rows = _manager.Select("SELECT MachineName FROM WorkCenters WHERE WorkCenterNo = @WorkCenterNo",
+            List<Dictionary<string, object>> rows = _manager.SelectRows("SELECT MachineName FROM WorkCenters WHERE WorkCenterNo = @WorkCenterNo",
                 new Dictionary<string, object> { { "@WorkCenterNo", int.Parse(workCenterNo, CultureInfo.InvariantCulture) } });
             return rows.Count == 0 ? string.Empty : (string)rows[0]["MachineName"];
         }
@@ -191,7 +191,7 @@ FROM BVSDD_SDD_SCHEDULE AS S
     LEFT JOIN BVSDD_SDD_SCHEDULE_DATA AS D ON D.ScheduleName = S.ScheduleName
 WHERE S.ScheduleName IN (" + scheduleNameIn + @")
 GROUP BY S.ScheduleName, S.WorkCenterNo, S.MachineName";
-                foreach (Dictionary<string, object> row in _manager.Select(sql, null))
+                foreach (Dictionary<string, object> row in _manager.SelectRows(sql, null))
                 {
                     int min = Convert.ToInt32(row["OperatingConditionMin"], CultureInfo.InvariantCulture);
                     int max = Convert.ToInt32(row["OperatingConditionMax"], CultureInfo.InvariantCulture);
@@ -324,7 +324,7 @@ GROUP BY S.ScheduleName, S.WorkCenterNo, S.MachineName";
                         { "@MachineName", schedule.MachineName }
                     });
             }
-            List<Dictionary<string, object>> rows = _manager.Select(
+            List<Dictionary<string, object>> rows = _manager.SelectRows(
                 "SELECT MAX(OrderNo) AS OrderNo FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @ScheduleName",
                 new Dictionary<string, object> { { "@ScheduleName", schedule.ScheduleName } });
             int orderNo = rows.Count == 0 || rows[0]["OrderNo"] == null ? 0 : Convert.ToInt32(rows[0]["OrderNo"], CultureInfo.InvariantCulture);
@@ -506,7 +506,7 @@ WHERE ScheduleName = @ScheduleName AND OrderNo = @OrderNo
         /// <param name="result">追加先(キーはスケジュール名+"SDD"+加工順)</param>
         private void loadData(string sql, Dictionary<string, object> parameters, Dictionary<string, ScheduleDataSrch> result)
         {
-            foreach (Dictionary<string, object> row in _manager.Select(sql + " ORDER BY S.ScheduleName, D.OrderNo", parameters))
+            foreach (Dictionary<string, object> row in _manager.SelectRows(sql + " ORDER BY S.ScheduleName, D.OrderNo", parameters))
             {
                 ScheduleDataSrch data = new ScheduleDataSrch
                 {

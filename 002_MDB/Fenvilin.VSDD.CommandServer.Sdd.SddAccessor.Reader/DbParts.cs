@@ -34,7 +34,7 @@ SELECT
     ,CONVERT(NVARCHAR(10), UpdateTime, 111) + ' ' + CONVERT(NVARCHAR(8), UpdateTime, 108) AS UpdateTime
 FROM BlankPrograms
 WHERE PartName = @PartName";
-            SqlCommand command = _manager.CreateCommand(sql, new Dictionary<string, object> { { "@PartName", partName } });
+            SqlCommand command = _manager.CreateSqlCommand(sql, new Dictionary<string, object> { { "@PartName", partName } });
             return command.ExecuteReader();
         }
     }

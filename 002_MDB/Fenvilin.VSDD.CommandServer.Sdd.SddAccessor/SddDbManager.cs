@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using Fenvilin.VSDD.CommandServer.MDB.Accessor;
 using System.Reflection;
 using Fenvilin.VSDD.CommandServer.Sdd.SddAccessor.Reader;
 using Fenvilin.VSDD.Shell;
@@ -10,10 +11,11 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
 {
     /// <summary>
     /// SDDのデータベース(SQLサーバー)を取り扱うクラス
-    /// 1インスタンスにつき接続1本・トランザクション1本を持ち、全コマンドをそのトランザクション内で実行します。
+    /// 1インスタンスにつき接続1本・トランザクション1本を持ち、全コマンドをそのトランザクション内で実行します
+    /// (接続・コミット・ロールバック・切断は SqlServerAccessor のもの)。
     /// 接続できない場合は SqlException を送出します。
     /// </summary>
-    public class SddDbManager
+    public class SddDbManager : SqlServerAccessor
     {
         #region メンバ
 
@@ -25,12 +27,6 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
 
         /// <summary>接続先のSQLサーバー名</summary>
         private readonly string _serverName;
-
-        /// <summary>接続</summary>
-        private readonly SqlConnection _connection;
-
-        /// <summary>実行中のトランザクション</summary>
-        private SqlTransaction _transaction;
 
         #endregion
 
@@ -60,19 +56,10 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
         /// <param name="userName">ログインユーザー</param>
         /// <param name="password">パスワード</param>
         public SddDbManager(string serverName, string userName, string password)
+            : base(serverName ?? string.Empty, DatabaseName, userName ?? string.Empty, password ?? string.Empty)
         {
             _serverName = serverName;
-            _connection = new SqlConnection(new SqlConnectionStringBuilder
-            {
-                DataSource = serverName ?? string.Empty,
-                InitialCatalog = DatabaseName,
-                UserID = userName ?? string.Empty,
-                Password = password ?? string.Empty,
-                // トランザクションは自身が持つため、環境トランザクションには参加しない
-                Enlist = false
-            }.ConnectionString);
-            _connection.Open();
-            _transaction = _connection.BeginTransaction();
+            Connection();
             log.InfoFormat("Connected to SDD database. server:{0}", serverName);
         }
 
@@ -84,56 +71,6 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
         public string ServerName
         {
             get { return _serverName; }
-        }
-
-        #endregion
-
-        #region トランザクション・切断
-
-        /// <summary>
-        /// トランザクションをコミットします。以降のコマンドはトランザクション外で実行されます。
-        /// </summary>
-        public void Commit()
-        {
-            if (_transaction == null) return;
-            try
-            {
-                _transaction.Commit();
-            }
-            finally
-            {
-                _transaction.Dispose();
-                _transaction = null;
-            }
-        }
-
-        /// <summary>
-        /// トランザクションをロールバックします。
-        /// </summary>
-        public void RollBack()
-        {
-            if (_transaction == null) return;
-            try
-            {
-                if (_transaction.Connection != null)
-                {
-                    _transaction.Rollback();
-                }
-            }
-            finally
-            {
-                _transaction.Dispose();
-                _transaction = null;
-            }
-        }
-
-        /// <summary>
-        /// 切断します。未確定のトランザクションはロールバックされます。
-        /// </summary>
-        public void DisConnection()
-        {
-            RollBack();
-            _connection.Close();
         }
 
         #endregion
@@ -159,37 +96,29 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
         /// <param name="sql">SQL文</param>
         /// <param name="parameters">パラメータ（キーは @name、null は DBNull）</param>
         /// <returns>コマンド</returns>
-        internal SqlCommand CreateCommand(string sql, IDictionary<string, object> parameters)
+        internal SqlCommand CreateSqlCommand(string sql, IDictionary<string, object> parameters)
         {
-            SqlCommand command = new SqlCommand(sql, _connection, _transaction);
-            if (parameters != null)
-            {
-                foreach (KeyValuePair<string, object> p in parameters)
-                {
-                    command.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
-                }
-            }
-            return command;
+            return (SqlCommand)CreateCommand(sql, toDictionary(parameters));
         }
 
         /// <summary>
-        /// 検索SQLを実行し、全行を読み切って返します（列名は大文字小文字を区別せず、DBNull は null）。
+        /// 検索SQLを実行し、全行を返します（列名は大文字小文字を区別せず、DBNull は null）。
         /// </summary>
         /// <param name="sql">SQL文</param>
         /// <param name="parameters">パラメータ</param>
         /// <returns>行のリスト</returns>
-        internal List<Dictionary<string, object>> Select(string sql, IDictionary<string, object> parameters)
+        internal List<Dictionary<string, object>> SelectRows(string sql, IDictionary<string, object> parameters)
         {
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
-            using (SqlCommand command = CreateCommand(sql, parameters))
-            using (SqlDataReader reader = command.ExecuteReader())
+            using (VSDDDataReader reader = Select(sql, toDictionary(parameters)))
             {
                 while (reader.Read())
                 {
                     Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                        object value = reader.GetValue(i);
+                        row[reader.GetName(i)] = value is DBNull ? null : value;
                     }
                     rows.Add(row);
                 }
@@ -205,10 +134,15 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.SddAccessor
         /// <returns>影響行数</returns>
         internal int Execute(string sql, IDictionary<string, object> parameters)
         {
-            using (SqlCommand command = CreateCommand(sql, parameters))
-            {
-                return command.ExecuteNonQuery();
-            }
+            return Update(sql, toDictionary(parameters));
+        }
+
+        /// <summary>
+        /// パラメータをアクセッサの形 (Dictionary、null はパラメータ無し) にします。
+        /// </summary>
+        private static Dictionary<string, object> toDictionary(IDictionary<string, object> parameters)
+        {
+            return parameters == null ? null : parameters as Dictionary<string, object> ?? new Dictionary<string, object>(parameters);
         }
 
         #endregion

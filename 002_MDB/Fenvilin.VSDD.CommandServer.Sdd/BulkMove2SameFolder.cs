@@ -37,7 +37,7 @@ SELECT PartName, FolderName
 FROM PartFolders
 WHERE PartName IN (" + partNameIn + @")
 ORDER BY PartName, FolderName";
-                foreach (Dictionary<string, object> row in _manager.Select(sql, null))
+                foreach (Dictionary<string, object> row in _manager.SelectRows(sql, null))
                 {
                     string partName = (string)row["PartName"];
                     List<string> folders;

@@ -84,7 +84,7 @@ SELECT FolderName
 FROM PartFolders
 WHERE PartName = @PartName
 ORDER BY FolderName";
-            List<Dictionary<string, object>> rows = _manager.Select(sql, new Dictionary<string, object> { { "@PartName", partName } });
+            List<Dictionary<string, object>> rows = _manager.SelectRows(sql, new Dictionary<string, object> { { "@PartName", partName } });
             return new Dictionary<string, string>
             {
                 { "SddFolderName", rows.Count == 0 ? string.Empty : (string)rows[0]["FolderName"] }
@@ -109,7 +109,7 @@ ORDER BY FolderName";
                     parameters.Add("@p" + i, partNames[i]);
                 }
                 sql.Append(")");
-                foreach (Dictionary<string, object> row in _manager.Select(sql.ToString(), parameters))
+                foreach (Dictionary<string, object> row in _manager.SelectRows(sql.ToString(), parameters))
                 {
                     exists.Add((string)row["PartName"]);
                 }
@@ -130,7 +130,7 @@ ORDER BY FolderName";
         private object loadPartValue(string column, string partName)
         {
             string sql = "SELECT " + column + " FROM Parts WHERE PartName = @PartName";
-            List<Dictionary<string, object>> rows = _manager.Select(sql, new Dictionary<string, object> { { "@PartName", partName } });
+            List<Dictionary<string, object>> rows = _manager.SelectRows(sql, new Dictionary<string, object> { { "@PartName", partName } });
             return rows.Count == 0 ? null : rows[0][column];
         }
 
