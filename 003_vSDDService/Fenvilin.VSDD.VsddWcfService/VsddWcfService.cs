@@ -35,6 +35,10 @@ namespace Fenvilin.VSDD.VsddWcfService
         /// <summary>サービス種別(Components)</summary>
         private const int ComponentsServiceType = 1;
 
+        /// <summary>サービスの設定ファイルの appSettings (起動時に一度読む)</summary>
+        private static readonly AppSettingsSection appSettings = ConfigurationManager.OpenMappedExeConfiguration(
+            new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings;
+
         /// <summary>AfterWork のデッドロック時リトライ回数</summary>
         private const int AfterWorkMaxRetryCount = 3;
 
@@ -126,7 +130,7 @@ namespace Fenvilin.VSDD.VsddWcfService
             funcData.ClientName = clientName;
             funcData.UserName = userName;
             funcData.ApplicationName = applicationName;
-            funcData.AppSettings = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings;
+            funcData.AppSettings = appSettings;
             assm = Assembly.LoadFrom(Path.Combine(ComponentsUtil.GetRegistryValue("SOFTWARE\\FENVILIN\\VSDD Service@InstallLocation"), ComponentsModule));
             funcData.DBManager = new DBManager(funcData.ServiceType, assm);
             funcData.DBManager.Connection();
