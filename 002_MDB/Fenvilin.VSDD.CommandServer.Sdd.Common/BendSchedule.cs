@@ -23,8 +23,6 @@ namespace Fenvilin.VSDD.CommandServer.Sdd.Common
         /// </summary>
         public enum ExistSddCheckStatus
         {
-            /// <summary>未確認</summary>
-            NotChecked,
             /// <summary>SDDのスケジュールDBがある</summary>
             ExistSddDb,
             /// <summary>SDDのスケジュールDBが無い(未設定・接続不可を含む)</summary>
