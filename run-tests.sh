@@ -7,8 +7,8 @@ dotnet build Backend.sln -nologo -v:q
 . "$ROOT/vsdd-env.sh"
 STATE="$ROOT/bin/tests/state"
 rm -rf "$STATE" "$ROOT/bin/tests/VSDDCommons"
-vsdd_prepare "$STATE" "$ROOT/bin/tests"
 trap 'vsdd_stop "$STATE"' EXIT
+vsdd_prepare "$STATE" "$ROOT/bin/tests"
 XUNIT="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 set +e
 mono "$XUNIT" bin/tests/Tests.dll -noshadow "$@" | tee bin/tests/result.txt

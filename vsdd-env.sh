@@ -7,6 +7,7 @@ vsdd_prepare() {
     root="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
     mkdir -p "$state/db" "$state/data" "$state/registry"
     vsdd_stop "$state"
+    : > "$state/standin.log"
     mono "$root/bin/install/SqlServerStandIn.exe" --port 0 --data "$state/db" \
         --schema "vSDD=$root/002_MDB/sql/vSDD.sql" --schema "PARAM=$root/002_MDB/sql/vSDD.sql" --schema "SDD=$root/stubs/SddDb/SDD.sql" \
         > "$state/standin.log" 2>&1 &

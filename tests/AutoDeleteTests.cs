@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Fenvilin.VSDD.Shell;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Fenvilin.VSDD.Tests
@@ -27,7 +28,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new object[] { true, 0, "01:30:00" }, new object[] { loaded.autoDeleteEnable, loaded.settingDeleteDays, loaded.settingDeleteTime });
             string task = File.ReadAllText(Hosts.TaskFile(TaskName));
             Assert.Contains("T01:30:00</StartBoundary>", task);
-            Assert.Contains(Path.Combine("AutoDelete", "AutoDelete.exe") + "</Command>", task);
+            string install = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FENVILIN\VSDD Service").GetValue("InstallLocation");
+            Assert.Contains("<Command>" + Path.Combine(install, "AutoDelete", "AutoDelete.exe") + "</Command>", task);
 
             string recycled = Recycle();
             Assert.Equal(true, Vsdd.Call("DeleteFolderAutomatically"));

@@ -204,6 +204,7 @@ namespace Fenvilin.VSDD.Tests
                 var refused = LockOpen("pc2", User, App, assy);
                 Assert.Equal(2, refused["LockStatus"]);
                 Assert.Equal(Pc, refused["ComputerName"]);
+                Assert.Equal(1, LockOpen(Pc, User, App, Vsdd.NewName("none"))["LockStatus"]);
 
                 // 開いている部品を同じクライアントが編集すると種別 3 (オープン + 編集)、編集を解除すると 2 に戻る
                 Assert.Equal(0, LockWrite(Pc, User, App, assy, "w")["LockStatus"]);
@@ -349,6 +350,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(0, ((IList<IDictionary<string, object>>)Vsdd.Call("LoadLockStatusReturnsLockInfo", new List<string> { folder + @"\" + sub + @"\n.SEM" }, App)).Single()["LockStatus"]);
 
             // 1: 無い部品
+            Assert.Equal(1, LockWrite(null, null, null, Vsdd.NewName("none"), "editor")["LockStatus"]);
             Assert.Equal(1, Vsdd.Call("LoadMultiLockStatus", new object[] { Vsdd.NewName("none"), Pc, User, App, null }, out after));
             Assert.Equal(1, ((IList<IDictionary<string, object>>)Vsdd.Call("LoadMultiLockStatus", new List<string> { folder + @"\none.SEM" }, App))[0]["LockStatus"]);
 

@@ -156,6 +156,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(1, CallOut("DownloadProgramDocumentById", out outResult, unknown, Guid.NewGuid().ToString("N") + "d", null));
             Assert.Null(CallOut("GetDownloadProgramDocumentPath", out outResult, unknown, Guid.NewGuid().ToString("N") + "d", 0));
             Assert.Equal(1, outResult);
+            Assert.Null(CallOut("GetDownloadProgramDocumentPath2", out outResult, unknown, "x.NC", "31000", 0));
+            Assert.Equal(1, outResult);
             Assert.Equal(1, Vsdd.Call("DeleteProgramDocumentById", unknown, "", "x.NC", "31000", "test-pc", "tester", "Tests"));
             Load("LoadProgramDocumentsByKeys", Keys(part, "M9"), out result);
             Assert.Equal(1, result);

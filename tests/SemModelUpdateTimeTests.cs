@@ -47,6 +47,9 @@ namespace Fenvilin.VSDD.Tests
             Vsdd.Call("UpdateSemModelUpdateTime", cid, "0", "2020-01-02 03:04:05Z");
             Vsdd.Call("UpdateSemModelUpdateTime", cid, "1", "2020-02-03 04:05:06Z");
             Assert.Equal("FlatLayout|2020-01-02 03:04:05Z|MergedUnfold|2020-02-03 04:05:06Z", Vsdd.Call("LoadSemModelUpdateTime", cid));
+            // 公開IDでも同じ部品の時刻を更新する
+            Vsdd.Call("UpdateSemModelUpdateTime", Component.GetPublicId(cid), "0", "2020-03-04 05:06:07Z");
+            Assert.Equal("FlatLayout|2020-03-04 05:06:07Z|MergedUnfold|2020-02-03 04:05:06Z", Vsdd.Call("LoadSemModelUpdateTime", cid));
 
             Vsdd.Call("SaveWeldProgramList", cid, new[] { Weld("WJ1", "2021-03-04 05:06:07Z") });
             Assert.Equal(new[] { "WJ1 2021-03-04 05:06:07" }, ProgramTimes(cid));

@@ -38,6 +38,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
                 FuncIsExistToolSetupByProgramId i = new FuncIsExistToolSetupByProgramId(FuncData);
                 if (!i.isExistToolSetupByProgramId(realProgramId)) {
                     result = 1;
+                    return null;
                 }
 
                 //===============================

@@ -845,7 +845,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 
                             case vSDDServiceEstimateSetting.CsvOutputType.PER_PART:
                                 oci.isAppend = false;
-                                string csvFileName = Path.GetFileNameWithoutExtension(semPartsElementPath) + ".CSV";
+                                string csvFileName = Path.GetFileNameWithoutExtension(semPartsElementPath.Substring(semPartsElementPath.LastIndexOf('\\') + 1)) + ".CSV";
                                 oci.outputPath = Path.Combine(this._folderPathTypeP, csvFileName);
                                 break;
 

@@ -53,7 +53,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
 
                 // 実行部パス編集
-                string execPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+                string execPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 execPath = System.IO.Path.Combine(execPath, "AutoDelete");
                 execPath = System.IO.Path.Combine(execPath, "AutoDelete.exe");
 

@@ -60,6 +60,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         
         private void updateSemModelUpdateTime(string componentId, string updateTarget, DateTime updateTime)
         {
+            componentId = Component.GetRealId(componentId);
             //Lock Check
             FuncLoadLockStatus fLockStatus = new FuncLoadLockStatus(this.FuncData);
             string clientName = this.FuncData.ClientName;

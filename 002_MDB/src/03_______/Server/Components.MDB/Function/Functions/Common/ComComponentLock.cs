@@ -137,6 +137,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
             }
 
             List<Dictionary<string, object>> svgList = new ComGetLockTargetList(FuncData) { componentLevel = level }.GetLockTargetList(realComponentID);
+            if (svgList.Count == 0) {
+                return svgList;
+            }
 
             StringBuilder componetIds = new StringBuilder();
             foreach (Dictionary<string, object> component in svgList) {
