@@ -69,6 +69,16 @@ namespace Fenvilin.VSDD.Tests
         }
 
         [Fact]
+        public void FileUploadedToTheServerIsTheUploadDocumentSource()
+        {
+            string part = NewPart();
+            CreateDocument(part, "memo", "90000", 1);
+            string path = new VsddWcfService.VsddWcfService().UploadFile("memo.bin", new byte[] { 4, 0, 200 });
+            Vsdd.Call("UploadDocument", new EntityKey(null, part + @"\memo.90000"), path);
+            Assert.Equal(new byte[] { 4, 0, 200 }, Vsdd.Call("DownloadDocument", new EntityKey(null, part + @"\memo.90000")));
+        }
+
+        [Fact]
         public void EveryDownloadFormReturnsTheVaultBytes()
         {
             string part = NewPart();

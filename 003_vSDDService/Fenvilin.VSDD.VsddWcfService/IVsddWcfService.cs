@@ -22,6 +22,15 @@ namespace Fenvilin.VSDD.VsddWcfService
         /// <returns>戻り値と呼出し後の引数配列(ref/out)をまとめた object[]{ 戻り値, 引数配列 } のシリアライズ</returns>
         [OperationContract]
         byte[] ExecuteCommand(string clientName, string userName, string applicationName, string commandName, byte[] arguments);
+
+        /// <summary>
+        /// クライアントのファイルをサーバーの一時フォルダに置きます(ファイルのパスを引数に取るコマンドの前に呼びます)。
+        /// </summary>
+        /// <param name="fileName">ファイル名</param>
+        /// <param name="data">ファイルの内容</param>
+        /// <returns>サーバー上のファイルのフルパス</returns>
+        [OperationContract]
+        string UploadFile(string fileName, byte[] data);
     }
 
     #endregion

@@ -224,6 +224,24 @@ namespace Fenvilin.VSDD.VsddWcfService
 
         #endregion
 
+        #region ファイルのアップロード
+
+        /// <summary>
+        /// クライアントのファイルを、サーバーの一時フォルダに作ったフォルダへそのファイル名で書き込みます。
+        /// </summary>
+        /// <returns>サーバー上のファイルのフルパス</returns>
+        public string UploadFile(string fileName, byte[] data)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, Path.GetFileName(fileName));
+            File.WriteAllBytes(path, data);
+            log.InfoFormat("UploadFile {0} ({1} bytes)", path, data.Length);
+            return path;
+        }
+
+        #endregion
+
         #region サービスのスレッド
 
         /// <summary>スレッドが FuncData に設定するユーザー名・アプリケーション名</summary>
