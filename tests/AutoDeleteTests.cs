@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Fenvilin.VSDD.CommandServer.Components.MDB.Common;
 using Fenvilin.VSDD.Shell;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Fenvilin.VSDD.Tests
@@ -28,7 +28,7 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(new object[] { true, 0, "01:30:00" }, new object[] { loaded.autoDeleteEnable, loaded.settingDeleteDays, loaded.settingDeleteTime });
             string task = File.ReadAllText(Hosts.TaskFile(TaskName));
             Assert.Contains("T01:30:00</StartBoundary>", task);
-            string install = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\FENVILIN\VSDD Service").GetValue("InstallLocation");
+            string install = ComponentsUtil.GetRegistryValue(ComponentsConst.RegistryVsddInstallLocationKey);
             Assert.Contains("<Command>" + Path.Combine(install, "AutoDelete", "AutoDelete.exe") + "</Command>", task);
 
             string recycled = Recycle();
