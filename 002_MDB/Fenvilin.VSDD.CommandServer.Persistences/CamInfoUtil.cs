@@ -88,6 +88,16 @@ namespace Fenvilin.VSDD.CommandServer.Persistences
                 log.WarnFormat("not a CAM/UTLX XML file: {0} ({1})", path, ex.Message);
                 return null;
             }
+            catch (System.IO.IOException ex)
+            {
+                log.WarnFormat("cannot read CAM/UTLX file: {0} ({1})", path, ex.Message);
+                return null;
+            }
+            catch (System.UnauthorizedAccessException ex)
+            {
+                log.WarnFormat("cannot read CAM/UTLX file: {0} ({1})", path, ex.Message);
+                return null;
+            }
         }
 
         private static void SetComment(XmlDocument document, string comment)
