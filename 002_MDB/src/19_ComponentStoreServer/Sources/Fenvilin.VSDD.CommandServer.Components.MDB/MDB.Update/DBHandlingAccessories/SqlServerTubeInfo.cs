@@ -152,7 +152,7 @@ ComponentID IN ([@ComponentIDs])
 ";
             int aftCnt = 0;
 
-            for (int idx = 0; idx <= componentIds.Count; idx = idx + 3000)
+            for (int idx = 0; idx < componentIds.Count; idx = idx + 3000)
             {
                 int count = 3000;
 
