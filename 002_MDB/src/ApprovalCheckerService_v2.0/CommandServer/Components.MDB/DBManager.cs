@@ -127,6 +127,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling
         /// </summary>
         public DBManager()
         {
+            _dbHandAsm = typeof(DBManager).Assembly;
             getRegistry();
             _accessor = getAccessor();
             _accessor.Connection();
