@@ -56,6 +56,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     childEstimateCriteria = component.GetEstimationCriteriaInfos(realId);
                     if (childEstimateCriteria != null)
                     {
+                        if (estimationCriteriaInfos == null)
+                        {
+                            estimationCriteriaInfos = new vSDDEstimationCriteriaInfos();
+                        }
                         if (childEstimateCriteria.BendingInfos != null)
                         {
                             if (estimationCriteriaInfos.BendingInfos == null)
