@@ -49,7 +49,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 
             foreach (var componentId in componentIds)
             {
-                result.Add(componentId, new List<string>());
+                if (componentId != null && !result.ContainsKey(componentId))
+                {
+                    result.Add(componentId, new List<string>());
+                }
             }
 
             IDbProcessInstance dbProcessInstance = this.DBManager.GetServerHandlingProcessInstance();
