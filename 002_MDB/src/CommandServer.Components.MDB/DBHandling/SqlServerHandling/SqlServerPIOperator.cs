@@ -4,6 +4,7 @@ using Fenvilin.VSDD.Shell.PISearchConditions;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using Fenvilin.VSDD.Components;
 using System.Data;
 using Fenvilin.VSDD.Components.ProcessInformation;
@@ -237,7 +238,7 @@ WHERE
                 int count = 0;
                 while (reader.Read())
                 {
-                    if (count > 1)
+                    if (count > 0)
                     {
                         return null;
                     }
@@ -372,7 +373,7 @@ WHERE
                 }
                 if (pair.Value is double)
                 {
-                    sb.Append(string.Format("{0}={1}", pair.Key, pair.Value));
+                    sb.Append(string.Format(CultureInfo.InvariantCulture, "{0}={1}", pair.Key, pair.Value));
                 }
                 else if (pair.Value is long)
                 {
@@ -505,7 +506,7 @@ WHERE
                         if (pair.Value is double)
                         {
                             sb.Append(string.Format("{0}", pair.Key));
-                            colStr.Append(string.Format("{0}", pair.Value));
+                            colStr.Append(string.Format(CultureInfo.InvariantCulture, "{0}", pair.Value));
                             continue;
                         }
                         if (pair.Value is long)
@@ -733,7 +734,7 @@ FROM
             // disabled
             if (ComDisableProcessing.IsRemoveDisableProcessing(disableProcessingStatus))
             {
-                sb.Append(" WHERE (TS.ProgramDisabled IS NULL OR TS.ProgramDisabled = 0)");
+                sb.Append((whereString2.Length > 0 ? " AND" : " WHERE") + " (TS.ProgramDisabled IS NULL OR TS.ProgramDisabled = 0)");
             }
 
             string sql = string.Format(sb.ToString(), strIDs, whereString, whereString2, where_PI_table, where_PP_Table, where_TS_Table);
