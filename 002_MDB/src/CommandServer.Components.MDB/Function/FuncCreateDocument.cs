@@ -112,6 +112,11 @@ namespace Fenvilin.VSDD.CommandServer
           {
             string id = elementKey.Handle;
             isComponentId = 'c' == id[id.Length - 1];
+            if (isComponentId && RequireLock && !(new FuncLoadLockStatus(FuncData) { componentLevel = ComponentLevel.Current })
+              .GetEnableUpdate(null, id, computerName, userName, applicationName))
+            {
+              throw new ComponentLockException();
+            }
             if (elementKey.Path == null)
             {
               elementKey.Path = dbFolder.FindFolderPath(id);
