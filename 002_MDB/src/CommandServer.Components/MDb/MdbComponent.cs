@@ -337,7 +337,7 @@ order by leyerType, leyerHop desc";
                         break;
                     }
                 }
-                while (dbFolder.FindFolderId(folderKey.Path) == null);
+                while (dbFolder.FindFolderId(path) == null);
 
                 // 格納する
                 parentPath = path;
@@ -3219,7 +3219,7 @@ ORDER BY C2.LastWriteTime DESC
                 sql.Replace("Type = @type", "Type LIKE @type");
             }
 
-            parameters.Add("@type1", type.Replace("*", "%"));
+            parameters.Add("@type", type.Replace("*", "%"));
 
             return this._accessor.Select(sql.ToString(), parameters);
         }
