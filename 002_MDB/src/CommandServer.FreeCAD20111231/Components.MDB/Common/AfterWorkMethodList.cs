@@ -138,6 +138,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                         funcInfo.VaultOperator.Commit();
                         funcInfo.CommitSdd();
                     }
+                    catch (Exception ex)
+                    {
+                        log.Error(string.Format("AfterWork method failed : [{0}.{1}]", method.Type, method.MethodName), ex);
+                    }
                     finally
                     {
                         // Connectionのクローズ
