@@ -731,19 +731,20 @@ Order By
                 "SELECT FL.FolderID FROM Folders AS FL INNER JOIN Components AS [COMP]"
                 + " ON FL.FolderID = COMP.ParentID WHERE FL.ParentID = '1f' and FL.CreationTime < Date() -"
                 + settingDeleteDays.ToString()
-                + " + Time() and COMP.ComponentID and  COMP.ComponentID NOT IN ( SELECT RelatedID FROM Components "
+                + " + Time() and COMP.ComponentID NOT IN ( SELECT RelatedID FROM Components "
                 +  "WHERE RelatedID is NOT NULL ) UNION"
                  +" SELECT FL.FolderID FROM Folders AS FL INNER JOIN Folders AS FL2 ON  FL.FolderID = FL2.ParentID "
                 +"WHERE FL.ParentID = '1f' and FL.CreationTime < Date() - "
                 +settingDeleteDays.ToString()
                 + " + Time()";
 
-          var vdr = _accessor.Select(strSQL);
-
           var folderList = new List<String>();
-          while (vdr.Read())
+          using (var vdr = _accessor.Select(strSQL))
           {
-              folderList.Add(((Object)vdr.GetValue("FolderID")).ToString());
+              while (vdr.Read())
+              {
+                  folderList.Add(((Object)vdr.GetValue("FolderID")).ToString());
+              }
           }
           return folderList;
         }
