@@ -111,7 +111,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			{
 				string selectedRecyleFolderPath = recyleAndOriginal.Key;
 				string originalFolderPath = recyleAndOriginal.Value;
-				IEnumerable<string> enumerable = recycleFolderPaths.Where(path => path.StartsWith(selectedRecyleFolderPath));
+				IEnumerable<string> enumerable = recycleFolderPaths.Where(path => path == selectedRecyleFolderPath || path.StartsWith(selectedRecyleFolderPath + @"\"));
 				selectedSubFlderPaths.Add(recyleAndOriginal.Key, enumerable.ToList<string>());
 				foreach (var target in enumerable)
 				{
