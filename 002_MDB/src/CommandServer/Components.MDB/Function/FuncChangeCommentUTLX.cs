@@ -161,7 +161,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			{
 				string fileName = (string)data["Name"];
 				string extension = System.IO.Path.GetExtension(fileName);
-				extension = extension.Substring(1, extension.Length - 1);
+				extension = extension.Length > 0 ? extension.Substring(1, extension.Length - 1) : extension;
 				if (string.Compare(extension, "UTLX", true) == 0)
 				{
 					utlxFileName = fileName;
@@ -228,9 +228,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				return;
+				logger.Error("Failed to change the UTLX comment.", ex);
+				throw;
 			}
 			finally
 			{
