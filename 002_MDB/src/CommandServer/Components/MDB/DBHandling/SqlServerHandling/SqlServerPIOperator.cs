@@ -339,7 +339,7 @@ INNER JOIN Documents_AS_PD       ON TS.ProgramID = PD.OwnerID)
             // ComponentIDによる検索か
             if (condIsComponentIDOnly)
             {
-                sbSql.Append(string.Format(@"WHERE CP.ComponentID = '{0}' ", EscapeSqlValue(Component.GetRealId(componentId))));
+                sbSql.Append(string.Format(@"WHERE CP.ComponentID = '{0}' ", EscapeSqlValue(Component.GetRealId(componentId))).Replace("{", "{{").Replace("}", "}}"));
             }
             else
             {
@@ -384,7 +384,7 @@ INNER JOIN Documents_AS_PD       ON TS.ProgramID = PD.OwnerID)
                 if (strWhere.Length > 0)
                 {
                     sbSql.Append("AND \r\n    ");
-                    sbSql.Append(strWhere);
+                    sbSql.Append(strWhere.Replace("{", "{{").Replace("}", "}}"));
                 }
             }
 
