@@ -173,7 +173,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 						string type = Fenvilin.VSDD.Commons.vSDDPath.GetElementType(compName);
 
 						renameCompList.Add(compID, subCompPath);
-						this.RenameComponent(ctx,new Fenvilin.VSDD.Components.Persistences.EntityKey(compID, subCompPath), this.GetDummyName(type));
+						this.RenameComponent(ctx,new Fenvilin.VSDD.Components.Persistences.EntityKey(compID, subCompPath), compID + this.GetDummyName(type));
 					}
 
 					string orgTopName = this.GetBeforeCopyPathFromCopiedPath(topElementPath);//コピー前ファイル名取得
@@ -181,6 +181,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					string topType = Fenvilin.VSDD.Commons.vSDDPath.GetElementType(orgTopName);
 					renameCompList.Add(topID, topElementPath);
 					this.RenameComponent(ctx,new Fenvilin.VSDD.Components.Persistences.EntityKey(topID, topElementPath), this.GetDummyName(topType));
+					string topDummyPath = Fenvilin.VSDD.Commons.vSDDPath.Combine(Fenvilin.VSDD.Commons.vSDDPath.GetParentPath(topElementPath), this.GetDummyName(topType));
 
 					string folderId = this.GetFolderId(Fenvilin.VSDD.Commons.vSDDPath.GetParentFolderPath(topElementPath));
 
@@ -188,8 +189,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					foreach (var name in renameCompList)
 					{
 						string compID = name.Key;
-						string newName = Fenvilin.VSDD.Commons.vSDDPath.AddSuffix(Fenvilin.VSDD.Commons.vSDDPath.GetElementName(name.Value), newSuffix);
-						this.RenameComponent(ctx,new Fenvilin.VSDD.Components.Persistences.EntityKey(compID,name.Value), newName);
+						string newName = Fenvilin.VSDD.Commons.vSDDPath.AddSuffix(Fenvilin.VSDD.Commons.vSDDPath.GetElementName(this.GetBeforeCopyPathFromCopiedPath(name.Value)), newSuffix);
+						string currentPath = compID == topID ? topDummyPath : Fenvilin.VSDD.Commons.vSDDPath.Combine(topDummyPath, compID + this.GetDummyName(Fenvilin.VSDD.Commons.vSDDPath.GetElementType(name.Value)));
+						this.RenameComponent(ctx,new Fenvilin.VSDD.Components.Persistences.EntityKey(compID,currentPath), newName);
 					}
 				}
 			}
