@@ -39,6 +39,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         {
             logger.Debug("Start InPlanSearch");
             string tempFilePath = Path.Combine(vSDDInfo.TempDirectoryPath, Path.GetTempFileName());
+            try
+            {
 
 
             Regex regex = null;
@@ -99,6 +101,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             logger.Debug("End InPlanSearch");
             return newList;
+            }
+            finally
+            {
+                if (File.Exists(tempFilePath))
+                {
+                    File.Delete(tempFilePath);
+                }
+            }
         }
 
         private bool IsExistPatternInPlanXML(string temporaryFilePath,Regex regex)
