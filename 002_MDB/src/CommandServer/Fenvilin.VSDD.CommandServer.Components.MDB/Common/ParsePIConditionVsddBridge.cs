@@ -95,7 +95,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
                     sb.Append(  prefix); sb.Append("Type='SDD-B' OR "); 
                     sb.Append(  prefix); sb.Append("Type='SEM') "); 
                 } else {
-                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' OR ");
+                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' AND ");
                     sb.Append(  prefix); sb.Append("Type NOT LIKE 'SDDBEND%') ");
                 }
 
@@ -187,7 +187,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
                     sb.Append(  prefix); sb.Append("Type='SDD-B' OR "); 
                     sb.Append(  prefix); sb.Append("Type='SEM') ");
                 } else {
-                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' OR ");
+                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' AND ");
                     sb.Append(  prefix); sb.Append("Type NOT LIKE 'SDDBEND%') ");
                 }
 
@@ -260,7 +260,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
                     sb.Append(  prefix); sb.Append("Type='SDD-B' OR "); 
                     sb.Append(  prefix); sb.Append("Type='SEM') "); 
                 } else {
-                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' OR ");
+                    sb.Append("("); sb.Append(prefix); sb.Append("Type NOT LIKE 'BEND%' AND ");
                     sb.Append(  prefix); sb.Append("Type NOT LIKE 'SDDBEND%') ");
                 }
 
@@ -841,8 +841,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
                     return sb.Length - sb_length;
                 }
                 sb.Append("(");
-                if (String.Compare(From.AttributeName,"Material Size X", true ) ==0 
-                ||  String.Compare(From.AttributeName,"Material Size Y", true ) ==0) {
+                if (String.Compare((From ?? To).AttributeName,"Material Size X", true ) ==0 
+                ||  String.Compare((From ?? To).AttributeName,"Material Size Y", true ) ==0) {
                     var alias = TableAlias["ToolSetup"];
                     sb.Append("(");
                     sb.Append(alias); 
@@ -943,7 +943,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
             sb.Append(columnName.Replace(" ", String.Empty));
             sb.Append(" as decimal(32,16))");
             sb.Append(sign);
-            sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+            sb.Append(numericWhereValue(whereValue));
         } else {
             sb.Append("IIF(IsNull(");
             sb.Append(aliasName);
@@ -957,7 +957,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
             sb.Append(columnName.Replace(" ", String.Empty));
             sb.Append("))");
             sb.Append(sign);
-            sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+            sb.Append(numericWhereValue(whereValue));
         }
     }
     private static void editDecimalWhereTsMaterialSize(string aliasName, string columnName, string MinMaxValue, string whereValue, string sign, ref StringBuilder sb) {
@@ -973,7 +973,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
             sb.Append(" as decimal(32,16))");
             sb.Append(" ELSE NULL END ");
             sb.Append(sign);
-            sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+            sb.Append(numericWhereValue(whereValue));
         } else {
             sb.Append("IIF(IsNull(");
             sb.Append(aliasName);
@@ -987,8 +987,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common {
             sb.Append(columnName.Replace(" ", String.Empty));
             sb.Append("))");
             sb.Append(sign);
-            sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+            sb.Append(numericWhereValue(whereValue));
         }
+    }
+    private static string numericWhereValue(string whereValue) {
+        var value = decimal.Parse(whereValue.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+        return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
     private static string delimiterDateTime() {
         return ComponentsConst.ServerType.SqlServer == _serverType ? "'" : "#";
