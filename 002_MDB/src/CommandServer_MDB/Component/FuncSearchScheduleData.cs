@@ -848,19 +848,19 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
         private List<IDictionary<string, string>> sortScheduleData(Dictionary<string, IDictionary<string, string>> schDtVsddDict, bool isSelsavikClient)
         {
-            SortedDictionary<string, IDictionary<string, string>> sortedSchList = new SortedDictionary<string, IDictionary<string, string>>();
+            SortedDictionary<Tuple<string, string, int>, IDictionary<string, string>> sortedSchList = new SortedDictionary<Tuple<string, string, int>, IDictionary<string, string>>();
 
             foreach (IDictionary<string, string> schRecord in schDtVsddDict.Values)
             {
-                string sortKey = string.Empty;
+                Tuple<string, string, int> sortKey = null;
 
                 if (isSelsavikClient)
                 {
-                    sortKey = schRecord["Name"] + schRecord["ScheduleName"] + schRecord["ScheduleOrder"];
+                    sortKey = Tuple.Create(schRecord["Name"], schRecord["ScheduleName"], int.Parse(schRecord["ScheduleOrder"]));
                 }
                 else
                 {
-                    sortKey = schRecord["ScheduleName"] + schRecord["ScheduleOrder"];
+                    sortKey = Tuple.Create(string.Empty, schRecord["ScheduleName"], int.Parse(schRecord["ScheduleOrder"]));
                 }
 
                 sortedSchList.Add(sortKey, schRecord);
