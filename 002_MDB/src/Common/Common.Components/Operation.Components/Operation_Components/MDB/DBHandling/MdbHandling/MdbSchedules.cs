@@ -127,7 +127,7 @@ VALUES
             string strSql = @"
 SELECT * 
 FROM
-    SCHEDULES S JOIN SCHEDULEDATA D ON
+    SCHEDULES S INNER JOIN SCHEDULEDATA D ON
     (
         S.SCHEDULEID=D.SCHEDULEID
     ) 
@@ -749,7 +749,7 @@ WHERE SCHEDULEID='@ScheduleId'
                 }
             }
 
-            keys.Add("@TopDeliveryDate", strTopDeliveryDate);
+            keys.Add("@TopDeliveryDate", strTopDeliveryDate.Length == 0 ? null : strTopDeliveryDate);
 
             #endregion
 
@@ -759,7 +759,16 @@ SET
     TopDeliveryDate = '@TopDeliveryDate',
     LastWriteTime = '@LastWriteTime'
 WHERE SCHEDULEID='@ScheduleId'
-    AND TopDeliveryDate<>#@TopDeliveryDate#
+    AND (TopDeliveryDate<>#@TopDeliveryDate# OR TopDeliveryDate IS NULL)
+";
+            if (strTopDeliveryDate.Length == 0)
+                strSql = @"
+UPDATE SCHEDULES
+SET
+    TopDeliveryDate = NULL,
+    LastWriteTime = '@LastWriteTime'
+WHERE SCHEDULEID='@ScheduleId'
+    AND TopDeliveryDate IS NOT NULL
 ";
             strSql = DBHandlingUtil.SqlMake(strSql, keys);
 
