@@ -437,7 +437,6 @@ FROM
                     /*
                     * 在り得ない筈だが参照、被参照の部品が重複して入っていた場合はAdd前にチェック（ASSYに限ると無意味でもあるが）
                     */
-                    for (int i = 0; i < DuplicationCheckList.Count; i++)
                     {
                         if (!DuplicationCheckList.Contains(_componentId))
                         {
