@@ -306,7 +306,7 @@ AND
                     {
                         case BlankSearchAngleType.NonAngle:
                             // 「未設定」の検索
-                            sql.Append("\r\nWHERE\r\n\tTS.AssignmentAngle IS NULL OR TS.AssignmentAngle = '' OR TS.AssignmentAngle = '0'\r\n");
+                            sql.Append("\r\nWHERE\r\n\t(TS.AssignmentAngle IS NULL OR TS.AssignmentAngle = '' OR TS.AssignmentAngle = '0')\r\n");
                             break;
 
                         case BlankSearchAngleType.UnReflectedAngle:
@@ -314,7 +314,7 @@ AND
                             sql.Append(
 @"
 WHERE
-	NOT EXISTS(
+(	NOT EXISTS(
 		SELECT 1 FROM ToolSetup AS TS2
 		WHERE
 			TS.ComponentID=TS2.ComponentID
@@ -323,6 +323,7 @@ WHERE
 			AND ( TS2.AssignmentAngle IS NULL OR TS2.AssignmentAngle = '' OR TS2.AssignmentAngle='0' OR TS.UpdateTime < TS2.UpdateTime )
 		)
 	OR (TS.AssignmentAngle IS NULL OR TS.AssignmentAngle = '' OR TS.AssignmentAngle = '0')
+)
 ");
                             break;
                     }
@@ -332,7 +333,9 @@ WHERE
             if (ComDisableProcessing.IsRemoveDisableProcessing(disableProcessingStatus))
             {
                 // フィルターがONの場合加工無効作業出力フラグがオフ
-                sql.Append(" AND (CP.DisableProcessing IS NULL OR CP.DisableProcessing=0) ");
+                bool hasWhere = wheresql.Length > 0 || (category == Category.BLANK && (angleType == BlankSearchAngleType.NonAngle || angleType == BlankSearchAngleType.UnReflectedAngle));
+                sql.Append(hasWhere ? " AND " : "\r\nWHERE ");
+                sql.Append("(CP.DisableProcessing IS NULL OR CP.DisableProcessing=0) ");
             }
 
 
