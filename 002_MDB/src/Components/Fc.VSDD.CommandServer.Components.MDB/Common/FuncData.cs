@@ -207,6 +207,7 @@ public class FuncData
         this.RequireLock = fd.RequireLock;
         this.ServiceType = fd.ServiceType;
         this.VaultOperator = fd._vaultOperator;
+        this.AfterWorkMethodList = new AfterWorkMethodList();
         Assembly assm = Assembly.LoadFrom(
             Path.Combine(ComponentsUtil.GetRegistryValue("SOFTWARE\\FENVILIN\\VSDD Service@InstallLocation"), "Fenvilin.VSDD.CommandServer.Components.MDB.dll")
         );
