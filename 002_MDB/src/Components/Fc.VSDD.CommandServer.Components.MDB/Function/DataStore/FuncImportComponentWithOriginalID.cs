@@ -523,7 +523,7 @@ public class FuncImportComponentWithOriginalID : BaseFunction
                 child = queue.Dequeue();
 
                 // Listにデータの存在チェックは更新日時を同じ場合
-                lastWriteTimeList = new string[2] { child.LastWriteTime, vSDDPath.Combine(importPath, componentData.Name) };
+                lastWriteTimeList = new string[2] { child.LastWriteTime, vSDDPath.Combine(importPath, child.Name) };
                 componentStructure.Add(child.OLDcomponentId, lastWriteTimeList);
 
                 if (child.RelatedComponentData != null)
@@ -753,10 +753,12 @@ public class FuncImportComponentWithOriginalID : BaseFunction
             importInfo.Add(componentData.OLDcomponentId, vaultFolderPath);
         }
 
+        string previousParentComponentPath = importInfo["ParentComponentPath"];
         foreach(ComponentData childComponentData in componentData.Components)
         {
             this.ImportComponent(childComponentData, importInfo, componentData);
         }
+        importInfo["ParentComponentPath"] = previousParentComponentPath;
 
         // Vaultファイルをインポートする
         DirectoryInfo directoryInfo = new DirectoryInfo(vaultFolderPath);
