@@ -149,6 +149,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     }
                     realCount = parseCondition(subCond, "AND", ComponentTableAlias, DocumentTableAlias, AttributeTableAlias, ref sb, ref SchemaDic, ref hasDocuments, ref hasPIMachineName);
                 }
+                if (sb.Length == start + "( ".Length)
+                {
+                    sb.Length = start;
+                    return 0;
+                }
                 if (realCount == 0)
                 {
                     sb.Remove(sb.Length - " AND ".Length, " AND ".Length);
@@ -170,6 +175,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                         sb.Append(" OR ");
                     }
                     realCount = parseCondition(subCond, "AND", ComponentTableAlias, DocumentTableAlias, AttributeTableAlias, ref sb, ref SchemaDic, ref hasDocuments, ref hasPIMachineName);
+                }
+                if (sb.Length == start + "(".Length)
+                {
+                    sb.Length = start;
+                    return 0;
                 }
                 if (realCount == 0)
                 {
