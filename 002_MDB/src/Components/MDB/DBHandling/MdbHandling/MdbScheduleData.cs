@@ -500,7 +500,8 @@ ORDER BY
                 appendStr = string.Empty;
                 string value = conditions["OperatingConditions"];
 
-                appendStr = string.Format(" AND S.OperatingConditions={0} ", value);
+                appendStr = string.Format(" AND S.OperatingConditions={0} ",
+                    int.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                 sbCondition.AppendLine(appendStr);
             }
 
@@ -1305,7 +1306,7 @@ FROM ScheduleData SHD
 WHERE
     SHD.ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
 
             return this._accessor.Select(sql);
         }
@@ -1431,7 +1432,8 @@ ORDER BY
     C.ComponentID
 ";
             string escapedScheduleName = scheduleName == null ? null : scheduleName.Replace("'", "''");
-            sql = string.Format(sql, escapedScheduleName, sddOrder);
+            sql = string.Format(sql, escapedScheduleName,
+                int.Parse(sddOrder, System.Globalization.CultureInfo.InvariantCulture));
 
             return this._accessor.Select(sql);
         }
