@@ -267,7 +267,7 @@ ORDER BY
             tableNameAlias["ProcessInstance"] = "PI";
             tableNameAlias["PartProcessing"] = "PP";
             tableNameAlias["ToolSetup"] = "TS";
-            condition = PIOperatorUtil.GetWhereFromPIConditions(rootCond, ref tableNameAlias, 0, ComponentsConst.ServerType.Mdb);
+            condition = PIOperatorUtil.GetWhereFromPIConditions(rootCond, ref tableNameAlias, 0, ComponentsConst.ServerType.SqlServer);
             if (!string.IsNullOrEmpty(condition))
             {
                 condition = string.Format("AND {0} ", condition);
