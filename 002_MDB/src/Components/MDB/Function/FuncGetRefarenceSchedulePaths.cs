@@ -68,12 +68,19 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				Dictionary<string, string> schedules = GetAllSchedules();
 				foreach (KeyValuePair<string, string> item in schedules)
 				{
-					if (IsRefarenced(item.Key, item.Value, sheetIds))
+					try
 					{
-						if (!cpnIdsWithSheetReferenced.Contains(item.Key))
+						if (IsRefarenced(item.Key, item.Value, sheetIds))
 						{
-							cpnIdsWithSheetReferenced.Add(item.Key);
+							if (!cpnIdsWithSheetReferenced.Contains(item.Key))
+							{
+								cpnIdsWithSheetReferenced.Add(item.Key);
+							}
 						}
+					}
+					catch (Exception ex)
+					{
+						log.Error(ex.ToString());
 					}
 				}
 			}
