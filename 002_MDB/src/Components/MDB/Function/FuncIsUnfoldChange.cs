@@ -82,7 +82,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             // 3.11.3 引数で連携先のSDDが指定されていた場合
             ComSddController sdd = connectIntegratedSdd(sddServerName, sddUserName, sddPassword);
-            if (sdd == null)
+            if (sdd == null && !string.IsNullOrEmpty(sddServerName))
             {
                 resultList.Add("0");
                 return resultList;
