@@ -499,7 +499,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
                     if (where.Length > 0)
                     {
                         sb.Append("WHERE");
-                        sb.Append(where);
+                        sb.Append(where.Replace("{", "{{").Replace("}", "}}"));
                     }
                 }
             }
@@ -559,7 +559,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
                     if (where.Length > 0)
                     {
                         sb.Append("WHERE");
-                        sb.Append(where);
+                        sb.Append(where.Replace("{", "{{").Replace("}", "}}"));
                     }
                 }
 
