@@ -350,7 +350,7 @@ WHERE ComponentID = '@ComponentID' AND
                 {
                     insSql.Append(string.Format("{0}", pair.Key));
 
-                    insValueSql.Append(string.Format("{0}", pair.Value));
+                    insValueSql.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", pair.Value));
                 }
                 else if (pair.Value is long)
                 {
