@@ -411,7 +411,7 @@ INNER JOIN Documents_AS_PD       ON TS.ProgramID = PD.OwnerID)
                 // 複数成分
                 sbSQL.Append(@"WHERE CP.ComponentID IN
 (
-{0}
+").Append(componentIds).Append(@"
 )
 ");
                 ///////////////////////////////////////////////
@@ -463,7 +463,7 @@ INNER JOIN Documents_AS_PD       ON TS.ProgramID = PD.OwnerID)
                 sbSQL.Append(" AND ( TS.ProgramDisabled IS NULL OR TS.ProgramDisabled = 0 ) ");
             }
 
-            string strSql = string.Format(sbSQL.ToString(), componentIds);
+            string strSql = sbSQL.ToString();
 
             // 左外部結合の条件があったとき
             if (blFlg)
