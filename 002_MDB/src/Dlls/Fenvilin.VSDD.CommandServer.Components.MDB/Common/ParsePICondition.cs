@@ -4,6 +4,7 @@ using System.Text;
 using Fenvilin.VSDD.Shell.PISearchConditions;
 using Fenvilin.VSDD.Commons.Debugger;
 using System.Data.SqlTypes;
+using System.Globalization;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 {
@@ -1241,7 +1242,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 sb.Append(columnName.Replace(" ", string.Empty));
                 sb.Append(" as decimal(32,16))");
                 sb.Append(sign);
-                sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+                sb.Append(numericSqlValue(whereValue));
                 return;
             }
             sb.Append("IIF(IsNull(");
@@ -1256,7 +1257,20 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
             sb.Append(columnName.Replace(" ", string.Empty));
             sb.Append("))");
             sb.Append(sign);
-            sb.Append(PIOperatorUtil.EscStringVal(whereValue.Replace(',', '.')));
+            sb.Append(numericSqlValue(whereValue));
+        }
+
+        /// <summary>
+        /// 数値として解釈できる値をSQL用の数値文字列に変換する。解釈できない場合は NULL を返す
+        /// </summary>
+        private static string numericSqlValue(string whereValue)
+        {
+            decimal value;
+            if (decimal.TryParse(whereValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            {
+                return value.ToString(CultureInfo.InvariantCulture);
+            }
+            return "NULL";
         }
 
         /// <summary>
