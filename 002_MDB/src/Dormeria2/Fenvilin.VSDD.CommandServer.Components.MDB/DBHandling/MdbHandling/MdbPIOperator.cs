@@ -259,7 +259,7 @@ WHERE
                 int dataNum = 0;
                 while (row.Read())
                 {
-                    if (dataNum > 1)
+                    if (dataNum >= 1)
                     {
                         return null;
                     }
