@@ -1874,7 +1874,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 {
                     dstPath = assyDestPath.Substring(0, assyDestPath.Length - assySrcFolderPath.Substring(subSrcFolderPath.Length).Length);
                 }
-                else if (assySrcFolderPath.StartsWith(this.folderPathForFolderCopy_) && subSrcFolderPath.StartsWith(this.folderPathForFolderCopy_))
+                else if (this.folderPathForFolderCopy_ != null && assySrcFolderPath.StartsWith(this.folderPathForFolderCopy_) && subSrcFolderPath.StartsWith(this.folderPathForFolderCopy_))
                 {
                     dstPath = assyDestPath.Substring(0, assyDestPath.Length - assySrcFolderPath.Substring(this.folderPathForFolderCopy_.Length).Length) + subSrcFolderPath.Substring(this.folderPathForFolderCopy_.Length);
                 }
