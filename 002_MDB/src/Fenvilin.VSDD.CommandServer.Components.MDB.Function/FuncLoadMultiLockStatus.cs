@@ -122,7 +122,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     if (lockStatus == 2)
                     {
                         hasLockedSomeone = true;
-                        LockInfoList = lockInfoListTmp;
+                        if (lockInfoListTmp != null)
+                        {
+                            foreach (var lockInfo in lockInfoListTmp)
+                            {
+                                LockInfoList.Add(lockInfo);
+                            }
+                        }
                     }
                     else if (lockStatus == 0)
                     {
