@@ -177,7 +177,7 @@ order by leyerType, leyerHop desc";
                 i++;
             }
             treeSql.Append(")");
-            treeSql.AppendLine("ORDER BY componentID, layerType, nodeType ASC, layerHop DESC");
+            treeSql.AppendLine("ORDER BY componentID, layerType, layerHop DESC");
 
             using (VSDDDataReader reader = _accessor.Select(treeSql.ToString(), selectKeys))
             {
