@@ -531,7 +531,7 @@ GROUP BY Category;";
                                    )
                            WHERE
                                ProcessInstance.ComponentID IN ({0})
-                           AND PartProcessing.ProcessName = 'Bending'
+                           AND PartProcessing.Category = 'Bending'
                            ");
             //フォーマット処理
             string formatstatement = String.Format(sb.ToString(), stringIdList);
