@@ -341,8 +341,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 {
                     if (existSameComponent && !existDuplicate)
                     {
-                        Move(path, items, serverFilePath, computerName, userName, applicationName);
-                        result = ConvertResult.MoveDuplicateComponent;
+                        result = Move(path, items, serverFilePath, computerName, userName, applicationName) ? ConvertResult.MoveDuplicateComponent : ConvertResult.CanNotForceSave;
                     }
                     else
                     {
@@ -351,14 +350,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 }
                 else if (String.Compare("BEND", type, true) == 0 || type.StartsWith("BEND$", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    Move(path, items, serverDuplicatePath, computerName, userName, applicationName);
-                    result = ConvertResult.MoveDuplicateComponent;
+                    result = Move(path, items, serverDuplicatePath, computerName, userName, applicationName) ? ConvertResult.MoveDuplicateComponent : ConvertResult.CanNotForceSave;
                 }
                 else if (String.Compare("SDDBEND", type, true) == 0
                   || type.StartsWith("SDDBEND$", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    Move(path, items, serverFilePath, computerName, userName, applicationName);
-                    result = ConvertResult.MoveDuplicateComponent;
+                    result = Move(path, items, serverFilePath, computerName, userName, applicationName) ? ConvertResult.MoveDuplicateComponent : ConvertResult.CanNotForceSave;
                 }
                 else
                 {
