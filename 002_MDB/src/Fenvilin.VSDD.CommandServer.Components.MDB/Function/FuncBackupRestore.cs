@@ -134,7 +134,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             //-------------
             if (Directory.Exists(ComponentsConst.OutputFolderToBackupCsvPathComponents))
             {
-                Directory.Delete(ComponentsConst.OutputFolderToBackupCsvPathComponents);
+                Directory.Delete(ComponentsConst.OutputFolderToBackupCsvPathComponents, true);
             }
             Directory.CreateDirectory(ComponentsConst.OutputFolderToBackupCsvPathComponents);
 
@@ -188,7 +188,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             //-------------
             if (Directory.Exists(ComponentsConst.OutputFolderToBackupCsvPathParameters))
             {
-                Directory.Delete(ComponentsConst.OutputFolderToBackupCsvPathParameters);
+                Directory.Delete(ComponentsConst.OutputFolderToBackupCsvPathParameters, true);
             }
             Directory.CreateDirectory(ComponentsConst.OutputFolderToBackupCsvPathParameters);
 
