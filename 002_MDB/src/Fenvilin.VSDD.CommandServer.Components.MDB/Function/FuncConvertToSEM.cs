@@ -95,7 +95,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     #region SEMファイルを出力する
 
                     string resultCode;
-                    string zippedFilePath = Path.Combine(localTempPath, semFileName);
+                    string zippedFilePath = Path.Combine(localTempPath, Path.GetFileName(semFileName));
                     log.Info("SEM Convert file path:" + zippedFilePath);
 
                     // 一時作業フォルダへファイルをコピー
