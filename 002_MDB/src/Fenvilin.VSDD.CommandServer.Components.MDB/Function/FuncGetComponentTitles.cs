@@ -78,7 +78,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 
 					foreach (var key in id_)
 					{
-                        if (kyeNameMap.ContainsKey(key))
+                        if (key != null && kyeNameMap.ContainsKey(key))
                         {
                             names.Add(kyeNameMap[key]);
                         }
