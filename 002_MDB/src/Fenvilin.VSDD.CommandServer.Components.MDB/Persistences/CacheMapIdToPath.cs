@@ -29,7 +29,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences
             {
                 if (path == null) throw new ArgumentNullException("path");
                 path = path.TrimStart('\\');
-                if (!ContainsId(id))
+                if (!ContainsId(id) && !Path_ID_Map.ContainsKey(path))
                 {
                     ID_Path_Map.Add(id, path);
                     Path_ID_Map.Add(path, id);
@@ -40,13 +40,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences
         public static string GetPath(string id)
         {
             if (isInTrx) return null;
-            try
+            lock (objlock)
             {
-                return ID_Path_Map[id];
-            }
-            catch (Exception)
-            {
-                return null;
+                try
+                {
+                    return ID_Path_Map[id];
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
             }
         }
 
@@ -57,7 +60,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences
             {
                 if (path == null) throw new ArgumentNullException("path");
                 path = path.TrimStart('\\');
-                return Path_ID_Map[path];
+                lock (objlock)
+                {
+                    return Path_ID_Map[path];
+                }
             }
             catch (Exception)
             {
@@ -67,21 +73,27 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences
 
         public static bool ContainsId(string key)
         {
-            return ID_Path_Map.ContainsKey(key);
+            lock (objlock)
+            {
+                return ID_Path_Map.ContainsKey(key);
+            }
         }
 
         public static bool ContainsPath(string path)
         {
             if (path == null) throw new ArgumentNullException("path");
             path = path.TrimStart('\\');
-            return Path_ID_Map.ContainsKey(path);
+            lock (objlock)
+            {
+                return Path_ID_Map.ContainsKey(path);
+            }
         }
 
         public static bool Remove(string id)
         {
             lock (objlock)
             {
-                string mapKey = GetPath(id);
+                string mapKey = null; if (id != null) ID_Path_Map.TryGetValue(id, out mapKey);
                 if (string.IsNullOrEmpty(mapKey)) return true;
                 ID_Path_Map.Remove(id);
                 Path_ID_Map.Remove(mapKey);
