@@ -401,7 +401,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 			// 終了待ち
             process.WaitForExit();
 
-            Int32.TryParse(result, out iAns);    
+            if (!Int32.TryParse(result, out iAns))
+            {
+                iAns = -1;
+            }
 
 			return iAns;
         }
