@@ -401,8 +401,6 @@ FROM
                 {
                     string componentID = rWork.GetString("ComponentID");
 
-                    for (int i = 0; i < DuplicationCheckList.Count; i++)
-                    {
                         if (!DuplicationCheckList.Contains(componentID))
                         {
                             Dictionary<string, object> work = new Dictionary<string, object>()
@@ -415,7 +413,6 @@ FROM
                             retList.Add(work);
                             DuplicationCheckList.Add(componentID);
                         }
-                    }
                 }
             }
 
