@@ -2178,7 +2178,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 
 
                         //ブランクプログラムの情報のDictionaryから行付き見積情報の作成
-                        if (blankProgramID != null)
+                        if (blankProgramID != null && blankEstimateValueDictionary[Program.GetRealId(blankProgramID)] != null)
                         {
                             string realBankProgramId = Program.GetRealId(blankProgramID);
                             foreach (KeyValuePair<string, string> kvp in blankEstimateValueDictionary[realBankProgramId])
