@@ -618,11 +618,11 @@ FROM
             if (strComponentCondition.Length > 0)
             {
                 strComponentCondition = " WHERE " + strComponentCondition.Replace("Zn.", " ").Replace("CC.", " ");
-                strComponentCondition += " AND (NOT(Mid(CC.Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(CC.Type, 1, 7) = 'SDDBEND'))";
+                strComponentCondition += " AND (NOT(Mid(Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(Type, 1, 7) = 'SDDBEND'))";
             }
             else
             {
-                strComponentCondition = " WHERE NOT(Mid(CC.Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(CC.Type, 1, 7) = 'SDDBEND')";
+                strComponentCondition = " WHERE NOT(Mid(Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(Type, 1, 7) = 'SDDBEND')";
             }
 
             //ディスエーブルで機能検索条件を構築します。
