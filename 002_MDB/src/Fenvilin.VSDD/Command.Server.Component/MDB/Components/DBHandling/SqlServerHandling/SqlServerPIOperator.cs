@@ -259,15 +259,15 @@ FROM
             if (whereSpecificCondition.Length > 0)
             {
                 sqlPiList.Append("WHERE ");
-                sqlPiList.Append(whereSpecificCondition);
+                sqlPiList.Append(whereSpecificCondition.Replace("{", "{{").Replace("}", "}}"));
                 sqlPiList.Append(" AND PP.Category='Bending' AND " +
-                "(NOT(CX.Type = 'SDD' OR CX.Type = 'SDD-B') OR (CX.Type = 'SDD' AND PP.SelsavikType = 1))");
+                "(NOT(CX.Type = 'SDD' OR CX.Type = 'SDD-B') OR ((CX.Type = 'SDD' OR CX.Type = 'SDD-B') AND PP.SelsavikType = 1))");
             }
             else
             {
                 sqlPiList.Append("WHERE ");
                 sqlPiList.Append("PP.Category='Bending' AND " +
-                "(NOT(CX.Type = 'SDD' OR CX.Type = 'SDD-B') OR (CX.Type = 'SDD' AND PP.SelsavikType = 1))");
+                "(NOT(CX.Type = 'SDD' OR CX.Type = 'SDD-B') OR ((CX.Type = 'SDD' OR CX.Type = 'SDD-B') AND PP.SelsavikType = 1))");
             }
 
             // AND TS.ProgramDisabled が 1 (かつ機能が有効だった場合) の場合は無効扱い
