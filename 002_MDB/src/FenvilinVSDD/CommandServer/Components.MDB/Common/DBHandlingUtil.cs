@@ -94,11 +94,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 if (!String.IsNullOrEmpty(id))
                 {
                     // 引数で指定されたIDをシングルクォートで挟んで追加
-                    builder.Append("'" + id.Replace("'", "''") + "'");
-                    if (cnt < ids.Count  - 1)
+                    if (builder.Length > 0)
                     {
                         builder.Append(",");
                     }
+                    builder.Append("'" + id.Replace("'", "''") + "'");
                 }
                 cnt++;
             }
