@@ -433,7 +433,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         vsddSchInfo["EndTime"] = sddSchedule.EndTime;
                     }
 
-                    if (0 > string.Compare(sddSchedule.TopDeliveryDate, vsddSchInfo["TopDeliveryDate"], true))
+                    if (!string.IsNullOrEmpty(sddSchedule.TopDeliveryDate) && !string.IsNullOrEmpty(vsddSchInfo["TopDeliveryDate"]))
+                    {
+                        if (0 > string.Compare(sddSchedule.TopDeliveryDate, vsddSchInfo["TopDeliveryDate"], true))
+                        {
+                            vsddSchInfo["TopDeliveryDate"] = sddSchedule.TopDeliveryDate;
+                        }
+                    }
+                    else if (!string.IsNullOrEmpty(sddSchedule.TopDeliveryDate))
                     {
                         vsddSchInfo["TopDeliveryDate"] = sddSchedule.TopDeliveryDate;
                     }
