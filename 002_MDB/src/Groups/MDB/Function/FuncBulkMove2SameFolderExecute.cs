@@ -57,7 +57,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         public FuncBulkMove2SameFolderExecute(FuncData funcData)
             : base(funcData)
         {
-            initMembers();
+            if (processStatus != BulkMov2SameFoldereStatus.Running)
+                initMembers();
         }
 
         public List<object> BulkMove2SameFolderExecute(CommandContext ctx, string sddServerName, string sddLoginUser, string sddPassword)
