@@ -1127,7 +1127,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 					if (ex.ErrorCode == -2147467259)
 					{
 						FuncUpdateComponentReference funcUpdateComponentReference = new FuncUpdateComponentReference(FuncData);
-						funcUpdateComponentReference.UpdateComponentReference(null, parentID, item["ID"].ToString(), number);
+						funcUpdateComponentReference.UpdateComponentReference(null, parentID, Fenvilin.VSDD.Components.Component.GetRealId(item["ID"] as string), number);
 					}
 					else
 					{
@@ -1139,7 +1139,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 					if (ex.Number == 2627)
 					{
 						FuncUpdateComponentReference funcUpdateComponentReference = new FuncUpdateComponentReference(FuncData);
-						funcUpdateComponentReference.UpdateComponentReference(null, parentID, item["ID"].ToString(), number);
+						funcUpdateComponentReference.UpdateComponentReference(null, parentID, Fenvilin.VSDD.Components.Component.GetRealId(item["ID"] as string), number);
 					}
 					else
 					{
