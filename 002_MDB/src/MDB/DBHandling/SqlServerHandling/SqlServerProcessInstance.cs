@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Fenvilin.VSDD.Components;
 using Fenvilin.VSDD.CommandServer.MDB.Accessor;
@@ -254,7 +255,7 @@ WHERE ComponentID = '@ComponentID' AND
                 else if (kv.Value is double)
                 {
                     sql.Append(string.Format("{0}", kv.Key));
-                    insValues.Append(string.Format("{0}", kv.Value));
+                    insValues.Append(string.Format(CultureInfo.InvariantCulture, "{0}", kv.Value));
                 }
                 else if (kv.Value is long)
                 {
