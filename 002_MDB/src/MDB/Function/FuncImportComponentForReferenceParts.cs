@@ -342,7 +342,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         this.oldIdAndNewComponentDicForSharedParts.Add(cd.OLDcomponentId, cd);
                         if (!string.IsNullOrEmpty(keyValueSemName.Key) && !string.IsNullOrEmpty(keyValueSemName.Value))
                         {
-                            keyValueToBeReplaced.Add(keyValueSemName.Key, keyValueSemName.Value);
+                            keyValueToBeReplaced[keyValueSemName.Key] = keyValueSemName.Value;
                         }
                     }
                     else
@@ -352,7 +352,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         cd.Number = componentData.Components[i].Number;
                         if (String.Compare(oldName, cd.Name, true) != 0)
                         {
-                            keyValueToBeReplaced.Add(vSDDPath.GetElementTitle(oldName), vSDDPath.GetElementTitle(cd.Name));
+                            keyValueToBeReplaced[vSDDPath.GetElementTitle(oldName)] = vSDDPath.GetElementTitle(cd.Name);
                         }
                     }
 
