@@ -26,7 +26,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 string[] list = registry.Split(new Char[] {'@'});
                 subkey = list[0];
                 keyname = list[1];
-                value = Registry.LocalMachine.OpenSubKey(subkey, true).GetValue(keyname).ToString();
+                value = Registry.LocalMachine.OpenSubKey(subkey).GetValue(keyname).ToString();
             }
             catch (Exception e)
             {
@@ -66,7 +66,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
         /// <returns>SQLServerに登録する情報</returns>
         internal static string BuildToDateTimeString(DateTime dateTime)
         {
-            return BuildToDateTimeString(dateTime.ToString("yyyy/MM/dd HH:mm:ss"));
+            return BuildToDateTimeString(dateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         internal static string BuildToDateTimeString(string dateTimeString)
