@@ -164,7 +164,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
         {
             StringBuilder bld = new StringBuilder();
 
-            bld.AppendLine("SELECT ComponentID, ChildComponentID, NumberOfChild ");
+            bld.AppendLine("SELECT ComponentID, ReferenceComponentID AS ChildComponentID, Quantity AS NumberOfChild ");
             bld.AppendLine("FROM ComponentReference ");
             bld.AppendLine("WHERE ComponentID = @ComponentID ");
             bld.AppendLine("AND ReferenceComponentID = @ReferenceComponentID; ");
@@ -501,6 +501,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
                     }
 
                     string tmp2 = reader.GetString("ID6");
+                    if (!string.IsNullOrEmpty(tmp2) && addList.Contains(tmp2))
+                    {
+                        string mes = "Product/Parts configulation is circulating. ";
+                        logger.Error(mes);
+                        throw new ApplicationException(mes);
+                    }
                     if (!string.IsNullOrEmpty(tmp2))
                     {
                         List<string> retList = selectFirstParentComponent(tmp2);
