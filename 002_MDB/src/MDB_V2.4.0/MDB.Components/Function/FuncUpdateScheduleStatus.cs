@@ -202,7 +202,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 //「（Result）終了状態」、「（Result）個数（正常）」、「（Result）個数（異常）」、「（Result）個数（合計）」、「（Result）日時（終了）」
                 if (startEnd == start_end.start_end_end)
                 {
-                  if (OKcnt != 0 || NGcnt != 0)
+                  if ((OKcnt != 0 || NGcnt != 0) && (resultNode.SelectSingleNode("Quantites") != null))
                   {
                     isUpdate = true;
 
