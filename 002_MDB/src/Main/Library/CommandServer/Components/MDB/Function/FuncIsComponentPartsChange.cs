@@ -144,7 +144,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             foreach (var item in UTLXElementList)
             {
-                if (item.Attribute("strOriginalDataPath").ToString() != string.Empty && item.Attribute("strDataSource").ToString() != string.Empty)
+                if (item.Attribute("strOriginalDataPath").Value != string.Empty && item.Attribute("strDataSource").Value != string.Empty)
                 {
                     SheetComponentParts scp = new SheetComponentParts();
                     var _path = item.Attribute("strOriginalDataPath").ToString().Substring("strOriginalDataPath=\"".Length, item.Attribute("strOriginalDataPath").ToString().Length - "strOriginalDataPath=\"".Length - 1);
