@@ -651,7 +651,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
             }
 
             if (_csvversion == 0)
-                ret.Add(0, null);
+                ret.Add(0, sb.ToString());
 
             //ファイル作成
             return ret.Values.ToList();
