@@ -603,7 +603,7 @@ GROUP BY Category;";
                                    )
                            WHERE
                                ProcessInstance.ComponentID IN ({0})
-                           AND PartProcessing.ProcessName = 'Bending'
+                           AND PartProcessing.Category = 'Bending'
                            ");
 
             string sql = string.Format(partInstancesMacro.ToString(), stringIdList);
