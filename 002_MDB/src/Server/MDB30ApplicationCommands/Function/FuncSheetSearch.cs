@@ -248,7 +248,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                                         pCamFileDic.Remove(computerId);
                                     }
                                 }
-                                else if (!appearanceComponentIdList.Contains(computerId))
+                                else if (!appearanceComponentIdList.Contains(computerId) && !pCamFileDic.ContainsKey(computerId))
                                 {
                                     // CAMファイルの条件のためCAMファイルを取得する
                                     string sheetvCamName = dataReader.GetString("SheetvCamName");
