@@ -63,7 +63,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 foreach (string key in dataMap.Keys)
                 {
                     object val = dataMap[key];
-                    condition.Add("@" + key, val.ToString());
+                    condition.Add("@" + key, val == null ? string.Empty : val.ToString());
                 }
                 condition.Add("@componentId", componentKey.Handle);
                 result = componentDBHandling.UpdateComponent(condition, dataMap);
