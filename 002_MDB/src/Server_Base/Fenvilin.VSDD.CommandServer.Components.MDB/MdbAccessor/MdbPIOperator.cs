@@ -131,7 +131,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
             csvQueryB.Append("        ) AS CZ    \r\n");
             csvQueryB.Append(")\r\n");
             csvQueryB.Append("WHERE\r\n");
-            csvQueryB.Append("    NOT(Mid(CC.Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(CC.Type, 1, 7) = 'SDDBEND')\r\n");
+            csvQueryB.Append("    NOT(Mid(Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(Type, 1, 7) = 'SDDBEND')\r\n");
             string csvQuery = string.Format(csvQueryB.ToString(), componentIDs);
 
             return _accessor.Select(csvQuery);
