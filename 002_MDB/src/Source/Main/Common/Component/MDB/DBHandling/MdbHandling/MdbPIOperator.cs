@@ -135,6 +135,18 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
                              ")";
                 }
             }
+            else if (bendingFlg == BendingFlg.Normal)
+            {
+                PPsTbl = "(\r\n" +
+                         "SELECT * FROM PartProcessing WHERE NOT (ProcessType = 'RobotBending')\r\n" +
+                         ")";
+            }
+            else if (bendingFlg == BendingFlg.OnlyRobot)
+            {
+                PPsTbl = "(\r\n" +
+                         "SELECT * FROM PartProcessing WHERE ProcessType = 'RobotBending'\r\n" +
+                         ")";
+            }
 
             // 工具段取りKeyを"TS"とする部分条件式
             TblInfo.Clear();
@@ -435,11 +447,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
             if (AttrsWhere.Length > 0)
             {
                 AttrsWhere = " WHERE " + AttrsWhere.Replace("Zn.", " ").Replace("CC.", " ");
-                AttrsWhere += " AND (NOT(Mid(CC.Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(CC.Type, 1, 7) = 'SDDBEND'))";
+                AttrsWhere += " AND (NOT(Mid(Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(Type, 1, 7) = 'SDDBEND'))";
             }
             else
             {
-                AttrsWhere = " WHERE NOT(Mid(CC.Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(CC.Type, 1, 7) = 'SDDBEND')";
+                AttrsWhere = " WHERE NOT(Mid(Type, 1, 7) = 'SDDBEND')  OR  (SelsavikType = '1' AND Mid(Type, 1, 7) = 'SDDBEND')";
             }
 
             string bendingString = " Mid(CC.Type, 1, 4) = 'BEND' ";
