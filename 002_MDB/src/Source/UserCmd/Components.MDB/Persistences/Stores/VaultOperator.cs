@@ -647,6 +647,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                 if (toolsetups == null)
                 {
                     log.Error("ProcessInformation is null");
+                    return;
                 }
                 else if (toolsetups.Count <= 0)
                 {
@@ -936,7 +937,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                     if (notLoadPSFromSem)
                                     {
                                         ComDoUpdateInsert pc = new ComDoUpdateInsert(funcData);
-                                        var partId = processInstanceItems["ComponentID"] as string;
+                                        var partId = processInstanceItems.ContainsKey("ComponentID") ? processInstanceItems["ComponentID"] as string : null;
                                         var instanceName = processInstanceItems["InstanceName"] as string;
                                         if (!string.IsNullOrEmpty(partId) && !string.IsNullOrEmpty(instanceName))
                                         {
