@@ -220,7 +220,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                 seehe = sourceDocumentPath.Remove(0, seehePath.Length + 1);
             }
             String sourcePath = CheckVaultPath(GetElementVaultFolderPath(seehePath) + VaultPathSeparatorChar + seehe);
-            String destinationPath = CheckVaultPath(GetElementVaultFolderPath(destinationElementPath) + seehe);
+            String destinationFolderPath = GetElementVaultFolderPath(destinationElementPath);
+            CreateVaultFolder(destinationFolderPath);
+            String destinationPath = CheckVaultPath(destinationFolderPath + seehe);
             File.Move(sourcePath, destinationPath);
         }
 
@@ -468,7 +470,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
         protected void CopyFolderContents(DirectoryInfo sourceFolderInfo, string destinationFolderPath, bool withSubFolder)
         {
-            CopyFolderContents(sourceFolderInfo, destinationFolderPath, true, true);
+            CopyFolderContents(sourceFolderInfo, destinationFolderPath, withSubFolder, true);
         }
 
         protected void CopyFolderContents(DirectoryInfo sourceFolderInfo, string destinationFolderPath, bool withSubFolder, bool isChangeSemGuid)
@@ -482,7 +484,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                     {
                         Directory.CreateDirectory(destinationSubFolderPath);
                     }
-                    CopyFolderContents(subFolderInfo, destinationSubFolderPath, withSubFolder);
+                    CopyFolderContents(subFolderInfo, destinationSubFolderPath, withSubFolder, isChangeSemGuid);
                 }
             }
             foreach (FileInfo fileInfo in sourceFolderInfo.GetFiles())
