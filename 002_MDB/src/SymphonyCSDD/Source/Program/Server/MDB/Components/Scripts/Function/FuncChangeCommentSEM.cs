@@ -38,9 +38,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
                                         throw new System.ApplicationException("Application error in FuncChangeCommentSEM. ");
                                 }
                                 if (File.Exists(vaultFilePath)) {
-                                        File.Delete(vaultFilePath);
+                                        File.Copy(tempFile, vaultFilePath, true);
+                                } else {
+                                        File.Move(tempFile, vaultFilePath);
                                 }
-                                File.Move(tempFile, vaultFilePath);
                         } catch (System.Exception ex) {
                                 logger.Error("Application error in FuncChangeCommentSEM. " + ex.StackTrace);
                                 throw;
