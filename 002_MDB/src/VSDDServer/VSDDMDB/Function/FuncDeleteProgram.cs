@@ -87,7 +87,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 using (VSDDDataReader vDataReader = iDbToolSetup.SelectToolSetupByProgramId(ht))
                 {
-                    vDataReader.Read();
+                    if (!vDataReader.Read()) return 0;
                     componentId = vDataReader.GetValue("ComponentID").ToString();
                     processId = vDataReader.GetValue("ProcessID").ToString();
                     sequenceId = vDataReader.GetValue("SequenceID").ToString();
