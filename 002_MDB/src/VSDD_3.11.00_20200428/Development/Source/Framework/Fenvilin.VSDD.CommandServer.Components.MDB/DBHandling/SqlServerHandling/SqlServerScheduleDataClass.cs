@@ -330,7 +330,7 @@ WHERE SCHEDULEID IN
 AND OperatingConditions<>0
 AND (SddScheduleOrder=0 OR SddScheduleOrder IS NULL)
 ";
-            sql = String.Format(sql, scheduleDataId);
+            sql = String.Format(sql, EscapeQuote(scheduleDataId));
           
             using( VSDDDataReader reader = _accessor.Select(sql) )
             {
@@ -438,7 +438,7 @@ WHERE
 ORDER BY
     S.ScheduleOrder ASC
 ";
-            sql= string.Format(sql, scheduleId);
+            sql= string.Format(sql, EscapeQuote(scheduleId));
             return _accessor.Select(sql);
         }
 
@@ -472,7 +472,7 @@ ORDER BY
             {
                 string condition = string.Empty;
                 string val = conditions["WorkCenterNo"];
-                condition = string.Format(" AND S.WorkCenterNo={0} ", val);
+                condition = string.Format(" AND S.WorkCenterNo='{0}' ", EscapeQuote(val));
                 sb.AppendLine(condition);
             }
 
@@ -480,7 +480,7 @@ ORDER BY
             {
                 string condition = string.Empty;
                 string val = conditions["OperatingConditions"];
-                condition = string.Format(" AND S.OperatingConditions={0} ", val);
+                condition = string.Format(" AND S.OperatingConditions='{0}' ", EscapeQuote(val));
                 sb.AppendLine(condition);
             }
 
@@ -776,7 +776,7 @@ SELECT
 FROM SCHEDULEDATA
 WHERE ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
             return _accessor.Select(sql);
         }
 
@@ -1214,7 +1214,7 @@ FROM ScheduleData SHD
 WHERE
     SHD.ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
             return _accessor.Select(sql);
         }
 
@@ -1333,12 +1333,12 @@ FROM
 WHERE
 	SD.OperatingConditions<>0
      AND S.ScheduleName='{0}' 
-	 AND SD.SddScheduleOrder={1}
+	 AND SD.SddScheduleOrder='{1}'
 ORDER BY
     C.Name,
     C.ComponentID
 ";
-            sql = string.Format(sql, scheduleName == null ? null : scheduleName.Replace("'", "''"), sddOrder);
+            sql = string.Format(sql, scheduleName == null ? null : scheduleName.Replace("'", "''"), EscapeQuote(sddOrder));
             return _accessor.Select(sql);
         }
 
@@ -1495,6 +1495,11 @@ WHERE ScheduleDataID=@ScheduleDataID
             };
 
             return _accessor.Update(sql,sqlParams);
+        }
+
+        private static string EscapeQuote(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
         }
 
     }
