@@ -77,7 +77,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     {
                         if (string.IsNullOrEmpty(program.ProgramId))
                         {
-                            break;
+                            continue;
                         }
                         programId = Program.GetRealId(program.ProgramId);
 
@@ -96,7 +96,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                         }
                         if (!(isToolSetup))
                         {
-                            break;
+                            continue;
                         }
                     }
 
