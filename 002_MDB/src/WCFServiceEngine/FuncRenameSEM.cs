@@ -88,7 +88,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     if(System.IO.File.Exists(fromSemPath))
                     {
                         // SEMファイル名が変更になるなら現在のファイルは削除。
-                        if (!fromSemPath.Equals(toSemPath))
+                        if (!fromSemPath.Equals(toSemPath, StringComparison.OrdinalIgnoreCase))
                         {
                             System.IO.File.Delete(fromSemPath);
                         }
