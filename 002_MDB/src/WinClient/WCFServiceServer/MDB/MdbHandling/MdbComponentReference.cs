@@ -447,7 +447,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
 			{
 				for (int i = 0; i < excludeTypeList.Count; i++)
 				{
-					sb.AppendFormat(" AND C1.Type <> @Type{0} AND C2.Type <> @Type{0}", i);
+					sb.AppendFormat(" AND C1.Type <> @Type{0} AND (C2.Type IS NULL OR C2.Type <> @Type{0})", i);
 					param.Add(String.Format("@Type{0}", i), excludeTypeList[i]);
 				}
 			}
@@ -555,6 +555,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
 					}
 
 					string comId6 = reader.GetString( "ID6" );
+					if( !String.IsNullOrEmpty( comId6 ) && temp.Contains( comId6 ) )
+					{
+						string mes = "Product/Parts configulation is circulating. ";
+						logger.Error( mes );
+						throw new ApplicationException( mes );
+					}
 					if( !String.IsNullOrEmpty( comId6 ) )
 					{
 						List<string> tempList = selectFirstParentComponent( comId6 );
