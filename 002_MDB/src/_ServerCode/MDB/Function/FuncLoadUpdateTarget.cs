@@ -544,7 +544,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                             parts,
                             withUniqueCheck,
                             withRelation);
-                        ret = ret.Concat(same).ToList();
+                        if (same != null)
+                        {
+                            ret = ret.Concat(same).ToList();
+                        }
                     }
                     catch (PathDuplicateException e)
                     {
