@@ -233,9 +233,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 System.Text.StringBuilder argument = new System.Text.StringBuilder();
                 argument.Append("SearchAssignedPart");
                 argument.Append(" ");
-                argument.Append(partsDir);                // ｾｶﾝﾀﾞﾘﾌｫﾙﾀﾞ
+                argument.Append("\"" + partsDir + "\"");                // ｾｶﾝﾀﾞﾘﾌｫﾙﾀﾞ
                 argument.Append(" ");
-                argument.Append(tokenFile);               // 出力ﾌｧｲﾙ
+                argument.Append("\"" + tokenFile + "\"");               // 出力ﾌｧｲﾙ
                 processInfo.Arguments = argument.ToString();
 
                 // CamHandler2.exe起動
