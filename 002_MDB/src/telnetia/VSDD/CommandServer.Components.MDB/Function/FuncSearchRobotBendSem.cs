@@ -45,8 +45,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             System.Collections.Generic.Dictionary<string, string> idForCor
                                             = new System.Collections.Generic.Dictionary<string, string>();
-            System.Collections.Generic.Dictionary<string, string> bendSemToSDD
-                                            = new System.Collections.Generic.Dictionary<string, string>();
+            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> bendSemToSDD
+                                            = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
             System.Collections.Generic.IList<string> compIdGroupList
                                             = new System.Collections.Generic.List<string>();
             foreach (string elementPath in elementPathList)
@@ -60,7 +60,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     semPath = bend.getRelatedSemElementPath(elementPath);
                     if (false == string.IsNullOrEmpty(semPath))
                     {
-                        bendSemToSDD.Add(semPath, elementPath);
+                        if (false == bendSemToSDD.ContainsKey(semPath))
+                        {
+                            bendSemToSDD.Add(semPath, new System.Collections.Generic.List<string>());
+                        }
+                        bendSemToSDD[semPath].Add(elementPath);
                     }
                 }
                 else
@@ -104,18 +108,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             foreach (string id in queryResult)
             {
                 string semPath = idForCor[id];
-                string sddPath = string.Empty;
-                if (bendSemToSDD.ContainsKey(semPath))
-                {
-                    sddPath = bendSemToSDD[semPath];
-                }
                 if (elementPathList.Contains(semPath) == true)
                 {
                     semPathList.Add(semPath);
                 }
-                if (elementPathList.Contains(sddPath) == true)
+                if (bendSemToSDD.ContainsKey(semPath))
                 {
-                    semPathList.Add(sddPath);
+                    foreach (string sddPath in bendSemToSDD[semPath])
+                    {
+                        semPathList.Add(sddPath);
+                    }
                 }
             }
 
