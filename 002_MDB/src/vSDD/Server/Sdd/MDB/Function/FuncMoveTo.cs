@@ -594,7 +594,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 				if ((pathPrefix == null) || !path.StartsWith(pathPrefix)) {
 					IEntityKey subTrgKey = new EntityKey(srcFolderMapR[path], path);
 					funcDel.DeleteFolderInternal(ctx, subTrgKey, true,computerName, userName, applicationName);
-					pathPrefix = path;
+					pathPrefix = path + vSDDPath.PathSeparatorChar;
 				}
 			}
 		}
