@@ -80,9 +80,18 @@ namespace vSDDService
 
                     // httpサービスの起動
                     // vSDDのサービスを開始する。
-                    serviceHost = new ServiceHost(typeof(VsddWcfService));
-                    log.Info("!! VsddWcfService START !!");
-                    serviceHost.Open();
+                    try
+                    {
+                        serviceHost = new ServiceHost(typeof(VsddWcfService));
+                        log.Info("!! VsddWcfService START !!");
+                        serviceHost.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.Message, ex);
+                        if (serviceHost != null) serviceHost.Abort();
+                        serviceHost = null;
+                    }
 
 
                     if (namedPipeServiceHost != null)
@@ -92,9 +101,18 @@ namespace vSDDService
                     }
 
                     // httpネイティブサービスの起動
-                    namedPipeServiceHost = new ServiceHost(typeof(VsddWcfNamedPipeService));
-                    log.Info("!! VsddWcfNamedPipeService START !!");
-                    namedPipeServiceHost.Open();
+                    try
+                    {
+                        namedPipeServiceHost = new ServiceHost(typeof(VsddWcfNamedPipeService));
+                        log.Info("!! VsddWcfNamedPipeService START !!");
+                        namedPipeServiceHost.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.Message, ex);
+                        if (namedPipeServiceHost != null) namedPipeServiceHost.Abort();
+                        namedPipeServiceHost = null;
+                    }
 
                     if (streamingServiceHost != null)
                     {
@@ -103,9 +121,18 @@ namespace vSDDService
                     }
 
                     // httpネイティブサービスの起動
-                    streamingServiceHost = new ServiceHost(typeof(VsddWcfStreamingService));
-                    log.Info("!! VsddWcfStreamingService START !!");
-                    streamingServiceHost.Open();
+                    try
+                    {
+                        streamingServiceHost = new ServiceHost(typeof(VsddWcfStreamingService));
+                        log.Info("!! VsddWcfStreamingService START !!");
+                        streamingServiceHost.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.Message, ex);
+                        if (streamingServiceHost != null) streamingServiceHost.Abort();
+                        streamingServiceHost = null;
+                    }
 
 
                     if (namedPipestreamingServiceHost != null)
@@ -115,9 +142,18 @@ namespace vSDDService
                     }
 
                     // httpネイティブサービスの起動
-                    namedPipestreamingServiceHost = new ServiceHost(typeof(VsddWcfNamedPipeStreamingService));
-                    log.Info("!! VsddWcfNamedPipeStreamingService START !!");
-                    namedPipestreamingServiceHost.Open();
+                    try
+                    {
+                        namedPipestreamingServiceHost = new ServiceHost(typeof(VsddWcfNamedPipeStreamingService));
+                        log.Info("!! VsddWcfNamedPipeStreamingService START !!");
+                        namedPipestreamingServiceHost.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.Message, ex);
+                        if (namedPipestreamingServiceHost != null) namedPipestreamingServiceHost.Abort();
+                        namedPipestreamingServiceHost = null;
+                    }
 
 
                     // -------------------------
