@@ -261,7 +261,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                                         // ここでファイルの内容をVCSからダウンロードして対象ファイルの条件検索の準備する
                                         vaultOpe.GetFile(fileKey, sheetvCamName, sheetvCamType, cadFile);
                                         FileInfo dxfFileInfo = new FileInfo(cadFile);
-                                        if (dxfFileInfo.Length < 1)
+                                        if (!dxfFileInfo.Exists || dxfFileInfo.Length < 1)
                                         {
                                             // dxfContentが同品異名で破損した保存データの場合
                                             if (isDebug)
