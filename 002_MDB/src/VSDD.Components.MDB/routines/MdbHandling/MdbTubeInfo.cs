@@ -142,7 +142,7 @@ ComponentID IN ([@ComponentIDs])
 ";
 
             int deleteCount = 0;
-            for (int i = 0; i <= componentIds.Count; i = i + 3000)
+            for (int i = 0; i < componentIds.Count; i = i + 3000)
             {
                 int getCount = 3000;
                 if (i + 3000 > componentIds.Count)
