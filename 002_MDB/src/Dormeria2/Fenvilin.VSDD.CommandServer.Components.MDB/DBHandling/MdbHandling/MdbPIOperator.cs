@@ -414,7 +414,7 @@ WHERE
                 {
                     //数値型はSQLで扱う値に成形
                     //seal_col_name_=SQL_Value
-                    sb.Append(string.Format("{0}={1}", value.Key, value.Value));
+                    sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}={1}", value.Key, value.Value));
                 }
                 else if (value.Value is System.Int64)
                 {
@@ -565,7 +565,7 @@ WHERE
                         //数値型はSQLで扱う値に成形
                         //seal_col_name_=SQL_Value
                         sb.Append(string.Format("{0}", value.Key));
-                        sbStr.Append(string.Format("{0}", value.Value));
+                        sbStr.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", value.Value));
                     }
                     else if (value.Value is System.Int64)
                     {

@@ -1030,7 +1030,7 @@ WHERE ComponentID = '@ComponentID' AND
                 // 値がdouble型だったら
                 else if (vc.Value is double)
                 {
-                    sqlBuilder.Append(string.Format("{0}={1}", vc.Key, vc.Value));
+                    sqlBuilder.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}={1}", vc.Key, vc.Value));
                 }
                 // 値がlong型だったら
                 else if (vc.Value is long)
@@ -1159,7 +1159,7 @@ WHERE ComponentID = '@ComponentID' AND
                 else if (vc.Value is double)
                 {
                     sqlBuilder.Append(string.Format("{0}", vc.Key));
-                    sqlBuilderValue.Append(string.Format("{0}", vc.Value));
+                    sqlBuilderValue.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", vc.Value));
                 }
                 else if (vc.Value is long)
                 {

@@ -875,7 +875,7 @@ WHERE ComponentID = '@ComponentID' AND
                 }
                 else if (val.Value is double)
                 {
-                    sb.Append(string.Format("{0}={1}", val.Key, val.Value));
+                    sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}={1}", val.Key, val.Value));
                 }
                 else if (val.Value is long)
                 {
@@ -997,7 +997,7 @@ WHERE ComponentID = '@ComponentID' AND
                 else if (val.Value is double)
                 {
                     sb.Append(string.Format("{0}", val.Key));
-                    sb2.Append(string.Format("{0}", val.Value));
+                    sb2.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", val.Value));
                 }
                 else if (val.Value is long)
                 {
