@@ -810,7 +810,7 @@ WHERE SCHEDULEID='@ScheduleId'
 			}
 
 			// ハッシュテーブルにSQLに埋め込むためのキー要素を追加する
-			keys.Add("@TopDeliveryDate", dateString);
+			keys.Add("@TopDeliveryDate", dateString.Length == 0 ? null : dateString);
 
 			// SCHEDULEテーブルを、DELIVERYDATEの最小値を取りに行き更新する
 			sqltext =
@@ -820,7 +820,16 @@ SET
     TopDeliveryDate = '@TopDeliveryDate',
     LastWriteTime = '@LastWriteTime'
 WHERE SCHEDULEID='@ScheduleId'
-    AND TopDeliveryDate<>'@TopDeliveryDate'
+    AND (TopDeliveryDate<>'@TopDeliveryDate' OR TopDeliveryDate IS NULL)
+";
+			if (dateString.Length == 0)
+				sqltext = @"
+UPDATE SCHEDULES
+SET
+    TopDeliveryDate = NULL,
+    LastWriteTime = '@LastWriteTime'
+WHERE SCHEDULEID='@ScheduleId'
+    AND TopDeliveryDate IS NOT NULL
 ";
 			// SQL文内のパラメータを具体的な値に置き換える
 			sqltext = Fenvilin.VSDD.CommandServer.Components.MDB.Common.DBHandlingUtil.SqlMake(sqltext, keys);
