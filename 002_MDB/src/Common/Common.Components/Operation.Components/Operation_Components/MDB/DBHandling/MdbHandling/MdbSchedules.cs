@@ -530,7 +530,7 @@ SELECT
     SD.ScheduleDataID,
     SD.ComponentID,
     SD.ProgramID,
-    SD.Order,
+    SD.ScheduleOrder AS [Order],
     SD.MachineName AS MachineNameSd,
     SD.LayoutName,
     SD.ProductionNumber,
@@ -554,7 +554,7 @@ FROM
     ON
         SC.SCHEDULEID=SD.SCHEDULEID
 ORDER BY
-    SC.WorkCenterName,SC.WorkCenterNo,SD.ORDER
+    SC.WorkCenterName,SC.WorkCenterNo,SD.ScheduleOrder
 ";
 
             return this._accessor.Select(strSql);
