@@ -340,7 +340,7 @@ WHERE SCHEDULEID IN
 AND OperatingConditions<>0
 AND (SddScheduleOrder=0 OR SddScheduleOrder IS NULL)
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
 
             using (VSDDDataReader dataReader = this._accessor.Select(sql))
             {
@@ -449,7 +449,7 @@ WHERE
 ORDER BY
     S.ScheduleOrder ASC
 ";
-            sql = string.Format(sql, scheduleId);
+            sql = string.Format(sql, scheduleId == null ? null : scheduleId.Replace("'", "''"));
 
             return this._accessor.Select(sql);
         }
@@ -491,7 +491,8 @@ ORDER BY
                 appendStr = string.Empty;
                 string value = conditions["WorkCenterNo"];
 
-                appendStr = string.Format(" AND S.WorkCenterNo={0} ", value);
+                appendStr = string.Format(" AND S.WorkCenterNo={0} ",
+                    int.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                 sbCondition.AppendLine(appendStr);
             }
 
@@ -826,7 +827,7 @@ SELECT
 FROM SCHEDULEDATA
 WHERE ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
 
             return this._accessor.Select(sql);
         }
