@@ -794,7 +794,7 @@ FROM SCHEDULEDATA
 WHERE ScheduleDataID='{0}'
     AND EndTime is NULL
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
             using (VSDDDataReader reader = _accessor.Select(sql))
             {
                 while (reader.Read())
@@ -818,7 +818,7 @@ SELECT
 FROM SCHEDULEDATA
 WHERE ScheduleID='{0}'
 ";
-            sql = string.Format(sql, scheduleId);
+            sql = string.Format(sql, EscapeQuote(scheduleId));
             using (VSDDDataReader reader = _accessor.Select(sql))
             {
                 while (reader.Read())
@@ -842,7 +842,7 @@ SELECT
 FROM SCHEDULEDATA
 WHERE ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId);
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
             using (VSDDDataReader reader = _accessor.Select(sql))
             {
                 while (reader.Read())
@@ -982,7 +982,7 @@ WHERE SCHEDULEID IN
 )
 AND OperatingConditions<>99
 ";
-            sql = String.Format(sql, scheduleDataId);
+            sql = String.Format(sql, EscapeQuote(scheduleDataId));
 
             using (VSDDDataReader reader = _accessor.Select(sql))
             {
