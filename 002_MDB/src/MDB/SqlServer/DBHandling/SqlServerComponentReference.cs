@@ -397,7 +397,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
             {
                 for (int i = 0; i < excludeTypeList.Count; i++)
                 {
-                    bld.AppendFormat(" AND C1.Type <> @Type{0} AND C2.Type <> @Type{0}", i);
+                    bld.AppendFormat(" AND C1.Type <> @Type{0} AND (C2.Type IS NULL OR C2.Type <> @Type{0})", i);
                     paramsList.Add(string.Format("@Type{0}", i), excludeTypeList[i]);
                 }
             }
