@@ -209,7 +209,7 @@ order by leyerType, leyerHop desc";
             }
 
             sql.Append(")");
-            sql.AppendLine("ORDER BY componentID, layerType, nodeType ASC, layerHop DESC");
+            sql.AppendLine("ORDER BY componentID, layerType, layerHop DESC");
 
             using (var result = _accessor.Select(sql.ToString(), parameters))
             {
