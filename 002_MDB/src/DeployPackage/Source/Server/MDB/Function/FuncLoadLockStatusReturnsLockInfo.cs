@@ -141,7 +141,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					{
 						hasSharedLock = true;
 
-						lockInfoList = dicListTmp;
+						foreach (IDictionary<string, object> info in dicListTmp) lockInfoList.Add(info);
 					}
 					else if (result == (int)LockStateEnum.LockOthersLocked)
 					{
