@@ -201,7 +201,7 @@ AND (TS.ProgramDisabled IS NULL OR TS.ProgramDisabled = 0)");
             string whereString2 = PIOperatorUtil.GetWhereFromPIConditions(rootCond, ref dicDBTable, CREATE_CONDITION_FOR_STATE, ComponentsConst.ServerType.SqlServer);
             if (whereString2.Length > 0)
             {
-                sb.Append("WHERE " + whereString2);
+                sb.Append("WHERE " + whereString2.Replace("{", "{{").Replace("}", "}}"));
             }
             string sql = string.Format(sb.ToString(), strIdList, sbAngle.ToString(), whereString);
             return _accessor.Select(sql);

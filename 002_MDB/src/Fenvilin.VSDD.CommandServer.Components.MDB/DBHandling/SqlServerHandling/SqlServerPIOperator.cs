@@ -389,7 +389,7 @@ WHERE
 				if (wheres.Length > 0)
 				{
 					sb.Append("AND \r\n    ");
-					sb.Append(wheres);
+					sb.Append(wheres.Replace("{", "{{").Replace("}", "}}"));
 				}
 			}
 

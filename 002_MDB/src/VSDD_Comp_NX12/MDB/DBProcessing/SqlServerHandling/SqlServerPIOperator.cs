@@ -192,7 +192,7 @@ FROM
             if (whereCluase.Length > 0)
             {
                 sb.Append("WHERE ");
-                sb.Append(whereCluase);
+                sb.Append(whereCluase.Replace("{", "{{").Replace("}", "}}"));
                 sb.Append(" AND PP.Category='Bending' AND (NOT(CX.Type = 'SDD' OR CX.Type = 'SDD-B') OR (CX.Type = 'SDD' AND PP.SelsavikType = 1))");
             }
             else

@@ -567,7 +567,7 @@ WHERE CP.ComponentID IN
                     sbWhereOfOuterCompWhere.Append(@"
 AND 
     ");
-                    sbWhereOfOuterCompWhere.Append(componentWhere);
+                    sbWhereOfOuterCompWhere.Append(componentWhere.Replace("{", "{{").Replace("}", "}}"));
                 }
             }
 
@@ -599,7 +599,7 @@ AND
             {
                 if (compWhere.Length > 0)
                 {
-                    componentsTable = componentsTable.Replace("__AND_COMPONENTWHERE_", " AND " + compWhere.Replace("AC.", " "));
+                    componentsTable = componentsTable.Replace("__AND_COMPONENTWHERE_", " AND " + compWhere.Replace("AC.", " ").Replace("{", "{{").Replace("}", "}}"));
                 }
                 else
                 {
