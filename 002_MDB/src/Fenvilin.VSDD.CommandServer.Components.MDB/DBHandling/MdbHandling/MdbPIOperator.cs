@@ -397,7 +397,7 @@ WHERE
 				{
 					CommonSb.Append(@"AND 
     ");
-					CommonSb.Append(FromDocument);
+					CommonSb.Append(FromDocument.Replace("{", "{{").Replace("}", "}}"));
 				}
 			}
 

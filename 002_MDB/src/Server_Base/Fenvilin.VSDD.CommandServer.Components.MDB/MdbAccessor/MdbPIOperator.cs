@@ -522,7 +522,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
                     Query.Append("AND ");
                     Query.Append("\r\n");
                     Query.Append("    ");
-                    Query.Append(whereProg);
+                    Query.Append(whereProg.Replace("{", "{{").Replace("}", "}}"));
                 }
             }
 
@@ -559,7 +559,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
 
             if (whereComp.Length > 0)
             {
-                compSql = compSql.Replace("__AND_COMPONENTWHERE_", (" AND " + whereComp.Replace("AC.", " ")));
+                compSql = compSql.Replace("__AND_COMPONENTWHERE_", (" AND " + whereComp.Replace("AC.", " ").Replace("{", "{{").Replace("}", "}}")));
             }
             else
             {

@@ -210,7 +210,7 @@ AND (TS.ProgramDisabled IS NULL OR TS.ProgramDisabled = 0)");
             string strAttWhere = PIOperatorUtil.GetWhereFromPIConditions(rootCond, ref dicTblAs, nWhereNum);
             if (0 < strAttWhere.Length)
             {
-                sbSQL.Append("WHERE " + strAttWhere);
+                sbSQL.Append("WHERE " + strAttWhere.Replace("{", "{{").Replace("}", "}}"));
             }
 
             string strSQL = string.Format(sbSQL.ToString(), strIdList, sbAngleSql.ToString(), strWhere);
