@@ -652,7 +652,7 @@ FROM
                     )
             )
             LEFT JOIN
-                Documents AS DC
+                (SELECT OwnerID,DocumentID,Name AS DocumentName,Type AS DocumentType FROM Documents) AS DC
             ON  CC.ComponentID = DC.OwnerID
         )
         INNER JOIN
