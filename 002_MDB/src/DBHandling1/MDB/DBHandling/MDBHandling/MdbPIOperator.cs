@@ -570,7 +570,7 @@ FROM
                 int count = 0;
                 while (dr.Read())
                 {
-                    if (count > 1)
+                    if (count > 0)
                     {
                         return null;
                     }
