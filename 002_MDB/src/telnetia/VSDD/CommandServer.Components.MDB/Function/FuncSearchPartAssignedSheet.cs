@@ -57,7 +57,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     string sem = bend.getRelatedSemElementPath(elementPath);
                     if (false == string.IsNullOrEmpty(sem))
                     {
-                        curSDD.Add(elementPath, sem);
+                        curSDD[elementPath] = sem;
                     }
                 }
             }
