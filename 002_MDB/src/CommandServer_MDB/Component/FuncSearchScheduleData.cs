@@ -887,7 +887,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             }
             else
             {
-                dataKey = scheduleName + vsddOrderNo + sddOrderNo;
+                dataKey = scheduleName + "\t" + vsddOrderNo + "\t" + sddOrderNo;
             }
 
             return dataKey;
