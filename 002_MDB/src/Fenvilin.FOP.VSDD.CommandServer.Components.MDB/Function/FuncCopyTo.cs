@@ -1878,6 +1878,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 {
                     dstPath = assyDestPath.Substring(0, assyDestPath.Length - assySrcFolderPath.Substring(this.folderPathForFolderCopy_.Length).Length) + subSrcFolderPath.Substring(this.folderPathForFolderCopy_.Length);
                 }
+                else
+                {
+                    dstPath = assyDestPath;
+                }
             }
 
             ComCheckExisting comCheckExisting = new ComCheckExisting(FuncData);
