@@ -231,7 +231,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			catch (Exception ex)
 			{
 				logger.Error("Failed to change the UTLX comment.", ex);
-				throw;
+				return;
 			}
 			finally
 			{
