@@ -76,25 +76,25 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     throw new ApplicationException("Application error in FuncRenameSEM. ");
                 }
 
-                // 正常にリネーム処理できたら、Vaultのファイルを置き換える。
-                if (System.IO.File.Exists(toSemPath))
-                {
-                    System.IO.File.Delete(toSemPath);
-                }
-                System.IO.File.Move(tempFilePath, toSemPath);
-
                 if (bRename)
                 {
                     if(System.IO.File.Exists(fromSemPath))
                     {
-                        // SEMファイル名が変更になるなら現在のファイルは削除。
-                        if (!fromSemPath.Equals(toSemPath, StringComparison.OrdinalIgnoreCase))
+                        // SEMファイル名が変更になるなら現在のファイルは削除 (内容は tempFilePath にある)。
+                        if (!fromSemPath.Equals(toSemPath))
                         {
                             System.IO.File.Delete(fromSemPath);
                         }
                     }
                     
                 }
+
+                // 正常にリネーム処理できたら、Vaultのファイルを置き換える。
+                if (System.IO.File.Exists(toSemPath))
+                {
+                    System.IO.File.Delete(toSemPath);
+                }
+                System.IO.File.Move(tempFilePath, toSemPath);
                 FuncGetFormatVersion func = new FuncGetFormatVersion(this.FuncData);
                 if (withReference)
                 {
