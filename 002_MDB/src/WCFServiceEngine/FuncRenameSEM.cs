@@ -90,11 +90,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 }
 
                 // 正常にリネーム処理できたら、Vaultのファイルを置き換える。
-                if (System.IO.File.Exists(toSemPath))
-                {
-                    System.IO.File.Delete(toSemPath);
-                }
-                System.IO.File.Move(tempFilePath, toSemPath);
+                System.IO.File.Copy(tempFilePath, toSemPath, true);
                 FuncGetFormatVersion func = new FuncGetFormatVersion(this.FuncData);
                 if (withReference)
                 {
