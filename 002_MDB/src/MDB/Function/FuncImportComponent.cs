@@ -175,8 +175,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                                 var subtitle = vSDDPath.GetElementTitle(subComponentData.Name);
                                 var subtype = vSDDPath.GetElementType(subComponentData.Name);
                                 subComponentData.Name = funcCreateImportedUniqueCompName.CreateImportedUniqueCompName(commandContext, folderId, subtitle, subtype);
-                                comp_sub_dic.Add(subtitle, vSDDPath.GetElementTitle(subComponentData.Name));
-                                comp_sub_dic_type.Add(subtitle + vSDDPath.FileTypeSeparatorChar + subtype, subComponentData.Name);
+                                comp_sub_dic[subtitle] = vSDDPath.GetElementTitle(subComponentData.Name);
+                                comp_sub_dic_type[subtitle + vSDDPath.FileTypeSeparatorChar + subtype] = subComponentData.Name;
                             }
                         }
 
@@ -262,8 +262,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                             string title_ = vSDDPath.GetElementTitle(Name);
                             string type_ = vSDDPath.GetElementType(Name);
                             subComponentData.Name = vSDDPath.Combine(parentPath_, title_ + suffixForCopy + vSDDPath.FileTypeSeparatorChar + type_);
-                            comp_sub_dic.Add(title_, vSDDPath.GetElementTitle(subComponentData.Name));
-                            comp_sub_dic_type.Add(title_ + vSDDPath.FileTypeSeparatorChar + type_, subComponentData.Name);
+                            comp_sub_dic[title_] = vSDDPath.GetElementTitle(subComponentData.Name);
+                            comp_sub_dic_type[title_ + vSDDPath.FileTypeSeparatorChar + type_] = subComponentData.Name;
                         }
 
                         componentData.Name = vSDDPath.GetName(dstCompPath);
