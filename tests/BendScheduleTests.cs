@@ -65,7 +65,8 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(name, loaded["ScheduleName"]);
             Assert.Equal("曲げ順確認", loaded["Comment"]);
 
-            // 数量・納期の更新。スケジュールの納期は明細の最も早い納期になる
+            // 数量・納期の更新。スケジュールの納期は明細の最も早い納期になる (納期の無いスケジュールでも)
+            SddDb.Execute("vSDD", "UPDATE Schedules SET TopDeliveryDate = NULL WHERE ScheduleID = @id", "@id", Schedule.GetRealId(s.ScheduleId));
             var info = new Dictionary<string, string> { { "ScheduleDataId", s.DataIds[1] }, { "ProductionQuantity", "7" }, { "DeliveryDate", "2020/01/02" } };
             Assert.Equal(0, Vsdd.Call("UpdateBendScheduleData", info));
             var data = BendScheduleRows.Data(s.ScheduleId);

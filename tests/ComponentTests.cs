@@ -180,9 +180,9 @@ namespace Fenvilin.VSDD.Tests
         {
             string f = Parts.Folder(), sheet = f + @"\s.SHEET", utlx = sheet + @"\s.UTLX.21000", vcam = sheet + @"\s.VCAM.30000";
             string id = Parts.Save(false, Parts.Pair(Parts.Items(sheet, "c1", null,
-                "s.UTLX", "21000", "<UTLX><Comment>c1</Comment></UTLX>", "s.VCAM", "30000", "<VCAM><Comment>c1</Comment></VCAM>")))[sheet];
+                "s.UTLX", "21000", "<UTLX><Comment>c1</Comment></UTLX>", "s.VCAM", "30000", "<VCAM><Comment>c1</Comment></VCAM>", "memo", "90000", "m")))[sheet];
 
-            // シートのコメントは UTLX と VCAM にも書かれる (CamInfoUtil)
+            // シートのコメントは UTLX と VCAM にも書かれる (CamInfoUtil)。拡張子の無い文書は飛ばす
             Vsdd.Call("BulkChangeComment", new List<string> { sheet }, "c2");
             Assert.Contains("<Comment>c2</Comment>", Parts.Download(utlx));
             Assert.Contains("<Comment>c2</Comment>", Parts.Download(vcam));

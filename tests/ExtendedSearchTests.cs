@@ -50,6 +50,8 @@ namespace Fenvilin.VSDD.Tests
 
             Assert.Equal(new[] { part }, Search(root));
             Assert.Equal(1, Vsdd.Call("ExtendSearchCount", root));
+            // 何も加えない条件 (データ名 "*") だけの組は、条件の無い検索と同じ件数になる
+            Assert.Equal(Vsdd.Call("ExtendSearchCount", Root(folder)), Vsdd.Call("ExtendSearchCount", Root(folder, new WcfDataNameCondition { DataName = "*" })));
             Assert.Equal(2, Vsdd.Call("ExtendSearchCount", Root(folder)));
         }
 

@@ -92,6 +92,11 @@ namespace Fenvilin.VSDD.Tests
             Assert.Null(info.ChildComponents);
             Vsdd.Call("DeleteComponentReference", Id(a2));
             Assert.Equal("0", NumberReferenced(part));
+
+            // 組立の付け替え: 参照は数ごと新しい組立に移る
+            Refer(a1, part, 3);
+            Vsdd.Call("UpdateComponentReference", Id(a1), Id(part), Id(a2));
+            Assert.Equal(3, ((vSDDComponentReferenceInfo)Vsdd.Call("LoadComponentReference", Id(a2), null, true)).ChildComponents.Single().Number);
         }
 
         [Fact]
