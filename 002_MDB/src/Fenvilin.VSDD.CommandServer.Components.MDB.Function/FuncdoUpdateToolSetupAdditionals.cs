@@ -627,11 +627,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				}
 			}
 
-			bool bUnderRecycler = false;
-			bool bIsValidComponent = false;
+			bool bIsExist = false;
+			bool bIsUnderRecycler = false;
 			ComIsComponentUnderRecycler ComIsComUnderRecylcer = new ComIsComponentUnderRecycler( FuncData );
-			ComIsComUnderRecylcer.IsComponentUnderRecycler( componentId, out bUnderRecycler, out bIsValidComponent );
-			if ( !bUnderRecycler || bIsValidComponent )
+			ComIsComUnderRecylcer.IsComponentUnderRecycler( componentId, out bIsExist, out bIsUnderRecycler );
+			if ( !bIsExist || bIsUnderRecycler )
 			{
 				return 0;
 			}
