@@ -399,8 +399,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         public int UpdateNullToEmpty()
         {
             IDbBackupRestore svrHandling = (IDbBackupRestore)DBManager.GetServerHandling("BackupRestore");
-            int ret = svrHandling.UpdateNullToEmpty();
-            return ret;
+            return svrHandling.UpdateNullToEmpty();
 
         }
         public void UpdateBendingFolder()

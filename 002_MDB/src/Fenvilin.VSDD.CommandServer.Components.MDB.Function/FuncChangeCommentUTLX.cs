@@ -152,9 +152,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			List<Dictionary<string, object>> dlist = this.FuncData.DBManager.GetServerHandlingDocument().GetDocuments(componentId);
 
 			string utlxFileName = string.Empty;
-			string utlxRacName = string.Empty;
+			string utlxFileTypeNo = string.Empty;
 			string camFileName = string.Empty;
-			string camRacName = string.Empty;
+			string camFileTypeNo = string.Empty;
 
 
 			foreach (Dictionary<string, object> data in dlist)
@@ -165,12 +165,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				if (string.Compare(extension, "UTLX", true) == 0)
 				{
 					utlxFileName = fileName;
-					utlxRacName = (string)data["Type"];
+					utlxFileTypeNo = (string)data["Type"];
 				}
 				else if (string.Compare(extension, "VCAM", true) == 0)
 				{
 					camFileName = fileName;
-					camRacName = (string)data["Type"];
+					camFileTypeNo = (string)data["Type"];
 				}
 			}
 
@@ -203,13 +203,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
 				if (!isProgramId)
 				{
-					vaultOperator.GetFile(realId, utlxFileName, utlxRacName, utlxTempFullPath);
-					vaultOperator.GetFile(realId, camFileName, camRacName, camTempFullPath);
+					vaultOperator.GetFile(realId, utlxFileName, utlxFileTypeNo, utlxTempFullPath);
+					vaultOperator.GetFile(realId, camFileName, camFileTypeNo, camTempFullPath);
 				}
 				else
 				{
-					vaultOperator.GetProgramFile(componentId, utlxFileName, utlxRacName, utlxTempFullPath);
-					vaultOperator.GetProgramFile(componentId, camFileName, camRacName, camTempFullPath);
+					vaultOperator.GetProgramFile(componentId, utlxFileName, utlxFileTypeNo, utlxTempFullPath);
+					vaultOperator.GetProgramFile(componentId, camFileName, camFileTypeNo, camTempFullPath);
 				}
 
 				//UTLXファイルを更新
@@ -218,13 +218,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					//更新したファイルを保管庫に保存
 					if (!isProgramId)
 					{
-						vaultOperator.AddFile(folderParentPath, realId, utlxFileName, utlxRacName, utlxTempFullPath);
-						vaultOperator.AddFile(folderParentPath, realId, camFileName, camRacName, camTempFullPath);
+						vaultOperator.AddFile(folderParentPath, realId, utlxFileName, utlxFileTypeNo, utlxTempFullPath);
+						vaultOperator.AddFile(folderParentPath, realId, camFileName, camFileTypeNo, camTempFullPath);
 					}
 					else
 					{
-						vaultOperator.AddProgramFile(componentId, utlxFileName, utlxRacName, utlxTempFullPath);
-						vaultOperator.AddProgramFile(componentId, camFileName, camRacName, camTempFullPath);
+						vaultOperator.AddProgramFile(componentId, utlxFileName, utlxFileTypeNo, utlxTempFullPath);
+						vaultOperator.AddProgramFile(componentId, camFileName, camFileTypeNo, camTempFullPath);
 					}
 				}
 			}

@@ -143,10 +143,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             sequenceID = null;
             nodeName = null;
     
-            FuncIsExistToolSetupByProgramId dtsa = new FuncIsExistToolSetupByProgramId(FuncData);
+            FuncIsExistToolSetupByProgramId funcIsExistToolSetupByProgramId = new FuncIsExistToolSetupByProgramId(FuncData);
             if (!string.IsNullOrEmpty(componentID))
             {
-                IDictionary<string, string> dicParam = dtsa.selectToolSetupByProgramKeys(componentID
+                IDictionary<string, string> dicParam = funcIsExistToolSetupByProgramId.selectToolSetupByProgramKeys(componentID
                                                                         , instanceName
                                                                         , assySetupName
                                                                         , processName

@@ -39,16 +39,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         [MethodImpl(MethodImplOptions.Synchronized)]
         public IEntityKey CheckExisting4WCF( CommandContext commandContext,string objectType, IEntityKey key)
         {
-            string folderPath   = "";
-			string componentPath   = "";
+            string existingId   = "";
+			string existingPath   = "";
 
 			ComCheckExisting comCheckExisting = new ComCheckExisting(FuncData);
 			if (comCheckExisting.CheckExisting(commandContext, 
 					objectType,
 					key.Handle, key.Path,
-					out folderPath, out componentPath))
+					out existingId, out existingPath))
 			{
-				return new EntityKey( folderPath, componentPath);
+				return new EntityKey( existingId, existingPath);
 			}
 			return null;
         }

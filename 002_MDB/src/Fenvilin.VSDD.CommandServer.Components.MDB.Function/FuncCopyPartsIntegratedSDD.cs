@@ -84,19 +84,19 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				while (reader.Read())
 				{
 					string componentId = reader.GetString("ComponentID");
-					string parentPath = reader.GetString("ParentID");
+					string parentId = reader.GetString("ParentID");
 					string name = reader.GetString("Name");
 					string type = reader.GetString("Type");
-					if (parentPath[parentPath.Length - 1] == 'c')
+					if (parentId[parentId.Length - 1] == 'c')
 					{
 						continue;
 					}
-					if (!folderPathCache.ContainsKey(parentPath))
+					if (!folderPathCache.ContainsKey(parentId))
 					{
-						string folderPath = fsFolder.FindFolderPath(parentPath);
-						folderPathCache.Add(parentPath, folderPath);
+						string folderPath = fsFolder.FindFolderPath(parentId);
+						folderPathCache.Add(parentId, folderPath);
 					}
-					string parentFolderPath = folderPathCache[parentPath];
+					string parentFolderPath = folderPathCache[parentId];
 					string elementPath = vSDDPath.Combine(parentFolderPath, name + vSDDPath.TypeSeparatorChar + type);
 					elementPathWithPattern.Add(elementPath);
 				}

@@ -1135,7 +1135,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             }
             else
             {
-                ret = ((long)reader.GetInt32(key)).ToString();
+                ret = reader.GetInt32(key).ToString();
             }
             return ret;
         }

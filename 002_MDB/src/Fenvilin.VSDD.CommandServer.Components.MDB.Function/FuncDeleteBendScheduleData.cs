@@ -107,8 +107,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
                                 // If the handle is empty, get that from the path.
                                 ComCheckExisting comExisting = new ComCheckExisting(FuncData);
                                 string title = string.Empty;
-                                string type = string.Empty;
-                                comExisting.CheckExisting(null, "Component", componentKey.Handle, componentKey.Path, out componentId, out type);
+                                string componentPath = string.Empty;
+                                comExisting.CheckExisting(null, "Component", componentKey.Handle, componentKey.Path, out componentId, out componentPath);
                         } else {
                                 componentId = componentKey.Handle;
                         }

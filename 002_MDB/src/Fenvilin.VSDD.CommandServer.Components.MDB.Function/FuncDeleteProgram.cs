@@ -64,10 +64,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		/// プログラムを削除する
 		/// </summary>
 		/// <param name="programId"></param>
-		/// <param name="clientNamem"></param>
+		/// <param name="clientName"></param>
 		/// <param name="userName"></param>
 		/// <param name="applicationName"></param>
-        public int deleteProgram(string programId, string clientNamem, string userName, string applicationName)
+        public int deleteProgram(string programId, string clientName, string userName, string applicationName)
         {
             log.Debug("START");
             try
@@ -98,7 +98,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 FuncLoadLockStatus currentLockStatus = new FuncLoadLockStatus(FuncData);
                 currentLockStatus.componentLevel = ComponentLevel.COMPONENT;
 
-                if (!currentLockStatus.GetEnableUpdate(null, componentId, clientNamem, userName, applicationName))
+                if (!currentLockStatus.GetEnableUpdate(null, componentId, clientName, userName, applicationName))
                 {
                     throw new ComponentLockException("Parts of the specified program other users locked.");
                 }

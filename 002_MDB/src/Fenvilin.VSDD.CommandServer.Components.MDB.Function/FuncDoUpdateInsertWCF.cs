@@ -39,28 +39,28 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		public Dictionary<bool, int> doUpdateInsertWCF( CommandContext ctx, String TableName, PISearchCondition Cond,
 			Dictionary<String, object> Values, string computerName, string userName, string applicationName )
 		{
-			var dataReader = new Dictionary<bool, int>();
+			var result = new Dictionary<bool, int>();
 
 			var insertFlg = false;
 
 			var obj = new ComDoUpdateInsert( FuncData );
 			int count = obj.doUpdateInsert( TableName, Cond, Values, out insertFlg, computerName, userName, applicationName, true );
 
-			dataReader.Add( insertFlg, count );
-			return dataReader;
+			result.Add( insertFlg, count );
+			return result;
 		}
 
 		public Dictionary<bool, int> doUpdateInsertWCF( CommandContext ctx, String TableName, PISearchCondition Cond,
 			Dictionary<String, object> Values, string computerName, string userName, string applicationName, out string programId )
 		{
-			var dataReader = new Dictionary<bool, int>();
+			var result = new Dictionary<bool, int>();
 
 			var insertFlg = false;
 
 			var obj = new ComDoUpdateInsert( FuncData );
 			int count = obj.doUpdateInsert( TableName, Cond, Values, out insertFlg, computerName, userName, applicationName, true );
 
-			dataReader.Add( insertFlg, count );
+			result.Add( insertFlg, count );
 
 			if ( insertFlg )
 			{
@@ -78,14 +78,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					{ "@SequenceID", sequenceId },
 					{ "@NodeName", nodeName }
 				};
-				var x = dbHandling.Select( condition );
-				x.Read();
-				programId = x.GetValue( "ProgramID" ).ToString();
+				var reader = dbHandling.Select( condition );
+				reader.Read();
+				programId = reader.GetValue( "ProgramID" ).ToString();
 
-				return dataReader;
+				return result;
 			}
 			programId = String.Empty;
-			return dataReader;
+			return result;
 		}
 	}
 }

@@ -44,8 +44,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			}
 			try
 			{
-				IDbDocument dbManager = FuncData.DBManager.GetServerHandlingDocument();
-				if ( dbManager == null )
+				IDbDocument dbDocument = FuncData.DBManager.GetServerHandlingDocument();
+				if ( dbDocument == null )
 				{
 					throw new System.Exception();
 				}
@@ -54,7 +54,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				logger.DebugFormat("Path.GetTempFileName 209 START value = {0}", tempFileName);
 				if ( documentKey.Path == null )
 				{
-					documentKey.Path = dbManager.FindDocumentPath( documentKey.Handle );
+					documentKey.Path = dbDocument.FindDocumentPath( documentKey.Handle );
 					if ( string.IsNullOrEmpty( documentKey.Path ) )
 					{
 						throw new System.ApplicationException( "document not found (ID: " + documentKey.Handle + ")" );
@@ -88,14 +88,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			try
 			{
 				logger.Debug( "Before DownloadDocument();" );
-				IDbDocument dbManager = FuncData.DBManager.GetServerHandlingDocument();
-				if ( dbManager == null )
+				IDbDocument dbDocument = FuncData.DBManager.GetServerHandlingDocument();
+				if ( dbDocument == null )
 				{
 					throw new System.Exception();
 				}
 				if ( documentKey.Path == null )
 				{
-					documentKey.Path = dbManager.FindDocumentPath( documentKey.Handle );
+					documentKey.Path = dbDocument.FindDocumentPath( documentKey.Handle );
 					if ( string.IsNullOrEmpty( documentKey.Path ) )
 					{
 						throw new System.ApplicationException( "document not found (ID: " + documentKey.Handle + ")" );
@@ -125,14 +125,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				logger.DebugFormat("Path.GetTempFileName 210 START value = {0}", FileName);
 				logger.DebugFormat( "Before DownloadDocumentWCF tempFileName = [{0}]", FileName );
 
-                var dbManager = FuncData.DBManager.GetServerHandlingDocument();
-				if ( dbManager == null )
+                var dbDocument = FuncData.DBManager.GetServerHandlingDocument();
+				if ( dbDocument == null )
 				{
 					throw new System.Exception();
 				}
                 if (documentKey.Path == null)
                 {
-                    documentKey.Path = dbManager.FindDocumentPath(documentKey.Handle);
+                    documentKey.Path = dbDocument.FindDocumentPath(documentKey.Handle);
                     if (string.IsNullOrEmpty(documentKey.Path))
                     {
                         throw new System.ApplicationException("document not found (ID: " + documentKey.Handle + ")");

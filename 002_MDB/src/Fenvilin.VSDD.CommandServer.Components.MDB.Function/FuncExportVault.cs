@@ -57,7 +57,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				// Vaultのパスを取得する
 				if (elementKey.Path == null)
 				{
-					IDbComponent dbComponent = (IDbComponent)DBManager.GetServerHandlingComponent();
+					IDbComponent dbComponent = DBManager.GetServerHandlingComponent();
 
 					elementKey.Path = dbComponent.FindComponentPath(elementKey.Handle);
 				}

@@ -123,7 +123,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
                         var path2 = "\\\\" + FuncData.CalledServerName + "\\Components"
                                     + @"\" + path1 + @"\" + compName + "." + compType;
 
-                        string componentID = (string)dataReader.GetString("ComponentID");
+                        string componentID = dataReader.GetString("ComponentID");
 
                         string strProgId = null;
                         string strCompDocId = null;

@@ -18,10 +18,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 		/// <summary>
 		/// プログラムIDからコンポーネントIDを取得します。
 		/// </summary>
-		/// <param name="bummy"></param>
+		/// <param name="dummy"></param>
 		/// <param name="programID"></param>
 		/// <returns></returns>
-		public string GetComponentIDByProgramID(CommandContext bummy, string programID) {
+		public string GetComponentIDByProgramID(CommandContext dummy, string programID) {
 			return GetComponentIDByProgramID(programID);
 		}
 

@@ -43,9 +43,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         {
             vSDDEstimationCriteriaInfos estimationCriteriaInfos = new vSDDEstimationCriteriaInfos();
 
-            ComEstimateCsv component = new ComEstimateCsv(this.FuncData);
+            ComEstimateCsv comEstimateCsv = new ComEstimateCsv(this.FuncData);
             string realComponentId = Component.GetRealId(componentId);
-            estimationCriteriaInfos = component.GetEstimationCriteriaInfos(realComponentId);
+            estimationCriteriaInfos = comEstimateCsv.GetEstimationCriteriaInfos(realComponentId);
 
             if (idsInSingleLine != null && idsInSingleLine.Count > 0)
             {
@@ -53,7 +53,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 {
                     vSDDEstimationCriteriaInfos childEstimateCriteria = new vSDDEstimationCriteriaInfos();
                     string realId = Component.GetRealId(id);
-                    childEstimateCriteria = component.GetEstimationCriteriaInfos(realId);
+                    childEstimateCriteria = comEstimateCsv.GetEstimationCriteriaInfos(realId);
                     if (childEstimateCriteria != null)
                     {
                         if (estimationCriteriaInfos == null)

@@ -47,7 +47,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
         public string InstanceNameCheck(string componentId)
         {
-            var hPP = (IDbPartProcessing)DBManager.GetServerHandlingPartProcessing();
+            var hPP = DBManager.GetServerHandlingPartProcessing();
             try
             {
                 using (var reader = hPP.GetInstanceNameOfPart(componentId))

@@ -33,7 +33,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
     #region PUBLIC METHOD
 
-        public List<string> GetPIListByComponentID(CommandContext bummy, string componentID)
+        public List<string> GetPIListByComponentID(CommandContext dummy, string componentID)
         {
             return GetPIListByComponentID( componentID );
         }

@@ -57,11 +57,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             {
                 while (reader.Read())
                 {
-                    string componentID = reader.GetString("ProgramID");
-                    string equipmentName = string.Empty;
-                    string processInstanceName = string.Empty;
+                    string programID = reader.GetString("ProgramID");
+                    string additionalID = string.Empty;
+                    string fullPath = string.Empty;
 
-                    toolSetupFound.SetToolSetupEntity(processInstanceName, componentID, equipmentName, reader, CsvToolSetupFoundEntity.SortType.Default);
+                    toolSetupFound.SetToolSetupEntity(fullPath, programID, additionalID, reader, CsvToolSetupFoundEntity.SortType.Default);
                 }
             }
 

@@ -58,26 +58,26 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				while (reader.Read()) {
 					tubeInfo = new TubeInfo();
 
-					tubeInfo.ComponentID = Component.GetPublicId(reader.GetString("ComponentID").ToString());
+					tubeInfo.ComponentID = Component.GetPublicId(reader.GetString("ComponentID"));
 					
 					int pipeType = 0;
-					if (int.TryParse(reader.GetString("PipeType").ToString(), out pipeType))
+					if (int.TryParse(reader.GetString("PipeType"), out pipeType))
 					{
 						tubeInfo.PipeType = pipeType;
 					}
-					tubeInfo.PipeLength = reader.GetString("PipeLength").ToString();
-					tubeInfo.PipeWidth = reader.GetString("PipeWidth").ToString();
-					tubeInfo.PipeHeight = reader.GetString("PipeHeight").ToString();
-					tubeInfo.PipeR1 = reader.GetString("PipeR1").ToString();
-					tubeInfo.PipeR2 = reader.GetString("PipeR2").ToString();
-					tubeInfo.CadType = reader.GetString("CadType").ToString();
+					tubeInfo.PipeLength = reader.GetString("PipeLength");
+					tubeInfo.PipeWidth = reader.GetString("PipeWidth");
+					tubeInfo.PipeHeight = reader.GetString("PipeHeight");
+					tubeInfo.PipeR1 = reader.GetString("PipeR1");
+					tubeInfo.PipeR2 = reader.GetString("PipeR2");
+					tubeInfo.CadType = reader.GetString("CadType");
 
-					tubeInfo.IsInner = reader.GetString("IsInner").ToString();
-					tubeInfo.IsAttribute = reader.GetString("IsAttribute").ToString();
-					tubeInfo.UseAttribute = reader.GetString("UseAttribute").ToString();
-					tubeInfo.EnableRotate = reader.GetString("EnableRotate").ToString();
-					tubeInfo.EnableFlip = reader.GetString("EnableFlip").ToString();
-					tubeInfo.IsSeamLine = reader.GetString("IsSeamLine").ToString();
+					tubeInfo.IsInner = reader.GetString("IsInner");
+					tubeInfo.IsAttribute = reader.GetString("IsAttribute");
+					tubeInfo.UseAttribute = reader.GetString("UseAttribute");
+					tubeInfo.EnableRotate = reader.GetString("EnableRotate");
+					tubeInfo.EnableFlip = reader.GetString("EnableFlip");
+					tubeInfo.IsSeamLine = reader.GetString("IsSeamLine");
 
 				}
 			}

@@ -127,20 +127,20 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 string folderId = folderKey.Handle;
                 string parentComponentId = null;
-                string unavailableComponentPath = null;
+                string parentComponentPath = null;
                 string dstCompPath = vSDDPath.Combine(folderKey.Path, componentData.Name);
-                string existingPath;
+                string existingParentId;
                 if (parentComponentData != null)
                 {
                     parentComponentId = parentComponentData.ComponentId;
          
                     ComCheckExisting comCheckExisting = new ComCheckExisting(FuncData);
-                    if (!comCheckExisting.CheckExisting(null, "Component", parentComponentId, null, out existingPath, out unavailableComponentPath))
+                    if (!comCheckExisting.CheckExisting(null, "Component", parentComponentId, null, out existingParentId, out parentComponentPath))
                     {
                         throw new ApplicationException();
                     }
 
-                    dstCompPath = vSDDPath.Combine(unavailableComponentPath, componentData.Name);
+                    dstCompPath = vSDDPath.Combine(parentComponentPath, componentData.Name);
                 }
 
                 // まず上書きか否かがわからないとまずい、チェックして上書きなら上書きプロセスに移った方が処理が簡単になる。
@@ -536,15 +536,15 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             // ver.1.9.5以前の.mol形式は親子だとしても他のmolとも部品参照の関係になるから
             // ver.1.9.5以前の.mol形式比較してParentPathがフォルダルートの場合はフォルダルートのフルパスを加える
             // それに合わせてvaultもフルパス変更
-            string advertisedParentPath = null;
+            string parentFolderPath = null;
             ComGetParentFolderPath funcGetParentFolderPath = new ComGetParentFolderPath(FuncData);
-            advertisedParentPath = funcGetParentFolderPath.GetParentFolderPath(elementPath, true);
+            parentFolderPath = funcGetParentFolderPath.GetParentFolderPath(elementPath, true);
             #endregion
 
             if (componentData.FormatVersion.Equals(ComponentFormatVersion.FormatVersion1))
             {
                 // 親子関係を持って保存しないとする
-                elemPath = vSDDPath.Combine(advertisedParentPath, path);
+                elemPath = vSDDPath.Combine(parentFolderPath, path);
             }
 
             bool existParent = !string.IsNullOrEmpty(parentComponentId);
@@ -724,14 +724,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         {
             ComCheckExisting comCheckExisting = new ComCheckExisting(FuncData);
             string folderId = null;
-            string unavailableFolderPath = null;
-            if (!comCheckExisting.CheckExisting(null, "FolderVerify", targetFolderKey.Handle, targetFolderKey.Path, out folderId, out unavailableFolderPath))
+            string targetFolderPath = null;
+            if (!comCheckExisting.CheckExisting(null, "FolderVerify", targetFolderKey.Handle, targetFolderKey.Path, out folderId, out targetFolderPath))
             {
                 throw new ArgumentException(string.Format("folder does not exists. folderpath:[{0}]", targetFolderKey.Path));
             }
 
             targetFolderKey.Handle = folderId;
-            targetFolderKey.Path = unavailableFolderPath;
+            targetFolderKey.Path = targetFolderPath;
 
             String suffixForCopy = null;
             if (operation == Operation.Copy)
@@ -1010,13 +1010,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             string path = vSDDPath.Combine(folderPath, componentData.Name);
 
             string id;
-            string unavailablePath;
+            string existingPath;
             ComCheckExisting comCheckExisting = new ComCheckExisting(FuncData);
-            if (comCheckExisting.CheckExisting(null, "Component", null, path, out id, out unavailablePath))
+            if (comCheckExisting.CheckExisting(null, "Component", null, path, out id, out existingPath))
             {
                 ComDeleteComponentInternal comDeleteComponentInternal = new ComDeleteComponentInternal(FuncData);
                 // ファイルが残骸としてリポジトリに残っていた場合も削除する
-                comDeleteComponentInternal.DeleteComponentInternal(folderId, new EntityKey(id, unavailablePath), false, true, computerName, userName, applicationName);
+                comDeleteComponentInternal.DeleteComponentInternal(folderId, new EntityKey(id, existingPath), false, true, computerName, userName, applicationName);
             }
         }
 

@@ -232,7 +232,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         // DataNameの更新
                         string newDataName = string.Empty;
                         Hashtable critData = new Hashtable() { { "@componentId", Component.GetRealId(scp.Component) } };
-                        using (VSDDDataReader reader = (VSDDDataReader)this.dbcomponent.LoadComponent(critData))
+                        using (VSDDDataReader reader = this.dbcomponent.LoadComponent(critData))
                         {
                             while (reader.Read())
                             {

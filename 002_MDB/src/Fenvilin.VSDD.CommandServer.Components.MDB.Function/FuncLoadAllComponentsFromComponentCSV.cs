@@ -206,8 +206,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             parameters.Add("@componentId", componentKey.Handle);
 
             // 処理無効状態を取得
-            ComDisableProcessing comRsFs = new ComDisableProcessing(this.FuncData.ApplicationName);
-            ComDisableProcessing.DisableProcessingStatus status = comRsFs.LoadDisableProcessingStatus();
+            ComDisableProcessing comDisableProcessing = new ComDisableProcessing(this.FuncData.ApplicationName);
+            ComDisableProcessing.DisableProcessingStatus status = comDisableProcessing.LoadDisableProcessingStatus();
 
             // データベースアクセス：モデルのみ一覧取得 SQL実行
             using (VSDDDataReader reader = model.LoadAllComponentsFromComponentCSV(parameters
@@ -340,8 +340,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         private vSDDComponentReferenceInfo GetReference(string componentId)
         {
             FuncLoadComponentReference funcLoadComponentReference = new FuncLoadComponentReference(this.FuncData);
-            vSDDComponentReferenceInfo info = funcLoadComponentReference.LoadComponentReference(null, componentId, null, false);
-            return info;
+            return funcLoadComponentReference.LoadComponentReference(null, componentId, null, false);
         }
 
         #endregion

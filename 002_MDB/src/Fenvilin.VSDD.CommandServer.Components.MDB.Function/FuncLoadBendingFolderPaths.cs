@@ -45,7 +45,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 {
                     string folderPath = entry.Value as string ;
 
-                    if (folderPath.ToString().CompareTo("scheduleBendllllllllllllllllllll") == 0
+                    if (folderPath.CompareTo("scheduleBendllllllllllllllllllll") == 0
                         ||
                         folderPath.StartsWith("scheduleBendllllllllllllllllllll" + "\\")
                         )

@@ -31,8 +31,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// </summary>
         public List<string> LoadBmfToSemPath(CommandContext commandContext, string sddServerName, string userName, string password, string partName, string machineName, string bftPath, string unit, string stThickness, string materialName, string materialType)
         {
-            List<string> retList = null;
-            return retList;
+            return null;
         }
 
         #endregion メソッド

@@ -59,7 +59,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         sb.Append(folderID).Append(S);
                         sb.Append(name).Append(S);
                         sb.Append(folderPath).Append(S);
-                        sb.Append(folderCount.ToString());
+                        sb.Append(folderCount);
                         string ret = sb.ToString();
                         log.Info(ret);
                         list.Add(ret);

@@ -24,9 +24,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
 		public vSDDServiceEstimateSetting LoadEstimateSetting( CommandContext commandContext )
 		{ 
-			vSDDServiceEstimateSetting serviceSetting = LoadEstimateSetting();
-
-			return serviceSetting;
+			return LoadEstimateSetting();
 		}
 
 		/// <summary>
@@ -36,9 +34,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		public vSDDServiceEstimateSetting LoadEstimateSetting()
 		{
 			vSDDSystem vSystem = new vSDDSystem();
-			vSDDServiceEstimateSetting serviceSetting = vSystem.LoadServiceEstimateSetting();
-
-			return serviceSetting;
+			return vSystem.LoadServiceEstimateSetting();
 		}
 	}
 }

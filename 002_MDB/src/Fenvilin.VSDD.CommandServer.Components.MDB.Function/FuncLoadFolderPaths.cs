@@ -55,7 +55,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				foreach (DictionaryEntry dicEntry in folderPathMap)
 				{
 					string folderpath = dicEntry.Value as string;
-					if (folderpath.ToString().CompareTo("scheduleBendllllllllllllllllllll") != 0)
+					if (folderpath.CompareTo("scheduleBendllllllllllllllllllll") != 0)
 					{
 						if (!folderpath.StartsWith("scheduleBendllllllllllllllllllll" + "\\"))
 						{

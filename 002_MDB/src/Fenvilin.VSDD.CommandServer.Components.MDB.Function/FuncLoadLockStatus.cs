@@ -80,7 +80,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             // loadLockStatus実行: Bug #17412 [データベース管理]新環境のアプリケーション運用開始後のアプリケーション起動が遅い対応
             int ret = 0;
             ret = this.loadLockStatus(componentId, computerName, userName, applicationName);
-            if (ret == 2)
+            if (ret == (int)LockStateEnum.LockOthersLocked)
             {
                 // ロック状態：他者が何かしらのロックをしているため編集不可の状態
                 return ret;
@@ -133,8 +133,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             List<IDictionary<string, object>> LockInfoListLocalLockCheck = null;
             ret = this.loadLockStatus(targetId, computerName, userName, applicationName, out LockInfoListLocalLockCheck);
 
-            int retForSelf = 3;
-            int retForRelated = 3;
+            int retForSelf = (int)LockStateEnum.LockOk;
+            int retForRelated = (int)LockStateEnum.LockOk;
             FuncRelatedPart funcRelatedPart = new FuncRelatedPart(this.FuncData);
             string relatedID = funcRelatedPart.GetRelatedID(targetId);
 
@@ -159,40 +159,40 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     LockInfoList = LockInfoListLocalLockCheck;
                 }
             }
-            else if ((ret == 2)
-                || (retForRelated == 2))
+            else if ((ret == (int)LockStateEnum.LockOthersLocked)
+                || (retForRelated == (int)LockStateEnum.LockOthersLocked))
             {
                 // 処理対象ID または 処理対象IDの関連IDのいずれかが他者によりロック中
-                retForSelf = 2;
-                if (ret == 2)
+                retForSelf = (int)LockStateEnum.LockOthersLocked;
+                if (ret == (int)LockStateEnum.LockOthersLocked)
                 {
                     LockInfoList = LockInfoListLocalLockCheck;
                 }
             }
-            else if ((ret == 4)
-                || (retForRelated == 4))
+            else if ((ret == (int)LockStateEnum.LockSharedLocked)
+                || (retForRelated == (int)LockStateEnum.LockSharedLocked))
             {
                 // 処理対象ID または 処理対象IDの関連IDのいずれかが自分と他者によりロック中
-                retForSelf = 4;
-                if (ret == 4)
+                retForSelf = (int)LockStateEnum.LockSharedLocked;
+                if (ret == (int)LockStateEnum.LockSharedLocked)
                 {
                     LockInfoList = LockInfoListLocalLockCheck;
                 }
             }
-            else if (ret == 0
-                || retForRelated == 0)
+            else if (ret == (int)LockStateEnum.LockHaveLock
+                || retForRelated == (int)LockStateEnum.LockHaveLock)
             {
                 // 処理対象ID または 処理対象IDの関連IDのいずれかが自分のみによりロック中
-                retForSelf = 0;
-                if (ret == 0)
+                retForSelf = (int)LockStateEnum.LockHaveLock;
+                if (ret == (int)LockStateEnum.LockHaveLock)
                 {
                     LockInfoList = LockInfoListLocalLockCheck;
                 }
             }
             else
             {
-                retForSelf = 3;
-                if (ret == 0)
+                retForSelf = (int)LockStateEnum.LockOk;
+                if (ret == (int)LockStateEnum.LockHaveLock)
                 {
                     LockInfoList = LockInfoListLocalLockCheck;
                 }
@@ -240,7 +240,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             bool postResult = true;
 
             List<IDictionary<string, object>> LockInfoList = null;
-            if (LoadLockStatus(commandContext, componentId, computerName, userName, applicationName, out LockInfoList) == 2)
+            if (LoadLockStatus(commandContext, componentId, computerName, userName, applicationName, out LockInfoList) == (int)LockStateEnum.LockOthersLocked)
             { // 他者ロックの場合
                 bool alertFlg = false;
 
@@ -358,11 +358,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     ComExistComponetLockByAnotherUser comExistComponetLockByAnotherUser = new ComExistComponetLockByAnotherUser(this.FuncData);
                     if (comExistComponetLockByAnotherUser.existComponetLockByAnotherUser(components, computerName, userName, applicationName))
                     {
-                        retCode = 2;
+                        retCode = (int)LockStateEnum.LockOthersLocked;
                     }
                     else
                     {
-                        retCode = 3;
+                        retCode = (int)LockStateEnum.LockOk;
                     }
                 }
 
@@ -487,22 +487,22 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 //① 自分も他の人にロックされていない場合 結果：３
                 if (!lockFromMySelf && !lockFromOtherUser)
                 {
-                    retCode = 3;
+                    retCode = (int)LockStateEnum.LockOk;
                 }
                 else if (lockFromMySelf && !lockFromOtherUser)
                 {
                     //② 自分のみロック状態の場合   結果：０
-                    retCode = 0;
+                    retCode = (int)LockStateEnum.LockHaveLock;
                 }
                 else if (!lockFromMySelf && lockFromOtherUser)
                 {
                     //③ 他者のみロック状態の場合 結果：２
-                    retCode = 2;
+                    retCode = (int)LockStateEnum.LockOthersLocked;
                 }
                 else if (lockFromMySelf && lockFromOtherUser)
                 {
                     //④ 自分と他の人にロックされている場合 結果：４
-                    retCode = 4;
+                    retCode = (int)LockStateEnum.LockSharedLocked;
                 }
                 //結果返却
                 return retCode;

@@ -154,7 +154,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 				}
 			}
 
-			result = 3; // Share locking is impossible under other conditions.
+			result = (int)LockStateEnum.LockOk; // Share locking is impossible under other conditions.
 			if (hasSharedLock)
 			{
 				result = (int)LockStateEnum.LockSharedLocked;

@@ -30,14 +30,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		public IList<Component> LoadRelatedComponentsById( CommandContext ctx, string componentId)
 		{
 			FuncRelatedPart funcRelatedPart = new FuncRelatedPart( this.FuncData);
-			string relatedIdList = funcRelatedPart.GetRelatedID(Component.GetRealId(componentId));
-			if (String.IsNullOrEmpty(relatedIdList))
+			string relatedId = funcRelatedPart.GetRelatedID(Component.GetRealId(componentId));
+			if (String.IsNullOrEmpty(relatedId))
 			{
 				return null;
 			}
 
 			List<string> idList = new List<string>();
-			idList.Add(relatedIdList);
+			idList.Add(relatedId);
 
 			FuncLoadComponentsById funcLoadComponentsById = new FuncLoadComponentsById( this.FuncData);
 			return funcLoadComponentsById.LoadComponentsById( null, idList);
