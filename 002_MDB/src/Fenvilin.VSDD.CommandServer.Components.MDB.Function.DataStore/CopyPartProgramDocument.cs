@@ -15,9 +15,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.DataStore
             {
                 return false;
             }
-            foreach (CopyProgramDocument copyETSnPDocument in Programs.Values)
+            foreach (CopyProgramDocument copyProgramDocument in Programs.Values)
             {
-                if (copyETSnPDocument.Documents.Count > 0)
+                if (copyProgramDocument.Documents.Count > 0)
                 {
                     return true;
                 }

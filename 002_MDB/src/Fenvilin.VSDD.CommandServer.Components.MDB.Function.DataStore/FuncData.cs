@@ -171,7 +171,7 @@ public class FuncData
     {
         get
         {
-            if( ServiceType == 2 )
+            if( ServiceType == (int)Fenvilin.VSDD.Components.ServiceType.Parameters )
                 return "Parameters";
             else
                 return "Components";

@@ -820,9 +820,9 @@ public class FuncImportComponentWithOriginalID : BaseFunction
         }
         newDataHash.Add("CreationTime", createTime);
 
-        createTime = DateTime.ParseExact(componentData.LastWriteTime,
+        DateTime lastWriteTime = DateTime.ParseExact(componentData.LastWriteTime,
             Exporter.DATETIME_FORMAT, null);
-        newDataHash.Add("LastWriteTime", createTime);
+        newDataHash.Add("LastWriteTime", lastWriteTime);
 
         newDataHash.Add("ApplicationVersion", componentData.ApplicationVersion);
 

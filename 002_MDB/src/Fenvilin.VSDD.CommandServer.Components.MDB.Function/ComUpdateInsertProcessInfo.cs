@@ -81,61 +81,61 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         private bool chkInsertKeys(string tbl, Dictionary<string, object> values)
         {
             bool chkKeysFlg = false;
-            bool chkSTV_COMSTR_COMPONENTID = false;
-            bool chkSTV_COMSTR_PROCESSID = false;
-            bool chkSTV_COMSTR_SEQUENCEID = false;
-            bool chkSTV_COMSTR_NODENAME = false;
-            bool chkSTV_COMSTR_PROGRAMID = false;
+            bool hasComponentId = false;
+            bool hasProcessId = false;
+            bool hasSequenceId = false;
+            bool hasNodeName = false;
+            bool hasProgramId = false;
 
             foreach (string key in values.Keys)
             {
                 if (key.ToLower().Equals("componentid"))
                 {
-                    chkSTV_COMSTR_COMPONENTID = true;
+                    hasComponentId = true;
                 }
                 if (key.ToLower().Equals("processid"))
                 {
-                    chkSTV_COMSTR_PROCESSID = true;
+                    hasProcessId = true;
                 }
                 if (key.ToLower().Equals("sequenceid"))
                 {
-                    chkSTV_COMSTR_SEQUENCEID = true;
+                    hasSequenceId = true;
                 }
                 if (key.ToLower().Equals("nodename"))
                 {
-                    chkSTV_COMSTR_NODENAME = true;
+                    hasNodeName = true;
                 }
                 if (key.ToLower().Equals("programid"))
                 {
-                    chkSTV_COMSTR_PROGRAMID = true;
+                    hasProgramId = true;
                 }
             }
             switch (tbl.ToLower())
             {
                 case "components":
-                    if (chkSTV_COMSTR_COMPONENTID)
+                    if (hasComponentId)
                     {
                         chkKeysFlg = true;
                     }
                     break;
                 case "processinstance":
-                    if (chkSTV_COMSTR_COMPONENTID && chkSTV_COMSTR_PROCESSID)
+                    if (hasComponentId && hasProcessId)
                     {
                         chkKeysFlg = true;
                     }
                     break;
                 case "partprocessing":
-                    if (chkSTV_COMSTR_COMPONENTID && chkSTV_COMSTR_PROCESSID && chkSTV_COMSTR_SEQUENCEID)
+                    if (hasComponentId && hasProcessId && hasSequenceId)
                     {
                         chkKeysFlg = true;
                     }
                     break;
                 case "toolsetup":
-                    if (chkSTV_COMSTR_COMPONENTID && chkSTV_COMSTR_PROCESSID && chkSTV_COMSTR_SEQUENCEID && chkSTV_COMSTR_NODENAME)
+                    if (hasComponentId && hasProcessId && hasSequenceId && hasNodeName)
                     {
                         chkKeysFlg = true;
                     }
-                    if (chkSTV_COMSTR_PROGRAMID) //programid has priority as key
+                    if (hasProgramId) //programid has priority as key
                     {
                         chkKeysFlg = true;
                     }

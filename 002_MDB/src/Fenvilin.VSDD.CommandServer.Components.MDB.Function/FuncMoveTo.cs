@@ -165,8 +165,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 								this.MoveComponentTo(commandContext, relatedPartKey, tmpFolder, forces, computerName, userName, applicationName);
 
 								IEntityKey folderKey = new EntityKey(tmpFolderId, tmpDstPath);
-								FuncDeleteFolder funcCA = new FuncDeleteFolder(this.FuncData);
-								funcCA.DeleteFolder(commandContext, folderKey);
+								FuncDeleteFolder funcDeleteFolder = new FuncDeleteFolder(this.FuncData);
+								funcDeleteFolder.DeleteFolder(commandContext, folderKey);
 							} else {
 								//move in same folder
 								this.MoveComponentTo(commandContext, relatedPartKey, destinationParentKey, forces, computerName, userName, applicationName);
@@ -320,14 +320,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 					}
 					break;
 				}catch(System.Data.OleDb.OleDbException oleEx){
-					if (oleEx.ErrorCode == -2147467259 && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
+					if (oleEx.ErrorCode == MDB.Common.ComponentsConst.OLE_ERROR_KEY_CONFLICT && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
 						if(this.duplicationDataDelete(srcComponentKey,dstParentKey, forces, computerName, userName, applicationName, ref componentCreationTime,ref componentIdToDelete,ref isRetry)){
 							continue;
 						}
 					}
 					throw oleEx;
 				}catch(System.Data.SqlClient.SqlException sqlEx){
-					if (sqlEx.Number == 2601 && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
+					if (sqlEx.Number == MDB.Common.ComponentsConst.SQL_ERROR_KEY_CONFLICT && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
 						if(duplicationDataDelete(srcComponentKey,dstParentKey, forces, computerName, userName, applicationName, ref componentCreationTime, ref componentIdToDelete,ref isRetry)){
 							continue;
 						}
@@ -504,7 +504,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 			IEntityKey dstFolderKey = new EntityKey(dstFolderId, dstFolder);
 			if(RequireLock){
 				var lockChecker = DBManager.GetServerHandlingCommon();
-				if (lockChecker.LoadLockStatusInFolderTree(dstFolderKey, computerName, userName, applicationName) == 2) {
+				if (lockChecker.LoadLockStatusInFolderTree(dstFolderKey, computerName, userName, applicationName) == (int)CheckOutStatus.AnotherCheckOut) {
 					throw new Fenvilin.VSDD.Components.ComponentLockException("COMPONENT_LOCK_ANOTHERLOCK");
 				}
 			}
@@ -608,7 +608,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 			bool	isRootDst	= IdUtil.IsRootFolderId(dstParentKey.Handle);
 			if (RequireLock) {
 				var lockChecker = DBManager.GetServerHandlingCommon();
-				if (lockChecker.LoadLockStatusInFolderTree(srcFolderKey, computerName, userName, applicationName) == 2) {
+				if (lockChecker.LoadLockStatusInFolderTree(srcFolderKey, computerName, userName, applicationName) == (int)CheckOutStatus.AnotherCheckOut) {
 					throw new Fenvilin.VSDD.Components.ComponentLockException("COMPONENT_LOCK_ANOTHERLOCK");
 				}
 			}
@@ -639,12 +639,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 					throw new ApplicationException("cannot move a folder to current location");
 				}
 			}catch(System.Data.OleDb.OleDbException oleEx){
-				if (oleEx.ErrorCode == -2147467259 && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
+				if (oleEx.ErrorCode == MDB.Common.ComponentsConst.OLE_ERROR_KEY_CONFLICT && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
 					throw new PathDuplicateException();
 				}
 				throw oleEx;
 			}catch(System.Data.SqlClient.SqlException sqlEx){
-				if (sqlEx.Number == 2601 && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
+				if (sqlEx.Number == MDB.Common.ComponentsConst.SQL_ERROR_KEY_CONFLICT && !isRetry) {// Column 'destinationParentId, fileName' is duplicated.
 					throw new PathDuplicateException();
 				}
 				throw;
@@ -809,9 +809,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 			List<string>componentNames = new List<string>();
 			if(componentInfo!= null && componentInfo.GetIdList()!= null){
 			foreach (string componentIdAndRet in componentInfo.GetIdList()) {
-				string name;
+				string id;
 				string path;
-				funcCE.CheckExisting(null, "Component", Fenvilin.VSDD.Components.Component.GetRealId(componentIdAndRet), null, out name, out path);
+				funcCE.CheckExisting(null, "Component", Fenvilin.VSDD.Components.Component.GetRealId(componentIdAndRet), null, out id, out path);
 				componentNames.Add(path);
 			}
 			}

@@ -109,16 +109,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         private bool StepCheckExistence(string elementPath)
         {
             bool retVal = true;
-            string errMessage = string.Empty;
-            string causeCode = string.Empty;
+            string foundId = string.Empty;
+            string foundPath = string.Empty;
             ComCheckExisting funcCheckExisting = new ComCheckExisting(this.FuncData);
             if (vSDDPath.GetFullPath(System.Environment.MachineName, Service.SERVICE_NAME, elementPath).Contains("."))
             {
-                retVal = funcCheckExisting.CheckExisting(null, "ComponentVerify", string.Empty, elementPath, out errMessage, out causeCode);
+                retVal = funcCheckExisting.CheckExisting(null, "ComponentVerify", string.Empty, elementPath, out foundId, out foundPath);
             }
             else
             {
-                retVal = funcCheckExisting.CheckExisting(null, "FolderVerify", string.Empty, elementPath, out errMessage, out causeCode);
+                retVal = funcCheckExisting.CheckExisting(null, "FolderVerify", string.Empty, elementPath, out foundId, out foundPath);
             }
 
             return retVal;

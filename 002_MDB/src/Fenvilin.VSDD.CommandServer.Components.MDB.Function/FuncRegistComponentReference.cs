@@ -35,16 +35,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         {
             try
             {
-                IDbComponentReference idog = FuncData.DBManager.GetServerHandlingComponentReference();
-                idog.Insert(componentId, childComponentId, numberOfChild);
+                IDbComponentReference dbComponentReference = FuncData.DBManager.GetServerHandlingComponentReference();
+                dbComponentReference.Insert(componentId, childComponentId, numberOfChild);
 
                 // ComponentIdの参照カウントを更新
-                int referencedCount = idog.GetReferencedCount(childComponentId);
+                int referencedCount = dbComponentReference.GetReferencedCount(childComponentId);
                 FuncData.DBManager.GetServerHandlingComponent().UpdateNumberReferenced(childComponentId, referencedCount);
             }
             catch (System.Data.OleDb.OleDbException exception)
             {
-                if (exception.ErrorCode == -2147467259)
+                if (exception.ErrorCode == MDB.Common.ComponentsConst.OLE_ERROR_KEY_CONFLICT)
                 {
                     var message = String.Format("Duplicate Key Error at table ComponentReference. ComponentID: {0} ChildComponentID: {1}", componentId, childComponentId);
                     log.Error(message, exception);
@@ -58,7 +58,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             catch (System.Data.SqlClient.SqlException exception)
             {
-                if (exception.ErrorCode == 2627)
+                if (exception.ErrorCode == MDB.Common.ComponentsConst.SQL_ERROR_KEY_CONFLICT2)
                 {
                     var message = String.Format("Duplicate Key Error at table ComponentReference. ComponentID: {0} ChildComponentID: {1}", componentId, childComponentId);
                     log.Error(message, exception);

@@ -303,8 +303,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// <returns>最終更新日付</returns>
         private DateTime GetSddProgramModifyDate(string partNo, string machineName)
         {
-            SqlDateTime initDateTime = SqlDateTime.MinValue;
-            DateTime programModifyDate = initDateTime.Value;
+            DateTime programModifyDate = SqlDateTime.MinValue.Value;
             try
             {
                 using (SqlDataReader reader = this.sddDbManager.GetDbParts().SelectBlankProgram(partNo))

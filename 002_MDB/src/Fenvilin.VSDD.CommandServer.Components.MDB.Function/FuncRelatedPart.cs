@@ -245,9 +245,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             }
             else
             {
-                String semComponentId = retValue.Handle;
+                String sddComponentId = retValue.Handle;
 
-                string relatedID = GetRelatedID(semComponentId);
+                string relatedID = GetRelatedID(sddComponentId);
 
                 if (string.IsNullOrEmpty(relatedID))
                 {
@@ -255,8 +255,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 }
                 else
                 {
-                    String semPath = func.CheckExisting4WCF(null, "Component", new EntityKey(relatedID, string.Empty)).Path;
-                    return semPath;
+                    return func.CheckExisting4WCF(null, "Component", new EntityKey(relatedID, string.Empty)).Path;
                 }
             }
         }

@@ -372,7 +372,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             return false;
         }
  
-        //-> FR2.0(Q-7000) SEM更新にて、処理内容変更（SEMに依存する図面名も変更）
+        //-> FR2.0 SEM更新にて、処理内容変更（SEMに依存する図面名も変更）
         /// <summary>
         /// Document名称を変更
         /// </summary>
@@ -381,23 +381,23 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// <param name="newTitle">変更したDocumentタイトル</param>
         private void RenameDocument(string componentId, string oldTitle, string newTitle)
         {
-            string _fileTypeNo = "SEM";     //図面の拡張子を定義
-            string _fileType = "11000";     //Documentのファイルタイプ
+            string extension = "SEM";     //図面の拡張子を定義
+            string fileTypeNo = "11000";     //Documentのファイルタイプ
 
             IDbDocument dbDoc = DBManager.GetServerHandlingDocument();
 
-            string documentId = dbDoc.FindDocumentId(componentId, oldTitle + "." + _fileTypeNo, _fileType);
+            string documentId = dbDoc.FindDocumentId(componentId, oldTitle + "." + extension, fileTypeNo);
 
             //SQLに渡すフィールドをHashtableに格納
             Hashtable tableField = new Hashtable() 
             {
-                {"@fileName", newTitle + "." + _fileTypeNo },
-                {"@fileType", _fileType},
+                {"@fileName", newTitle + "." + extension },
+                {"@fileType", fileTypeNo},
                 {"@documentId", documentId}
             };
 
             dbDoc.RenameDocument(tableField);
         }
-        //<- FR2.0(Q-7000) SEM更新にて、処理内容変更（SEMに依存する図面名も変更）
+        //<- FR2.0 SEM更新にて、処理内容変更（SEMに依存する図面名も変更）
     }
 }

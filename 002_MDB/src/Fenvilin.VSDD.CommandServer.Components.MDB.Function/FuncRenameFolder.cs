@@ -119,12 +119,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     // ".."はメッセージ表示の系統が異なり、
                     // "."が含まれるために、FormatValidationでValidaionチェックが通ってしまうため、変換
                     string target = "%" + ((int)'.') + "%"; 
-                    tmpNewName = newName.Replace(target, ((char)'.').ToString());
+                    tmpNewName = newName.Replace(target, '.'.ToString());
                 }
                 //トリッシュ以下さがす場合は適用しない                                                               
                 if (tmpNewName.Length > lengthMaxFolderName
                     && string.Compare(folderKey.Path, IdUtil.TrashFolderPath, true) != 0
-                    //V3.0 QTrack:6668
                     && !folderKey.Path.StartsWith(IdUtil.TrashFolderPath + @"\", StringComparison.InvariantCultureIgnoreCase))
                 {
                     throw new System.ApplicationException(newName + ": folder name is long.");

@@ -57,7 +57,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             Function.FuncUpdateRelatedComponent funcRelatedComponent = new Function.FuncUpdateRelatedComponent(FuncData);
             ComCheckExisting funcCheck = new ComCheckExisting(FuncData);
             string id;
-            string handle;
+            string path;
             bool exists;
             //重複パス(新規パス、重複元パス)
             IDictionary<string, IList<PathDuplicateTarget>> extraPathDuplicateTargets = null;
@@ -79,7 +79,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 }
 
                 exists = false;
-                if (isUpdate && funcCheck.CheckExisting(commandContext, "ComponentVerify", null, semPath, out id, out handle))
+                if (isUpdate && funcCheck.CheckExisting(commandContext, "ComponentVerify", null, semPath, out id, out path))
                     exists = true;
 
 
@@ -122,7 +122,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 if (isEntitySdd)
                 {
                     exists = false;
-                    if (isUpdate && funcCheck.CheckExisting(commandContext, "ComponentVerify", null, sddPath, out id, out handle))
+                    if (isUpdate && funcCheck.CheckExisting(commandContext, "ComponentVerify", null, sddPath, out id, out path))
                         exists = true;
 
                     IList<IDictionary<string, object>> savedSddItems = funcSaveComponent.SaveComponent(commandContext, sddPath, sddItems, exists, computerName, userName, applicationName, isEntitySdd, version, 0, waitToReadSEM);

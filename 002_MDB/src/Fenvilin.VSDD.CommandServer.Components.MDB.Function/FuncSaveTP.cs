@@ -328,7 +328,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 		/// <param name="id">componentId</param>
 		/// <returns>DateTime型の作成日時</returns>
 		private System.DateTime GetCreationTimeFromId(string id) {
-			DBHandling.IDbComponent dbComponent = (DBHandling.IDbComponent)DBManager.GetServerHandling("Component") as DBHandling.IDbComponent;
+			DBHandling.IDbComponent dbComponent = (DBHandling.IDbComponent)DBManager.GetServerHandling("Component");
 			string creationStr = null;
 
 			System.Collections.Hashtable dsParam = new System.Collections.Hashtable();
@@ -340,11 +340,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 				}
 			}
 
-			System.DateTime userSettingDate;
-			if (!System.DateTime.TryParse(creationStr, out userSettingDate)) {
-				userSettingDate = System.DateTime.Now;
+			System.DateTime creationTime;
+			if (!System.DateTime.TryParse(creationStr, out creationTime)) {
+				creationTime = System.DateTime.Now;
 			}
-			return userSettingDate;
+			return creationTime;
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// <param name="searchCondition">検索条件</param>
         public string SddjImportSearchBendNC(Fenvilin.VSDD.CommandServer.Engine.CommandContext commandContext, string searchCondition)
         {
-            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch") as DBHandling.IDbSddjImportNonTargetSearch;
+            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch");
 
             // 検索条件を分割
             string[] splitCond = searchCondition.Split(LINESEPARATOR);
@@ -91,14 +91,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 // 検索条件（フォルダパス、コンポーネント名、マシン名、作成日時・最終更新日時）を取得
                 string[] oneCond = oneCondText.Split(SINGLED_SEPARATOR);
-                string target1 = oneCond[0];    // フォルダパス
-                target1 = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(target1);
-                string target2 = oneCond[1];    // BEND
+                string folderPath = oneCond[0];    // フォルダパス
+                folderPath = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(folderPath);
+                string componentName = oneCond[1];    // BEND
                 string machineName = oneCond[2];    // マシン名
                 string creationTimeAndLastWriteTime = oneCond[3];    // 作成日時,最終更新日時
 
                 // 検索条件を組み立てて、検索
-                string cond = string.Format(QueryCond, EscapeSqlLiteral(target1), EscapeSqlLiteral(target2), EscapeSqlLiteral(machineName), EscapeSqlLiteral(creationTimeAndLastWriteTime));
+                string cond = string.Format(QueryCond, EscapeSqlLiteral(folderPath), EscapeSqlLiteral(componentName), EscapeSqlLiteral(machineName), EscapeSqlLiteral(creationTimeAndLastWriteTime));
                 sbCondPart.Append(cond);
                 condCnt++;
 
@@ -141,13 +141,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     sbRet.Append(SINGLED_SEPARATOR);
 
                     // マシン名
-                    string base1 = (string)drSearchResult.GetValue(2);
-                    sbRet.Append(base1);
+                    string machineName = (string)drSearchResult.GetValue(2);
+                    sbRet.Append(machineName);
 
                     sbRet.Append(SINGLED_SEPARATOR);
                     // 作成日時,最終更新日時
-                    string base2 = (string)drSearchResult.GetValue(3);
-                    sbRet.Append(base2);
+                    string creationTimeAndLastWriteTime = (string)drSearchResult.GetValue(3);
+                    sbRet.Append(creationTimeAndLastWriteTime);
 
                     sbRet.Append(LINESEPARATOR);
                 }//Wend

@@ -60,7 +60,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
         public string SddjImportSearchBendProgram(Fenvilin.VSDD.CommandServer.Engine.CommandContext commandContext, string searchCondition) {
 
-            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch") as DBHandling.IDbSddjImportNonTargetSearch;
+            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch");
 
             // 検索条件を分割
             string[] splitCond = searchCondition.Split(LINESEPARATOR);
@@ -85,13 +85,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 // 検索条件（フォルダパス、コンポーネント名、マシン名）を取得
                 string[] oneCond = oneCondText.Split(SINGLED_SEPARATOR);
-                string target = oneCond[0];    // フォルダパス
-                target = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(target);
-                string target1 = oneCond[1];   // BEND
-                string target2 = oneCond[2];   // マシン名
+                string folderPath = oneCond[0];    // フォルダパス
+                folderPath = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(folderPath);
+                string componentName = oneCond[1];   // BEND
+                string machineName = oneCond[2];   // マシン名
 
                 // 検索条件を組み立てて、検索
-                string cond = string.Format(QueryCond, EscapeSqlLiteral(target), EscapeSqlLiteral(target1), EscapeSqlLiteral(target2));
+                string cond = string.Format(QueryCond, EscapeSqlLiteral(folderPath), EscapeSqlLiteral(componentName), EscapeSqlLiteral(machineName));
                 sbCondPart.Append(cond);
                 condCnt++;
 
@@ -137,8 +137,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     sbRet.Append(SINGLED_SEPARATOR);
 
                     // マシン名
-                    string base1 = (string)drSearchResult.GetValue(2);
-                    sbRet.Append(base1);
+                    string machineName = (string)drSearchResult.GetValue(2);
+                    sbRet.Append(machineName);
 
                     sbRet.Append(LINESEPARATOR);
                 }   // end of while Loop

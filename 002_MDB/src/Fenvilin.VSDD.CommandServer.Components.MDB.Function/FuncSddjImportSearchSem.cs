@@ -61,7 +61,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         public string SddjImportSearchSem(Fenvilin.VSDD.CommandServer.Engine.CommandContext commandContext, string searchCondition)
         {
 
-            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch") as DBHandling.IDbSddjImportNonTargetSearch;
+            DBHandling.IDbSddjImportNonTargetSearch dbSddjImport = (DBHandling.IDbSddjImportNonTargetSearch)DBManager.GetServerHandling("SddjImportNonTargetSearch");
 
             // 検索条件を分割
             string[] splitCond = searchCondition.Split(LINESEPARATOR);
@@ -86,12 +86,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                 // 検索条件（フォルダパス、コンポーネント名）を取得
                 string[] oneCond = oneCondText.Split(SINGLED_SEPARATOR);
-                string target = oneCond[0];    // フォルダパス
-                target = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(target);
-                string target1 = oneCond[1];   // SEM
+                string folderPath = oneCond[0];    // フォルダパス
+                folderPath = Fenvilin.VSDD.CommandServer.Components.MDB.Common.SddjImportUtil.RenameFolderSddjToVsdd(folderPath);
+                string componentName = oneCond[1];   // SEM
 
                 // 検索条件を組み立てて、検索
-                string cond = string.Format(QueryCond, EscapeSqlLiteral(target), EscapeSqlLiteral(target1));
+                string cond = string.Format(QueryCond, EscapeSqlLiteral(folderPath), EscapeSqlLiteral(componentName));
                 sbCondPart.Append(cond);
                 condCnt++;
 

@@ -76,9 +76,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             // 対象ｻｰﾋﾞｽ名を取得する。
             string prefix = Fenvilin.VSDD.Commons.vSDDPath.FullPathPrefix;
-            string type = this.FuncData.ClientName;
-            char part = Fenvilin.VSDD.Commons.vSDDPath.PathSeparatorChar;
-            string servicePrefix = prefix + type + part;
+            string clientName = this.FuncData.ClientName;
+            char separator = Fenvilin.VSDD.Commons.vSDDPath.PathSeparatorChar;
+            string servicePrefix = prefix + clientName + separator;
 
             foreach (string curPath in semElementPathList)
             {

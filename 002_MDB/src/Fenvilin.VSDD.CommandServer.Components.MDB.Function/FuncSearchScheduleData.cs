@@ -386,13 +386,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             schedule["ScheduleID"] = Schedule.GetPublicId(reader.GetString("ScheduleID"));
             schedule["FolderID"] = Folder.GetPublicId(reader.GetString("FolderID"));
             schedule["ScheduleName"] = reader.GetString("ScheduleName");
-            int workCenterNo = reader.GetInt32("WorkCenterNo");
-            schedule["WorkCenterNo"] = workCenterNo.ToString();
+            schedule["WorkCenterNo"] = reader.GetInt32("WorkCenterNo").ToString();
             schedule["WorkCenterName"] = reader.GetString("WorkCenterName");
 
             schedule["MachineNameSch"] = reader.GetString("MachineNameSch");
-            int selsavikType = reader.GetInt32("SelsavikType");
-            schedule["SelsavikType"] = selsavikType.ToString();
+            schedule["SelsavikType"] = reader.GetInt32("SelsavikType").ToString();
 
             schedule["Category"] = reader.GetString("Category");
             schedule["CommentSch"] = reader.GetString("CommentSch");
@@ -407,8 +405,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 schedule["TopDeliveryDate"] = ((DateTime)objDelDate).ToString(this.dtfi.UniversalSortableDateTimePattern);
             }
 
-            int opeCndSch = reader.GetInt32("OperatingConditionsSch");
-            schedule["OperatingConditionsSch"] = opeCndSch.ToString();
+            schedule["OperatingConditionsSch"] = reader.GetInt32("OperatingConditionsSch").ToString();
 
             Object objStTimeSch = reader.GetValue("StartTimeSch");
             if (objStTimeSch is DBNull)
@@ -439,8 +436,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             // Schedule-Data
             schedule["ScheduleDataID"] = ScheduleData.GetPublicId(reader.GetString("ScheduleDataID"));
             schedule["ProgramID"] = Program.GetPublicId(reader.GetString("ProgramID"));
-            int schedOrderNo = reader.GetInt32("ScheduleOrder");
-            schedule["ScheduleOrder"] = schedOrderNo.ToString();
+            schedule["ScheduleOrder"] = reader.GetInt32("ScheduleOrder").ToString();
 
             schedule["MachineNameSchDt"] = reader.GetString("MachineNameSchDt");
             schedule["LayoutName"] = reader.GetString("LayoutName");
@@ -448,14 +444,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             schedule["LotGroupNumber"] = reader.GetString("LotGroupNumber");
             schedule["LotNumber"] = reader.GetString("LotNumber");
 
-            int prodQty = reader.GetInt32("ProductionQuantity");
-            schedule["ProductionQuantity"] = prodQty.ToString();
+            schedule["ProductionQuantity"] = reader.GetInt32("ProductionQuantity").ToString();
 
             Object objDeliveryDate = reader.GetValue("DeliveryDate");
             schedule["DeliveryDate"] = ((DateTime)objDeliveryDate).ToString(this.dtfi.UniversalSortableDateTimePattern);
 
-            int schedTime = reader.GetInt32("ScheduledTime");
-            schedule["ScheduledTime"] = schedTime.ToString();
+            schedule["ScheduledTime"] = reader.GetInt32("ScheduledTime").ToString();
 
             Object objSchedStTime = reader.GetValue("ScheduledStartTime");
             if (objSchedStTime is DBNull)
@@ -477,8 +471,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 schedule["ScheduledEndTime"] = ((DateTime)objSchedEndTime).ToString(this.dtfi.UniversalSortableDateTimePattern);
             }
 
-            int opeCnd = reader.GetInt32("OperatingConditionsSchDt");
-            schedule["OperatingConditionsSchDt"] = opeCnd.ToString();
+            schedule["OperatingConditionsSchDt"] = reader.GetInt32("OperatingConditionsSchDt").ToString();
 
             Object objStTime = reader.GetValue("StartTimeSchDt");
             if (objStTime is DBNull)
@@ -500,10 +493,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 schedule["EndTimeSchDt"] = ((DateTime)objEndTime).ToString(this.dtfi.UniversalSortableDateTimePattern);
             }
 
-            int ndQty = reader.GetInt32("NonDefectiveQuantity");
-            schedule["NonDefectiveQuantity"] = ndQty.ToString();
-            int deQty = reader.GetInt32("DefectiveQuantity");
-            schedule["DefectiveQuantity"] = deQty.ToString();
+            schedule["NonDefectiveQuantity"] = reader.GetInt32("NonDefectiveQuantity").ToString();
+            schedule["DefectiveQuantity"] = reader.GetInt32("DefectiveQuantity").ToString();
 
             Object objCreationTimeSchDt = reader.GetValue("CreationTimeSchDt");
             schedule["CreationTimeSchDt"] = ((DateTime)objCreationTimeSchDt).ToString(this.dtfi.UniversalSortableDateTimePattern);
@@ -570,14 +561,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             schedule["OpenX"] = reader.GetString("OpenX");
             schedule["OpenY"] = reader.GetString("OpenY");
 
-            Object objEquipmentName = reader.GetValue("InstanceName");
-            if (objEquipmentName is DBNull)
+            Object objInstanceName = reader.GetValue("InstanceName");
+            if (objInstanceName is DBNull)
             {
                 schedule["InstanceName"] = string.Empty;
             }
             else
             {
-                schedule["InstanceName"] = objEquipmentName.ToString();
+                schedule["InstanceName"] = objInstanceName.ToString();
             }
 
             Object objProgName = reader.GetValue("ProgramName");
@@ -760,7 +751,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 string sddKey = sddPair.Key;
                 ScheduleDataSrch target = sddPair.Value;
 
-                string schName = ((ScheduleCrt)target).ScheduleName;
+                string schName = target.ScheduleName;
                 string dataOrder = target.DataOrderNo;
                 string dataOpeCnd = target.DataOperationgCondition;
 
@@ -783,7 +774,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 }
                 else
                 {
-                    string dataKey = makeDataKey(((ScheduleCrt)target).ScheduleName, "0", target.DataOrderNo);
+                    string dataKey = makeDataKey(target.ScheduleName, "0", target.DataOrderNo);
                     onlySddData.Add(dataKey, target);
                 }
             }
@@ -797,7 +788,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 bool first = true;
                 foreach (ScheduleDataSrch target in onlySddData.Values)
                 {
-                    string schName = ((ScheduleCrt)target).ScheduleName;
+                    string schName = target.ScheduleName;
                     string dataOrder = target.DataOrderNo;
                     if (!first)
                     {
@@ -917,8 +908,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             //スケジュールした場合、運転条件は変更する
             if (string.IsNullOrEmpty(sdd.DataOperationgCondition))
             {
-                vsdd["OperatingConditions"] = "99";
-                vsdd["OperatingConditionsSchDt"] = "99";
+                vsdd["OperatingConditions"] = Common.ComBendSchedule.OperationConditionNonReserved;
+                vsdd["OperatingConditionsSchDt"] = Common.ComBendSchedule.OperationConditionNonReserved;
             }
             else
             {

@@ -271,12 +271,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             schedule["ScheduleID"] = Schedule.GetPublicId(reader.GetString("ScheduleID"));
             schedule["FolderID"] = Folder.GetPublicId(reader.GetString("FolderID"));
             schedule["ScheduleName"] = reader.GetString("ScheduleName");
-            int num = reader.GetInt32("WorkCenterNo");
-            schedule["WorkCenterNo"] = num.ToString();
+            schedule["WorkCenterNo"] = reader.GetInt32("WorkCenterNo").ToString();
             schedule["WorkCenterName"] = reader.GetString("WorkCenterName");
             schedule["MachineName"] = reader.GetString("MachineName");
-            int mType = reader.GetInt32("SelsavikType");
-            schedule["SelsavikType"] = mType.ToString();
+            schedule["SelsavikType"] = reader.GetInt32("SelsavikType").ToString();
             schedule["Category"] = reader.GetString("Category");
             schedule["Comment"] = reader.GetString("Comment");
             Object tmpValue = reader.GetValue("TopDeliveryDate");
@@ -290,8 +288,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 schedule["TopDeliveryDate"] = tmpTime.ToString(dtfi.UniversalSortableDateTimePattern);
             }
 
-            int opeCondition = reader.GetInt32("OperatingConditions");
-            schedule["OperatingConditions"] = opeCondition.ToString();
+            schedule["OperatingConditions"] = reader.GetInt32("OperatingConditions").ToString();
 
             tmpValue = reader.GetValue("StartTime");
             if (tmpValue is System.DBNull)
@@ -399,13 +396,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     ScheduleSrch sddSchedule = sddSchedules[name];
                     String vsddValue = vsddSchInfo["OperatingConditions"];
                     String sddValue  = sddSchedule.OperationgCondition;
-                    if ((string.Compare(vsddValue, "0", true) != 0)
-                    || (string.Compare(sddValue, "0", true) != 0))
+                    if ((string.Compare(vsddValue, Common.ComBendSchedule.OperationConditionFinished, true) != 0)
+                    || (string.Compare(sddValue, Common.ComBendSchedule.OperationConditionFinished, true) != 0))
                     {
-                        if ((string.Compare(vsddValue, "99", true) != 0)
-                        || (string.Compare(sddValue, "99", true) != 0))
+                        if ((string.Compare(vsddValue, Common.ComBendSchedule.OperationConditionNonReserved, true) != 0)
+                        || (string.Compare(sddValue, Common.ComBendSchedule.OperationConditionNonReserved, true) != 0))
                         {
-                            vsddSchInfo["OperatingConditions"] = "9";
+                            vsddSchInfo["OperatingConditions"] = Common.ComBendSchedule.OperationConditionReserved;
                         }
                     }
 
@@ -456,11 +453,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     String opeTmp = sddSchedule.OperationgCondition.Trim();
                     if (string.IsNullOrEmpty(opeTmp))
                     {
-                        vsddSchInfo["OperatingConditions"] = "99";
+                        vsddSchInfo["OperatingConditions"] = Common.ComBendSchedule.OperationConditionNonReserved;
                     }
                     else
                     {
-                        if (isSelsavikClient && (opeTmp == "0"))
+                        if (isSelsavikClient && (opeTmp == Common.ComBendSchedule.OperationConditionFinished))
                         {
                             continue;
                         }

@@ -157,7 +157,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             try
             {
 
-                if (setType.Equals(1) || setType.Equals(2) || setType.Equals(3))
+                if (setType.Equals((int)ProgramStatus.New) || setType.Equals((int)ProgramStatus.Modify) || setType.Equals((int)ProgramStatus.Deleted))
                 {
                     if (dbToolSetup.SetTargetProgramRecord(toolSetupComponentID,
                                                 toolSetupProcessID,

@@ -175,9 +175,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         {
                             while (dataReader.Read())
                             {
-                                string computerId = dataReader.GetString("ComponentID");
+                                string componentId = dataReader.GetString("ComponentID");
                                 // コンポーネントの結果がなければ
-                                if (!uiDispComponentIdList.Contains(computerId))
+                                if (!uiDispComponentIdList.Contains(componentId))
                                 {
                                     // コンポーネントの親IDを取得
                                     string parentId = dataReader.GetString("ParentID");
@@ -222,40 +222,40 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                                     // コンポーネントのフルパスへコンポーネント名＋Typeを追加
 
                                     String componentPath = vSDDPath.Combine(path, componentName + vSDDPath.TypeSeparatorChar + componentType);
-                                    if (!folderPathMap.Contains(computerId))
+                                    if (!folderPathMap.Contains(componentId))
                                     {
-                                        folderPathMap.Add(computerId, componentPath);
+                                        folderPathMap.Add(componentId, componentPath);
                                     }
 
                                     // 検索結果をCsvEntityに格納する
-                                    CsvComponent csvComponent = csvFound.SetCsvComponent(computerId, dataReader,
+                                    CsvComponent csvComponent = csvFound.SetCsvComponent(componentId, dataReader,
                                         componentPath);
                                     // IsHit=1を設定しているが、0を設定した場合はCSVに吐き出さないのかもしれない
                                     csvComponent.setVal("IsHit", "1");
                                     // プロダクションデザイナ起動可否判定
                                     csvComponent["allowStartForProductionDesigner"] =
                                         csvFound.GetAllowProductionDesignerLaunchingStatus(csvComponent);
-                                    uiDispComponentIdList.Add(computerId);
+                                    uiDispComponentIdList.Add(componentId);
                                 }
 
                                 // 見た目の検索条件にヒットしていたら
                                 if (!string.IsNullOrEmpty(dataReader.GetString("ThisIsConditionHit")))
                                 {
-                                    appearanceComponentIdList.Add(computerId);
+                                    appearanceComponentIdList.Add(componentId);
                                     // winの条件にヒットしたら、prodの情報は不要なので削除する
-                                    if (pCamFileDic.ContainsKey(computerId))
+                                    if (pCamFileDic.ContainsKey(componentId))
                                     {
-                                        pCamFileDic.Remove(computerId);
+                                        pCamFileDic.Remove(componentId);
                                     }
                                 }
-                                else if (!appearanceComponentIdList.Contains(computerId) && !pCamFileDic.ContainsKey(computerId))
+                                else if (!appearanceComponentIdList.Contains(componentId) && !pCamFileDic.ContainsKey(componentId))
                                 {
                                     // CAMファイルの条件のためCAMファイルを取得する
                                     string sheetvCamName = dataReader.GetString("SheetvCamName");
                                     string sheetvCamType = dataReader.GetString("SheetvCamType");
                                     if (!string.IsNullOrEmpty(sheetvCamName) && !string.IsNullOrEmpty(sheetvCamType))
                                     {
-                                        string fileKey = (string) folderPathMap[computerId];
+                                        string fileKey = (string) folderPathMap[componentId];
                                         string cadFile = Path.Combine(tmpFileDir, Path.GetRandomFileName());
                                         logger.DebugFormat("Path.GetRandomFileName 112 START value = {0}", cadFile);
                                         // ここでファイルの内容をVCSからダウンロードして対象ファイルの条件検索の準備する
@@ -272,7 +272,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                                         }
                                         else
                                         {
-                                            pCamFileDic.Add(computerId, cadFile);
+                                            pCamFileDic.Add(componentId, cadFile);
                                         }
                                     }
                                 }
@@ -293,13 +293,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     }
                     finally
                     {
-                        foreach (string computerId in pCamFileDic.Keys)
+                        foreach (string componentId in pCamFileDic.Keys)
                         {
-                            if (!retPCamFiles.Contains(computerId))
+                            if (!retPCamFiles.Contains(componentId))
                             {
-                                string path = (string) folderPathMap[computerId];
+                                string path = (string) folderPathMap[componentId];
                                 csvFound.Remove(path);
-                                uiDispComponentIdList.Remove(computerId);
+                                uiDispComponentIdList.Remove(componentId);
                             }
                         }
                     }
@@ -404,17 +404,17 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
                     #region SDD属性設定
 
-                    vSDDIntegratedSDDServerSetting sSDDServer1 =
+                    vSDDIntegratedSDDServerSetting integratedSddServerSetting =
                         new vSDDSystem().LoadIntegratedSDDServerSetting();
 
                     //以下条件に一致するのならSDD情報設定
                     //1.vSDDClinetSettingで「存在するSDDを表示」設定がONのとき
                     //2.バージョン情報が20181201以上のとき
-                    if (sSDDServer1.IsDisplayExistSdd &&
+                    if (integratedSddServerSetting.IsDisplayExistSdd &&
                         CsvVersionNo >= 20181201)
                     {
                         ComfillComponentExistSddCsv comFillComponentSddCsv = new ComfillComponentExistSddCsv();
-                        comFillComponentSddCsv.fillComponentExistSddCsv(csvFound, sSDDServer1);
+                        comFillComponentSddCsv.fillComponentExistSddCsv(csvFound, integratedSddServerSetting);
                     }
 
                     #endregion

@@ -55,8 +55,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     if (existLock == true)
                     {
                         List<Dictionary<string, string>> components = componentLock.selectComponetTree(id);
-                        int unlockCnt = cmnDeleteLockTableByComponents.deleteLockTableByComponents(components);
-                        lockCount += unlockCnt;
+                        lockCount += cmnDeleteLockTableByComponents.deleteLockTableByComponents(components);
                     }
                 }
 

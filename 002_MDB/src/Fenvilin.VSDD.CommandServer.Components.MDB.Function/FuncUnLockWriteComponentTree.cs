@@ -45,7 +45,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             return UnLockWriteComponentTree(commandContext, computerName, userName, applicationName, componentId, 0);
         }
 
-        //SMDCT051:ツリーレベルの指定の対応としてコンストラクタ化しないほうがよいと決定し、完全引数付ロジックを新規作成しました。
+        //ツリーレベルの指定の対応としてコンストラクタ化しないほうがよいと決定し、完全引数付ロジックを新規作成しました。
         public int UnLockWriteComponentTree(CommandContext commandContext, string computerName, string userName, string applicationName, string componentId, int cLevel)
         {
             componentLevel = (ComponentLevel)cLevel;

@@ -89,8 +89,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         }
 
                         // 親フォルダの最終更新日時更新
-                        ComUpdateParentFolderLastWriteTime cmnUpdateAttribute = new ComUpdateParentFolderLastWriteTime(FuncData);
-                        cmnUpdateAttribute.UpdateParentFolderLastWriteTime(elementKey);
+                        ComUpdateParentFolderLastWriteTime comUpdateParentLastWriteTime = new ComUpdateParentFolderLastWriteTime(FuncData);
+                        comUpdateParentLastWriteTime.UpdateParentFolderLastWriteTime(elementKey);
                     }
                     else if (objectType.Equals("Component"))// コンポーネントの場合
                     {
@@ -106,8 +106,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         }
 
                         // 親コンポーネントの最終更新日時更新
-                        ComUpdateParentComponentLastWriteTime cmnUpdateAttribute = new ComUpdateParentComponentLastWriteTime(FuncData);
-                        cmnUpdateAttribute.UpdateParentComponentLastWriteTime(folderId, elementKey);
+                        ComUpdateParentComponentLastWriteTime comUpdateParentLastWriteTime = new ComUpdateParentComponentLastWriteTime(FuncData);
+                        comUpdateParentLastWriteTime.UpdateParentComponentLastWriteTime(folderId, elementKey);
                     }
                     else // 図書の場合
                     {
@@ -128,8 +128,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                         }
 
                         // 親図書の最終更新日時更新
-                        ComUpdateParentDocumenttLastWriteTime cmnUpdateAttribute = new ComUpdateParentDocumenttLastWriteTime(FuncData);
-                        cmnUpdateAttribute.UpdateParentDocumenttLastWriteTime(folderId, componentId, elementKey);
+                        ComUpdateParentDocumenttLastWriteTime comUpdateParentLastWriteTime = new ComUpdateParentDocumenttLastWriteTime(FuncData);
+                        comUpdateParentLastWriteTime.UpdateParentDocumenttLastWriteTime(folderId, componentId, elementKey);
                     }
                 }
             }

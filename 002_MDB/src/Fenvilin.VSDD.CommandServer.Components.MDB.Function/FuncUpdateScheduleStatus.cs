@@ -85,17 +85,17 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             outFs.Close();
 
             //ヘッダのIDが今回のスケジュールIDと異なる場合は対象外
-            bool isThisSchePlan = false;
+            bool isOtherSchedule = false;
             string thisScheID = Component.GetRealId(scheduleID);
             foreach (XmlNode idNode in xmlDocument.SelectNodes("/ScheduleTable/Header/ID"))
             {
               if (string.Compare(thisScheID, Component.GetRealId(idNode.InnerText), true) != 0)
               {
-                isThisSchePlan = true;
+                isOtherSchedule = true;
               }
             }
 
-            if (false == isThisSchePlan)
+            if (false == isOtherSchedule)
             {
               //保存XMLのID列と一致する明細を選択して、
               string thisSheetID = Component.GetRealId(sheetID);
@@ -260,19 +260,19 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                 if ((startEnd == start_end.start_end_start) && (0 < totalQuantity) && (totalMakeQuantity == 0) && (newScheduleStart != DateTime.MinValue))
                 {
                   //予実状態を「製作中」にする
-                  updateScheduleAttributes(ctx, thisScheID, 10, "1");
+                  updateScheduleAttributes(ctx, thisScheID, ComponentsConst.SCHEMA_STATUS, ComponentsConst.STATUS_START);
                   //予定開始日時を更新する
-                  updateScheduleAttributes(ctx, thisScheID, 12, newScheduleStart);
+                  updateScheduleAttributes(ctx, thisScheID, ComponentsConst.SCHEMA_START, newScheduleStart);
                   //予定終了日時を更新する
-                  updateScheduleAttributes(ctx, thisScheID, 11, totalDueDateTime);
+                  updateScheduleAttributes(ctx, thisScheID, ComponentsConst.SCHEMA_DUE, totalDueDateTime);
                 }
 
                 if ((totalQuantity <= totalMakeQuantity) && (newScheduleEnd != DateTime.MinValue))
                 {
                   //予実状態を「終了」にする
-                  updateScheduleAttributes(ctx, thisScheID, 10, "3");
+                  updateScheduleAttributes(ctx, thisScheID, ComponentsConst.SCHEMA_STATUS, ComponentsConst.STATUS_END);
                   //進捗管理完了日時を更新する
-                  updateScheduleAttributes(ctx, thisScheID, 13, newScheduleEnd);
+                  updateScheduleAttributes(ctx, thisScheID, ComponentsConst.SCHEMA_END, newScheduleEnd);
                 }
               }
             }

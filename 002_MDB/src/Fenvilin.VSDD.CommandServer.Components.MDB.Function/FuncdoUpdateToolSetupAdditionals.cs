@@ -107,22 +107,22 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		private int doUpdateToolSetupInner( string ProgramID, string ComponentID, string InstanceName, string AssySetupName, string ProcessName, string MachineName, string ProgramName, string LayoutName, string AssignmentName, string Line, Dictionary<string, string> vals )
 		{
 			int retCount = 0;
-			string s_constComponentId = null;
-			string s_constProcessId = null;
-			string s_constSequenceId = null;
-			string s_constNodeName = null;
+			string componentId = null;
+			string processId = null;
+			string sequenceId = null;
+			string nodeName = null;
 
 			if ( !String.IsNullOrEmpty( ProgramID ) )
 			{
-				if ( GetTableKeysByProgramID( ProgramID, out s_constComponentId, out s_constProcessId, out s_constSequenceId, out s_constNodeName, out Line ) )
+				if ( GetTableKeysByProgramID( ProgramID, out componentId, out processId, out sequenceId, out nodeName, out Line ) )
 				{
-					retCount = FuncData.DBManager.GetServerHandlingPartProcessing().UpdateByTableKeys( s_constComponentId, s_constProcessId, s_constSequenceId, vals );
+					retCount = FuncData.DBManager.GetServerHandlingPartProcessing().UpdateByTableKeys( componentId, processId, sequenceId, vals );
 					if ( retCount > 1 )
 					{
 						throw new System.ApplicationException( "PartProcessing Duplicated." );
 					}
 
-					retCount = FuncData.DBManager.GetServerHandlingToolSetup().DoUpdateToolSetupInner( null, s_constComponentId, s_constProcessId, s_constSequenceId, s_constNodeName, Line, vals );
+					retCount = FuncData.DBManager.GetServerHandlingToolSetup().DoUpdateToolSetupInner( null, componentId, processId, sequenceId, nodeName, Line, vals );
 
 					if ( retCount > 1 )
 					{
@@ -130,9 +130,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					}
 
 					ComDeleteInsertAttribute op = new ComDeleteInsertAttribute( FuncData );
-					op.DeleteInsertAttribute( s_constComponentId );
+					op.DeleteInsertAttribute( componentId );
 
-					updateSemModelUpdateTimeProgram( ProgramID, s_constComponentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, vals );
+					updateSemModelUpdateTimeProgram( ProgramID, componentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, vals );
 				}
 				else
 				{
@@ -143,16 +143,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 			{
 				if ( !String.IsNullOrEmpty( ComponentID ) )
 				{
-					string s_constRealComponentId = ComponentID.GetRealId();
-					if ( GetTableKeysByProgramKeys( s_constRealComponentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, out s_constProcessId, out s_constSequenceId, out s_constNodeName ) )
+					string realComponentId = ComponentID.GetRealId();
+					if ( GetTableKeysByProgramKeys( realComponentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, out processId, out sequenceId, out nodeName ) )
 					{
-						retCount = FuncData.DBManager.GetServerHandlingPartProcessing().UpdateByTableKeys( s_constRealComponentId, s_constProcessId, s_constSequenceId, vals );
+						retCount = FuncData.DBManager.GetServerHandlingPartProcessing().UpdateByTableKeys( realComponentId, processId, sequenceId, vals );
 						if ( retCount > 1 )
 						{
 							throw new System.ApplicationException( "PartProcessing Duplicated." );
 						}
 
-						retCount = FuncData.DBManager.GetServerHandlingToolSetup().DoUpdateToolSetupInner( null, s_constRealComponentId, s_constProcessId, s_constSequenceId, s_constNodeName, Line, vals );
+						retCount = FuncData.DBManager.GetServerHandlingToolSetup().DoUpdateToolSetupInner( null, realComponentId, processId, sequenceId, nodeName, Line, vals );
 						if ( retCount > 1 )
 						{
 							throw new System.ApplicationException( "ToolSetup Duplicated." );
@@ -160,14 +160,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 					}
 					else
 					{
-						if ( IsExistComponent( s_constRealComponentId ) )
+						if ( IsExistComponent( realComponentId ) )
 						{
-							retCount = InsertProgram( s_constRealComponentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, vals );
+							retCount = InsertProgram( realComponentId, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, vals );
 						}
 					}
 
 					ComDeleteInsertAttribute dInsAttr = new ComDeleteInsertAttribute( FuncData );
-					dInsAttr.DeleteInsertAttribute( s_constRealComponentId );
+					dInsAttr.DeleteInsertAttribute( realComponentId );
 
 					updateSemModelUpdateTimeProgram( ProgramID, ComponentID, InstanceName, AssySetupName, ProcessName, MachineName, ProgramName, LayoutName, AssignmentName, Line, vals );
 				}
@@ -256,26 +256,26 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 		{
 			// ComponentIDからGUIDを取り除く
 			string realcomponentID = componentID.GetRealId();
-			var dbManager = FuncData.DBManager.GetServerHandlingComponent();
-			if ( dbManager == null )
+			var dbComponent = FuncData.DBManager.GetServerHandlingComponent();
+			if ( dbComponent == null )
 			{
 				throw new System.Exception();
 			}
 
-			return dbManager.IsExistComponent( realcomponentID );
+			return dbComponent.IsExistComponent( realcomponentID );
 		}
 
 		private string GetComponentType( string componentID )
 		{
 			// ComponentIDからGUIDを取り除く
 			string realcomponentID = componentID.GetRealId();
-			var dbManager = FuncData.DBManager.GetServerHandlingComponent();
-			if ( dbManager == null )
+			var dbComponent = FuncData.DBManager.GetServerHandlingComponent();
+			if ( dbComponent == null )
 			{
 				throw new System.Exception();
 			}
 
-			return dbManager.GetComponentType( realcomponentID );
+			return dbComponent.GetComponentType( realcomponentID );
 		}
 
 		/// <summary>
@@ -619,9 +619,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
 			if ( !string.IsNullOrEmpty( tmpStr ) )
 			{
-				DateTimeFormatInfo jp = new CultureInfo( "", true ).DateTimeFormat;
-				if ( !DateTime.TryParseExact( tmpStr, jp.UniversalSortableDateTimePattern,
-						jp, DateTimeStyles.None, out programUpdateTime ) )
+				DateTimeFormatInfo invariantFormat = new CultureInfo( "", true ).DateTimeFormat;
+				if ( !DateTime.TryParseExact( tmpStr, invariantFormat.UniversalSortableDateTimePattern,
+						invariantFormat, DateTimeStyles.None, out programUpdateTime ) )
 				{
 					return 0;
 				}

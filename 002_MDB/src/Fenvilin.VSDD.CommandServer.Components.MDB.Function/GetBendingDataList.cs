@@ -400,7 +400,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
 			ComBuildFolderPathMapExceptTrashAndSch bf = new ComBuildFolderPathMapExceptTrashAndSch(FuncData);
 
-			string vaultFolderPath = (string)rootCond.TargetFolder;
+			string vaultFolderPath = rootCond.TargetFolder;
 
 			vaultFolderPath = vSDDPath.GetElementPath(vaultFolderPath);
 

@@ -139,8 +139,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
 
         private string GetElementPath(string programId) {
             ComCheckExisting cce = new ComCheckExisting(FuncData);
-            string targetId, targetFolderId;
-            if (! cce.CheckExisting(null, "Program", programId, null, out targetId, out targetFolderId)) {
+            string targetId, targetPath;
+            if (! cce.CheckExisting(null, "Program", programId, null, out targetId, out targetPath)) {
                 return null;
             }
 
@@ -183,8 +183,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function {
             else {
                 // programId から、工程を得て、工程名を得る
                 string componentId = null;
-                FuncIsExistToolSetupByProgramId fketbp = new FuncIsExistToolSetupByProgramId(FuncData);
-                IDictionary<string, string> columns = fketbp.selectToolSetupByProgramId(programId);
+                FuncIsExistToolSetupByProgramId funcIsExistToolSetupByProgramId = new FuncIsExistToolSetupByProgramId(FuncData);
+                IDictionary<string, string> columns = funcIsExistToolSetupByProgramId.selectToolSetupByProgramId(programId);
                 if (columns.ContainsKey("ComponentID") && columns.ContainsKey("ProcessID")) {
                     componentId = columns["ComponentID"];
                     processId   = columns["ProcessID"];
