@@ -80,11 +80,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 regKey = Registry.LocalMachine.CreateSubKey(RegistryVsddBackupSavePath);
             }
 
-            // 大文字小文字の問題があるので大文字に統一しておく
-            string wkMdbVaultPath = mdbVaultPath;
-            if (regKey.GetValue(wkMdbVaultPath) == null)
+            // 大文字小文字の区別があるのでパスはそのまま登録する
+            if (regKey.GetValue(mdbVaultPath) == null)
             {
-                regKey.SetValue(wkMdbVaultPath, "0");
+                regKey.SetValue(mdbVaultPath, "0");
             }
 
             regKey.Close();

@@ -2180,8 +2180,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                         //ブランクプログラムの情報のDictionaryから行付き見積情報の作成
                         if (blankProgramID != null && blankEstimateValueDictionary[Program.GetRealId(blankProgramID)] != null)
                         {
-                            string realBankProgramId = Program.GetRealId(blankProgramID);
-                            foreach (KeyValuePair<string, string> kvp in blankEstimateValueDictionary[realBankProgramId])
+                            string realBlankProgramId = Program.GetRealId(blankProgramID);
+                            foreach (KeyValuePair<string, string> kvp in blankEstimateValueDictionary[realBlankProgramId])
                             {
                                 foreach (VsddViewerEstimateDetail detail in estimateInfo)
                                 {
@@ -2224,10 +2224,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
             if (isUseUserTemplate && estimateTemplate.IsDisplayTitleRow)
             {
                 //ヘッダ行を生成する
-                string somTmpSubFolder = GenerateEstimateInfoCSVTitle(this._vsddViewerEstimateDetailList);
+                string titleRow = GenerateEstimateInfoCSVTitle(this._vsddViewerEstimateDetailList);
 
                 //見積情報CSVに生成したヘッダを書き込む
-                ret.Insert(0, somTmpSubFolder);
+                ret.Insert(0, titleRow);
             }
 
             return ret.ToString().TrimEnd();
@@ -2661,7 +2661,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     SEMEstimateValue[CnstPrtTPNum] = isHaveMerdUnfold ? this.AdditionOfOutPutCsv(tmpList) : this.Addition(tmpList);
 
                     // 穴総数:DTP穴数
-                    //{DIT-414} SEM杭は0
+                    //SEM杭は0
                     SEMEstimateValue[CnstPrtDTPNum] = "0";
 
                     // 穴総数:特殊穴数の設定
@@ -2682,7 +2682,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     SEMEstimateValue[CnstPrtSENum] = isHaveMerdUnfold ? this.SetNumberEstimateValueOfOutPutCsv(semUnfMergLenValue) : this.SetNumberEstimateValue(semUnfMergLenValue);
 
                     // 穴総数:TR穴数の設定
-                    //{DIT-414} SEM杭は0
+                    //SEM杭は0
                     SEMEstimateValue[CnstPrtTRNum] = "0";
 
                     // 穴総数:AI穴数の設定
@@ -2726,7 +2726,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     SEMEstimateValue[CnstPrtTPKinds] = isHaveMerdUnfold ? this.AdditionOfOutPutCsv(tmpList) : this.Addition(tmpList);
 
                     // 穴種類数:DTP穴数の設定
-                    //{DIT-414} SEM杭は0
+                    //SEM杭は0
                     SEMEstimateValue[CnstPrtDTPKinds] = "0";
 
                     // 穴種類数:特殊穴数の設定
@@ -2747,7 +2747,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     SEMEstimateValue[CnstPrtSEKinds] = isHaveMerdUnfold ? this.SetNumberEstimateValueOfOutPutCsv(semUnfMergLenValue) : this.SetNumberEstimateValue(semUnfMergLenValue);
 
                     // 穴種類数:TR穴数の設定
-                    //{DIT-414} SEM杭は0
+                    //SEM杭は0
                     SEMEstimateValue[CnstPrtTRKinds] = "0";
 
                     // 穴種類数:AI穴数の設定
@@ -2830,11 +2830,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
         /// <param name="componentId">パートID</param>
         private string GetLastBendProgram(string componentId)
         {
-            List<string> besFiles = this._funcData.DBManager.GetServerHandlingComponentEstimate().GetProgramIDByCompIdAndFileType(componentId, "BES");
+            List<string> programIds = this._funcData.DBManager.GetServerHandlingComponentEstimate().GetProgramIDByCompIdAndFileType(componentId, "BES");
             string programId = null;
-            if (besFiles != null)
+            if (programIds != null)
             {
-                foreach (var programIdValue in besFiles)
+                foreach (var programIdValue in programIds)
                 {
                     if (!string.IsNullOrEmpty(this.GetBesFilePathFromProgramId(programIdValue)))
                     {
@@ -2851,11 +2851,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
         /// <param name="componentId">パートID</param>
         private string GetLastBlankProgram(string componentId)
         {
-            List<string> besFiles = this._funcData.DBManager.GetServerHandlingComponentEstimate().GetProgramIDByCompIdAndFileType(componentId, "UTLX");
+            List<string> programIds = this._funcData.DBManager.GetServerHandlingComponentEstimate().GetProgramIDByCompIdAndFileType(componentId, "UTLX");
             string programId = null;
-            if (besFiles != null)
+            if (programIds != null)
             {
-                foreach (var programIdValue in besFiles)
+                foreach (var programIdValue in programIds)
                 {
                     programId = programIdValue;
                     break;

@@ -200,12 +200,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
 
             // RelatedIDからRelatedPathを取得。
             {
-                string hashing;
-                if (entityMap.TryGetValue("RelatedID", out hashing) == true && !string.IsNullOrEmpty(hashing))
+                string relatedId;
+                if (entityMap.TryGetValue("RelatedID", out relatedId) == true && !string.IsNullOrEmpty(relatedId))
                 {
                     IDbComponent component = funcdata.DBManager.GetServerHandlingComponent();
                     StringBuilder sb = new StringBuilder();
-                    using (VSDDDataReader readerpath = component.GetNameAndTypeWithParent(hashing))
+                    using (VSDDDataReader readerpath = component.GetNameAndTypeWithParent(relatedId))
                     {
                         while (readerpath.Read())
                         {
@@ -430,7 +430,6 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     {
 
                     }
-                    // @230
                     try
                     {
                         string welding = reader.GetString("Welding");

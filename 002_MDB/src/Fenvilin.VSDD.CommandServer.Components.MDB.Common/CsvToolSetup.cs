@@ -38,11 +38,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 setVal("ProcessComment", null);
                 setVal("MachineName", null);
 
-                // @298 
                 setVal("ProcessType", null);
                 setVal("ProcessName", null);
 
-                // @298 ここから
+                // ここから
                 setVal("NodeName", null);
                 setVal("ProcessTimeInSeconds", null);
                 setVal("Generator", null);
@@ -81,38 +80,29 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                 setVal("CurrentInstanceFlg", null);
                 // ここまで
 
-                // @256
                 setVal("Comment", null);
                 setVal("withBMF", null);
 
-                // @274
                 setVal("RelatedID", null);
 
-                // @297
                 setVal("SelsavikType", null);
 
-                // @298
                 setVal("MaterialCode", null);
                 setVal("MaterialName_TS", null);
 
-                // @298
                 setVal("CreationTime_CX", null);
                 setVal("LastWriteTime_CX", null);
 
-                // @298
                 setVal("SetupFlg", null);
 
-                // @298
                 setVal("Line", null);
                 setVal("Obverse", null);
 
-                // @298
                 setVal("RotationAngle", null);
                 setVal("AssignmentAngle", null);
 
                 setVal("AssySetupName", null);
 
-                // @310
                 if (csvVersion >= 20200)
                 {
                     setVal("TypeDetail", null);

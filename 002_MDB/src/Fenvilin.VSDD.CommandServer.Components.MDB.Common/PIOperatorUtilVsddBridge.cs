@@ -371,14 +371,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
         /// </summary>
         internal static string CreateProgramID()
         {
-            string prog = Guid.NewGuid().ToString("N") + "p";
-            return prog;
+            return Guid.NewGuid().ToString("N") + "p";
         }
 
         public static string CreateInstanceID()
         {
-            string instance = Guid.NewGuid().ToString("N") + "i";
-            return instance;
+            return Guid.NewGuid().ToString("N") + "i";
         }
         #endregion
 

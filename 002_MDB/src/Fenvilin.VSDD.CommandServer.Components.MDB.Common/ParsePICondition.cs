@@ -248,7 +248,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     sb.Append(strTypeConnectEqAndLike);
                     sb.Append("Type LIKE 'SDDBEND%') AND (");
                     sb.Append(tableAlias + "." + columnStr);
-                    sb.Append(Fenvilin.VSDD.Shell.PISearchConditions.PINumberCondition.getOperator(((PINumberCondition)longCond).Operator));
+                    sb.Append(Fenvilin.VSDD.Shell.PISearchConditions.PINumberCondition.getOperator(longCond.Operator));
                     sb.Append("'" + longCond.Value + "'");
                     sb.Append(")");
 
@@ -1217,8 +1217,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
                     sb.Append("(");
                     sb.Append(tableAlias);
                     sb.Append(".");
-                    sb.Append(((PINumberCondition)longCond).Name);
-                    sb.Append(PINumberCondition.getOperator(((PINumberCondition)longCond).Operator));
+                    sb.Append(longCond.Name);
+                    sb.Append(PINumberCondition.getOperator(longCond.Operator));
                     sb.Append(longCond.Value);
                     sb.Append(")");
                 }

@@ -456,7 +456,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling
         /// <returns>MDBファイルのパス</returns>
         public string GetDBFilePath(int serviceType)
         {
-            if (serviceType == 2)
+            if (serviceType == ComponentsConst.ServerTypeParameter)
             {
                 return this._paraMDB;
             }
@@ -590,7 +590,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling
             object[] args = new object[1];
 
             // 加工条件マスタの接続はパラメータ用のmdb
-            if (_serviceType == 2)
+            if (_serviceType == ComponentsConst.ServerTypeParameter)
             {
                 args[0] = _paraMDB;
             }
@@ -610,7 +610,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling
             object[] args = new object[4];
             args[0] = this._SqlServerName;
 
-            if (_serviceType == 2)
+            if (_serviceType == ComponentsConst.ServerTypeParameter)
             {
                 args[1] = this._PARAMDBName;
             }

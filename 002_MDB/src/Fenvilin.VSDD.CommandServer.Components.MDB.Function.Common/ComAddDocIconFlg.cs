@@ -20,8 +20,6 @@ using Microsoft.Win32;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 {
-    using VSDDDataReader = VSDDDataReader;
-
     /// <summary>
     /// 図面アイコン用の表示フラグ操作クラス
     /// </summary>

@@ -167,9 +167,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
 
             //SDD企画情報が登録されたスケジュールデータを摘出
             FuncSearchScheduleData funcSearchScheduleData = new FuncSearchScheduleData(FuncData);
-            IList<IDictionary<String, String>> prmSchedulkeyValuePairsListDatasList = funcSearchScheduleData.SearchScheduleDataRegistedSddPart();
+            IList<IDictionary<String, String>> scheduleDataList = funcSearchScheduleData.SearchScheduleDataRegistedSddPart();
 
-            if (prmSchedulkeyValuePairsListDatasList == null || prmSchedulkeyValuePairsListDatasList.Count == 0) {
+            if (scheduleDataList == null || scheduleDataList.Count == 0) {
                 log.Info("Data to be merged does not exist.");
                 return;
             }
@@ -182,7 +182,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
             IDbSchedules dbSchedules = DBManager.GetServerHandlingSchedules();
 
             //スケジュールデータのスキャニング
-            foreach (IDictionary<string, string> kvps in prmSchedulkeyValuePairsListDatasList) {
+            foreach (IDictionary<string, string> kvps in scheduleDataList) {
                 //SDDの企画情報の運転結果のScheduleを基にScheduleDataの情報を編集
                 if (kvps.ContainsKey("SddMergedFlg") && String.Compare(kvps["SddMergedFlg"], "1") == 0) {
                     Dictionary<String, Object> keyValuePairs = new Dictionary<String, Object>();

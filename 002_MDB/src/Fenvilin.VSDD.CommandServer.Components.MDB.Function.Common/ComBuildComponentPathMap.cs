@@ -16,8 +16,6 @@ using System.Reflection;
 
 namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 {
-    using VSDDDataReader = VSDDDataReader;
-
     /// <summary>
     /// DBAdapterComponent に指定した部品または指定した部品を含む IdUtil のパス一覧を問い合わせ、
     /// ルートからのパスを決定して IDictionary(string,string) にして返す。
@@ -50,15 +48,15 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 
             bool isTargetComponent = false;
             IEntityKey targetKey;
-            string rootFolderId;
+            string rootId;
             if (!EntityKey.isNullOrEmpty(componentKey))
             {
                 targetKey = componentKey;
-                rootFolderId = targetKey.Handle;
-                if (string.IsNullOrEmpty(rootFolderId))
+                rootId = targetKey.Handle;
+                if (string.IsNullOrEmpty(rootId))
                 {
-                    rootFolderId = dbc.FindComponentId(EntityKey.Empty, targetKey.Path);
-                    if (string.IsNullOrEmpty(rootFolderId))
+                    rootId = dbc.FindComponentId(EntityKey.Empty, targetKey.Path);
+                    if (string.IsNullOrEmpty(rootId))
                     {
                         throw new NotFoundIdFromPathException(targetKey.ToString(), "component is not found.");
                     }
@@ -68,11 +66,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             else if (folderKey.Handle != null || folderKey.Path != null)
             {
                 targetKey = folderKey;
-                rootFolderId = targetKey.Handle;
-                if (rootFolderId == null)
+                rootId = targetKey.Handle;
+                if (rootId == null)
                 {
-                    rootFolderId = dbf.FindFolderId(targetKey.Path);
-                    if (rootFolderId == null)
+                    rootId = dbf.FindFolderId(targetKey.Path);
+                    if (rootId == null)
                     {
                         throw new NotFoundIdFromPathException(targetKey.ToString(), "folder is not found.");
                     }
@@ -83,13 +81,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 throw new ApplicationException("key not specified");
             }
 
-            targetKey = new EntityKey(rootFolderId, targetKey.Path);
+            targetKey = new EntityKey(rootId, targetKey.Path);
 
             StringBuilder pathBuff = new StringBuilder(1024);
 
-            bool includesTopFolder = IdUtil.IsRootFolderId(rootFolderId) | includesOwnFolder;
+            bool includesTopFolder = IdUtil.IsRootFolderId(rootId) | includesOwnFolder;
             int targetComponentHop = (isTargetComponent && !includesOwnComponent) ? 1 : 0;
-            Hashtable parameter = new Hashtable() { { "@rootId", rootFolderId }, { "@targetComponentHop", targetComponentHop.ToString() }, { "@isComponentRecursive", isComponentRecursive.ToString() } };
+            Hashtable parameter = new Hashtable() { { "@rootId", rootId }, { "@targetComponentHop", targetComponentHop.ToString() }, { "@isComponentRecursive", isComponentRecursive.ToString() } };
             if (!isTargetComponent)
             {
                 parameter.Add("@isFolderRecursive", isFolderRecursive.ToString());

@@ -117,7 +117,6 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
       }
       int result = 0;
       StringBuilder sbSql = new StringBuilder();
-      string strOldProgramId = sbSql.ToString();
       try {
         result = FuncData.DBManager.GetServerHandlingPIOperator().editInsertSQL(ref sbSql, tbl, values);
       }
@@ -302,7 +301,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common {
         case "ToolSetup":
           if (compOK && pnOK && seqOK && nodeOK) {
             if (!lineOK) {
-              values.Add("Line", PROGRAM_KEY_LINE_DEFAULT_VALUE);     //ライン番号が値無しMOT39002
+              values.Add("Line", PROGRAM_KEY_LINE_DEFAULT_VALUE);     //ライン番号が値無し
             }
             piOK = true;
           }

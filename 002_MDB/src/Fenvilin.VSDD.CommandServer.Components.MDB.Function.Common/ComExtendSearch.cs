@@ -113,8 +113,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 while (reader.Read())
                 {
                     string name = reader.GetString("AttributeName");
-                    int where = reader.GetInt32("SchemaAttributeNo");
-                    dic.Add(name, where);
+                    int schemaAttributeNo = reader.GetInt32("SchemaAttributeNo");
+                    dic.Add(name, schemaAttributeNo);
                 }
             }
             //再検索対応
@@ -203,10 +203,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     workSb.Append("( SELECT OwnerID FROM Attributes WHERE SchemaAttributeNo =");
 
                     //スキーマ書く
-                    int whereInt = 0;
-                    if (SchemaDic.TryGetValue(fromcond.AttributeName, out whereInt))
+                    int schemaAttributeNo = 0;
+                    if (SchemaDic.TryGetValue(fromcond.AttributeName, out schemaAttributeNo))
                     {
-                        workSb.Append(whereInt);
+                        workSb.Append(schemaAttributeNo);
                     }
                     else
                     {
@@ -525,11 +525,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     }
                 }
 
-                string daterapper = delimiterDateTime();
+                string dateDelimiter = delimiterDateTime();
 
                 sb.Append("(");
                 sb.Append(ComponentTableAlias);
-                sb.Append(".CreationTime BETWEEN " + daterapper);
+                sb.Append(".CreationTime BETWEEN " + dateDelimiter);
 
                 sb.Append(cdfc.From.Year);
                 sb.Append("/");
@@ -542,7 +542,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 sb.Append(cdfc.From.Minute);
                 sb.Append(":");
                 sb.Append(cdfc.From.Second);
-                sb.Append(daterapper + " AND " + daterapper);
+                sb.Append(dateDelimiter + " AND " + dateDelimiter);
                 sb.Append(cdfc.To.Year);
                 sb.Append("/");
                 sb.Append(cdfc.To.Month);
@@ -554,7 +554,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 sb.Append(cdfc.To.Minute);
                 sb.Append(":");
                 sb.Append(cdfc.To.Second);
-                sb.Append(daterapper + " )");
+                sb.Append(dateDelimiter + " )");
 
                 return sb.Length - start;
             }
@@ -575,11 +575,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     }
                 }
 
-                string daterapper = delimiterDateTime();
+                string dateDelimiter = delimiterDateTime();
 
                 sb.Append("(");
                 sb.Append(ComponentTableAlias);
-                sb.Append(".LastWriteTime BETWEEN " + daterapper);
+                sb.Append(".LastWriteTime BETWEEN " + dateDelimiter);
 
                 sb.Append(lwdfc.From.Year);
                 sb.Append("/");
@@ -592,7 +592,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 sb.Append(lwdfc.From.Minute);
                 sb.Append(":");
                 sb.Append(lwdfc.From.Second);
-                sb.Append(daterapper + " AND " + daterapper);
+                sb.Append(dateDelimiter + " AND " + dateDelimiter);
                 sb.Append(lwdfc.To.Year);
                 sb.Append("/");
                 sb.Append(lwdfc.To.Month);
@@ -604,7 +604,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 sb.Append(lwdfc.To.Minute);
                 sb.Append(":");
                 sb.Append(lwdfc.To.Second);
-                sb.Append(daterapper + " )");
+                sb.Append(dateDelimiter + " )");
 
                 return sb.Length - start;
             }
@@ -710,7 +710,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             {
                 WcfLastWriteDateFromToOrCondition lastwrite = (WcfLastWriteDateFromToOrCondition)cond;
 
-                string daterapper = delimiterDateTime();
+                string dateDelimiter = delimiterDateTime();
 
                 sb.Append("(");
                 if (lastwrite.From.HasValue)
@@ -718,7 +718,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     sb.Append("(");
                     sb.Append(ComponentTableAlias);
                     sb.Append(".LastWriteTime >= ");
-                    sb.Append(daterapper);
+                    sb.Append(dateDelimiter);
                     sb.Append(lastwrite.From.Value.Year);
                     sb.Append("/");
                     sb.Append(lastwrite.From.Value.Month);
@@ -730,7 +730,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     sb.Append(lastwrite.From.Value.Minute);
                     sb.Append(":");
                     sb.Append(lastwrite.From.Value.Second);
-                    sb.Append(daterapper);
+                    sb.Append(dateDelimiter);
                     sb.Append(")");
                 }
                 if (lastwrite.From.HasValue)
@@ -745,7 +745,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     sb.Append("(");
                     sb.Append(ComponentTableAlias);
                     sb.Append(".LastWriteTime <= ");
-                    sb.Append(daterapper);
+                    sb.Append(dateDelimiter);
                     sb.Append(lastwrite.To.Value.Year);
                     sb.Append("/");
                     sb.Append(lastwrite.To.Value.Month);
@@ -757,7 +757,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     sb.Append(lastwrite.To.Value.Minute);
                     sb.Append(":");
                     sb.Append(lastwrite.To.Value.Second);
-                    sb.Append(daterapper);
+                    sb.Append(dateDelimiter);
                     sb.Append(")");
                 }
                 sb.Append(")");
@@ -810,10 +810,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                 schemaorsb.Append("SchemaAttributeNo =");
 
                 //スキーマ書く
-                int whereInt = 0;
-                if (SchemaDic.TryGetValue(wac.AttributeName, out whereInt))
+                int schemaAttributeNo = 0;
+                if (SchemaDic.TryGetValue(wac.AttributeName, out schemaAttributeNo))
                 {
-                    schemaorsb.Append(whereInt);
+                    schemaorsb.Append(schemaAttributeNo);
                     schemaorsb.Append(" AND ");
                 }
                 else

@@ -132,8 +132,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             List<string> avoidDocumentList = new List<string>();
             foreach (IDictionary<string, object> i in items)
             {
-                string index = i["ItemType"] as string;
-                if ("Component".Equals(index))
+                string itemType = i["ItemType"] as string;
+                if ("Component".Equals(itemType))
                 {
                     i["ID"] = transferFrom["ComponentID"] as string;
                     i["Path"] = duplicatePath;
@@ -164,17 +164,17 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     i["IsUpdateLastWriteTime"] = true;
                 }
 
-                if ("Document".Equals(index))
+                if ("Document".Equals(itemType))
                 {
                     i["IsUpdateLastWriteTime"] = true;
 
-                    string i2 = i["Path"] as string;
-                    string i3 = (i2 != null) ? vSDDPath.GetDocumentFileName(i2) : string.Empty;
-                    string i4 = (i2 != null) ? vSDDPath.GetDocumentFileTypeNo(i2) : string.Empty;
-                    string i5 = i3 + vSDDPath.TypeSeparatorChar.ToString() + i4;
-                    string i6 = vSDDPath.Combine(duplicatePath, i5);
-                    i["Path"] = i6;
-                    avoidDocumentList.Add(i6);
+                    string documentPath = i["Path"] as string;
+                    string fileName = (documentPath != null) ? vSDDPath.GetDocumentFileName(documentPath) : string.Empty;
+                    string fileTypeNo = (documentPath != null) ? vSDDPath.GetDocumentFileTypeNo(documentPath) : string.Empty;
+                    string documentName = fileName + vSDDPath.TypeSeparatorChar.ToString() + fileTypeNo;
+                    string newDocumentPath = vSDDPath.Combine(duplicatePath, documentName);
+                    i["Path"] = newDocumentPath;
+                    avoidDocumentList.Add(newDocumentPath);
                 }
             }
 
@@ -249,14 +249,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 
                         foreach (PathDuplicateTarget target in duplicatePathList[duplicatePath])
                         {
-                            int duplicaSt = target.DuplicateState;
+                            int duplicateState = target.DuplicateState;
 
-                            if (duplicaSt == 1 || duplicaSt == 10)
+                            if (duplicateState == 1 || duplicateState == 10)
                             {
                                 existDuplicate = true;
                                 serverDuplicatePath = target.TargetPath;
                             }
-                            else if (duplicaSt == 11) //連関ツリー上のみ重複
+                            else if (duplicateState == 11) //連関ツリー上のみ重複
                             {
                                 existSameComponent = true;
                                 string tmpType = vSDDPath.GetElementType(target.TargetPath);
@@ -468,8 +468,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             List<string> avoidDocumentList = new List<string>();
             foreach (IDictionary<string, object> i in items)
             {
-                string index = i["ItemType"] as string;
-                if ("Component".Equals(index))
+                string itemType = i["ItemType"] as string;
+                if ("Component".Equals(itemType))
                 {
                     i["ID"] = transferFrom["ComponentID"] as string;
                     if (transferFrom["CreationTime"] is DateTime)
@@ -485,17 +485,17 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     i["IsUpdateLastWriteTime"] = true;
                 }
 
-                if ("Document".Equals(index))
+                if ("Document".Equals(itemType))
                 {
-                    string i2 = i["Path"] as string;
-                    string i3 = vSDDPath.GetDocumentFileName(i2);
-                    if (vSDDPath.GetDocumentFileTypeNo(i2).Equals("11000"))//SEM
+                    string documentPath = i["Path"] as string;
+                    string fileName = vSDDPath.GetDocumentFileName(documentPath);
+                    if (vSDDPath.GetDocumentFileTypeNo(documentPath).Equals("11000"))//SEM
                     {
                         string destFilePath = i["TempFilePath"] as string;
                         File.Copy(serverSEMFilePath, destFilePath, true);
                     }
 
-                    avoidDocumentList.Add(i2);
+                    avoidDocumentList.Add(documentPath);
                 }
             }
 
@@ -561,8 +561,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             List<string> avoidDocumentList = new List<string>();
             foreach (IDictionary<string, object> i in items)
             {
-                string index = i["ItemType"] as string;
-                if ("Component".Equals(index))
+                string itemType = i["ItemType"] as string;
+                if ("Component".Equals(itemType))
                 {
                     i["ID"] = transferFrom["ComponentID"] as string;
                     if (transferFrom["CreationTime"] is DateTime)
@@ -578,10 +578,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                     i["IsUpdateLastWriteTime"] = true;
                 }
 
-                if ("Document".Equals(index))
+                if ("Document".Equals(itemType))
                 {
-                    string i2 = i["Path"] as string;
-                    avoidDocumentList.Add(i2);
+                    string documentPath = i["Path"] as string;
+                    avoidDocumentList.Add(documentPath);
                 }
             }
 

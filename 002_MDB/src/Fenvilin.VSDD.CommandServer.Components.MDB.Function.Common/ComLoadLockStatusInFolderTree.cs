@@ -61,7 +61,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 
 			IDbComponentLock dbcl = this.DBManager.GetServerHandlingComponentLock();
 
-			int lockNum = 3;
+			int lockStatus = (int)LockStateEnum.LockOk;
 
 			using (VSDDDataReader sdr = dbcl.LoadLockStatusInFolderTree(dics, isRoot))
 			{
@@ -76,16 +76,16 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 						&& (String.Compare(userName, lock_userName, true) == 0)
 						&& (String.Compare(applicationName, lock_applicationName, true) == 0))
 					{
-						lockNum = 0;
+						lockStatus = (int)LockStateEnum.LockHaveLock;
 					}
 					else
 					{
-						lockNum = 2;
+						lockStatus = (int)LockStateEnum.LockOthersLocked;
 						break;
 					}
 				}
 			}
-			return lockNum;
+			return lockStatus;
 		}
 	}
 }

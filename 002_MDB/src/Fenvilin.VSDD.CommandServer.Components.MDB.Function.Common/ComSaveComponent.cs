@@ -1124,7 +1124,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 				}
 				catch (OleDbException ex)
 				{
-					if (ex.ErrorCode == -2147467259)
+					if (ex.ErrorCode == ComponentsConst.OLE_ERROR_KEY_CONFLICT)
 					{
 						FuncUpdateComponentReference funcUpdateComponentReference = new FuncUpdateComponentReference(FuncData);
 						funcUpdateComponentReference.UpdateComponentReference(null, parentID, Fenvilin.VSDD.Components.Component.GetRealId(item["ID"] as string), number);
@@ -1136,7 +1136,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 				}
 				catch (System.Data.SqlClient.SqlException ex)
 				{
-					if (ex.Number == 2627)
+					if (ex.Number == ComponentsConst.SQL_ERROR_KEY_CONFLICT2)
 					{
 						FuncUpdateComponentReference funcUpdateComponentReference = new FuncUpdateComponentReference(FuncData);
 						funcUpdateComponentReference.UpdateComponentReference(null, parentID, Fenvilin.VSDD.Components.Component.GetRealId(item["ID"] as string), number);

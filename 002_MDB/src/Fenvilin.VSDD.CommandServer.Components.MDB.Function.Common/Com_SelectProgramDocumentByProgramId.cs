@@ -53,13 +53,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
                         {
                             string name = ComponentsConst.DocumentsColumNames[i];
 
-                            if (name.CompareTo(ComponentsConst.DocumentsColumNames[5]) == 0)
+                            if (name.CompareTo(ComponentsConst.DocumentsColumNames[ComponentsConst.ColumIndexDocumentsCreationTime]) == 0)
                             {
-                                value = reader.GetValue(5).ToString();
+                                value = reader.GetValue(ComponentsConst.ColumIndexDocumentsCreationTime).ToString();
                             }
-                            else if (name.CompareTo(ComponentsConst.DocumentsColumNames[6]) == 0)
+                            else if (name.CompareTo(ComponentsConst.DocumentsColumNames[ComponentsConst.ColumIndexDocumentsLastWriteTime]) == 0)
                             {
-                                value = reader.GetValue(6).ToString();
+                                value = reader.GetValue(ComponentsConst.ColumIndexDocumentsLastWriteTime).ToString();
                             }
                             else
                             {

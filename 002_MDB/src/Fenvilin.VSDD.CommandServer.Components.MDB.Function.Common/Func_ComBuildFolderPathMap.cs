@@ -62,11 +62,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
       if (!isRecursive)
         end = start;
 
-      IOrderedDictionary folderPathMap = (IOrderedDictionary) new OrderedDictionary();
+      IOrderedDictionary folderPathMap = new OrderedDictionary();
       if (IdUtil.IsRootFolderId(folderId))
       {
         if (includesOwn)
-          folderPathMap.Add((object) IdUtil.RootFolderId, (object) folderKey.Path);
+          folderPathMap.Add(IdUtil.RootFolderId, folderKey.Path);
       }
       for (int lev = start; lev <= end; ++lev)
       {
@@ -78,12 +78,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
             string id = "";
             for (int i = 0; i < lev + 1; ++i)
             {
-              id = reader.GetString(string.Format("FOLDERID{0}", (object) i));
+              id = reader.GetString(string.Format("FOLDERID{0}", i));
               if (i > 0)
                 path.Append(vSDDPath.PathSeparatorChar);
-              path.Append(reader.GetString(string.Format("NAME{0}", (object) i)));
+              path.Append(reader.GetString(string.Format("NAME{0}", i)));
             }
-            folderPathMap.Add((object) id, (object) path.ToString());
+            folderPathMap.Add(id, path.ToString());
           }
         }
       }

@@ -37,13 +37,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
         foreach (IDictionary<string, string> rowItem in rowItemsList2)
         {
 
-          bool chkResult = false;
-          bool foundRecycler = false;
+          bool exists = false;
+          bool underRecycler = false;
           ComIsComponentUnderRecycler comIsComponentUnderRecycler = new ComIsComponentUnderRecycler(FuncData);
-          comIsComponentUnderRecycler.IsComponentUnderRecycler(rowItem["ComponentID"], out chkResult, out foundRecycler);
-          if (chkResult)
+          comIsComponentUnderRecycler.IsComponentUnderRecycler(rowItem["ComponentID"], out exists, out underRecycler);
+          if (exists)
           {
-            if (!foundRecycler)
+            if (!underRecycler)
             {
               rowItemsList.Add(rowItem);
             }

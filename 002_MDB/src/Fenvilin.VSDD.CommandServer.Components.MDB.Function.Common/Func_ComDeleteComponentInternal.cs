@@ -135,31 +135,31 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
 					vaultOperator.EvacuateVaultFolderByProgramIds(deleteToolJobProgramIDs);
 				}
 
-				bool toRoot = false;
+				bool parentIsComponent = false;
 				string parentPath = vSDDPath.GetParentPath(componentKey.Path);
-				string fValue;
+				string parentFolderId;
 				if (String.IsNullOrEmpty(parentPath))
 				{
-					fValue = IdUtil.RootFolderId;
-					toRoot = false;
+					parentFolderId = IdUtil.RootFolderId;
+					parentIsComponent = false;
 				}
 				else
 				{
-					fValue = dbFolder.FindFolderId(parentPath);
-					toRoot = String.IsNullOrEmpty(fValue);
+					parentFolderId = dbFolder.FindFolderId(parentPath);
+					parentIsComponent = String.IsNullOrEmpty(parentFolderId);
 				}
 
 				if (updateLastTime)
 				{
-					if (toRoot)
+					if (parentIsComponent)
 					{
 						ComUpdateParentComponentLastWriteTime com2 = new ComUpdateParentComponentLastWriteTime(FuncData);
 						com2.UpdateParentComponentLastWriteTime(null, null, parentPath);
 					}
 					else
 					{
-						ComUpdateParentFolderLastWriteTime comUpdateParentFolderLastPWriteTime = new ComUpdateParentFolderLastWriteTime(FuncData);
-						comUpdateParentFolderLastPWriteTime.UpdateParentFolderLastWriteTime(fValue, parentPath);
+						ComUpdateParentFolderLastWriteTime comUpdateParentFolderLastWriteTime = new ComUpdateParentFolderLastWriteTime(FuncData);
+						comUpdateParentFolderLastWriteTime.UpdateParentFolderLastWriteTime(parentFolderId, parentPath);
 					}
 				}
 			}

@@ -124,8 +124,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function.Common
       {
         pChangePath = inPath;
       }
-      string hoge1, hoge2;
-      return this.CheckExisting(commandContext, objectType, pChangeId, pChangePath, out hoge1, out hoge2);
+      string foundId, foundPath;
+      return this.CheckExisting(commandContext, objectType, pChangeId, pChangePath, out foundId, out foundPath);
     }
   }
 }

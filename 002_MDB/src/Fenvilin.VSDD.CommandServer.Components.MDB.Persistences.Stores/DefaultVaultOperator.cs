@@ -186,43 +186,43 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
         public void CopyFile(string sourceDocumentPath, string destinationElementPath)
         {
             if (sourceDocumentPath == null) throw new ArgumentNullException("sourceDocumentPath");
-            string seehePath = vSDDPath.GetParentPath(sourceDocumentPath);
-            string seehe = null;
-            if (String.IsNullOrEmpty(seehePath))
+            string ownerPath = vSDDPath.GetParentPath(sourceDocumentPath);
+            string documentName = null;
+            if (String.IsNullOrEmpty(ownerPath))
             {
-                seehe = sourceDocumentPath;
+                documentName = sourceDocumentPath;
             }
             else
             {
-                seehe = sourceDocumentPath.Remove(0, seehePath.Length + 1);
+                documentName = sourceDocumentPath.Remove(0, ownerPath.Length + 1);
             }
-            String sourcePath = CheckVaultPath(GetElementVaultFolderPath(seehePath) + VaultPathSeparatorChar + seehe);
+            String sourcePath = CheckVaultPath(GetElementVaultFolderPath(ownerPath) + VaultPathSeparatorChar + documentName);
             String destinationFolderPath = GetElementVaultFolderPath(destinationElementPath);
             if (!Directory.Exists(destinationFolderPath))
             {
                 Directory.CreateDirectory(destinationFolderPath);
             }
-            String destinationPath = CheckVaultPath(destinationFolderPath + seehe);
+            String destinationPath = CheckVaultPath(destinationFolderPath + documentName);
             File.Copy(sourcePath, destinationPath);
         }
 
         public void MoveFile(string sourceDocumentPath, string destinationElementPath)
         {
             if (sourceDocumentPath == null) throw new ArgumentNullException("sourceDocumentPath");
-            string seehePath = vSDDPath.GetParentPath(sourceDocumentPath);
-            string seehe = null;
-            if (String.IsNullOrEmpty(seehePath))
+            string ownerPath = vSDDPath.GetParentPath(sourceDocumentPath);
+            string documentName = null;
+            if (String.IsNullOrEmpty(ownerPath))
             {
-                seehe = sourceDocumentPath;
+                documentName = sourceDocumentPath;
             }
             else
             {
-                seehe = sourceDocumentPath.Remove(0, seehePath.Length + 1);
+                documentName = sourceDocumentPath.Remove(0, ownerPath.Length + 1);
             }
-            String sourcePath = CheckVaultPath(GetElementVaultFolderPath(seehePath) + VaultPathSeparatorChar + seehe);
+            String sourcePath = CheckVaultPath(GetElementVaultFolderPath(ownerPath) + VaultPathSeparatorChar + documentName);
             String destinationFolderPath = GetElementVaultFolderPath(destinationElementPath);
             CreateVaultFolder(destinationFolderPath);
-            String destinationPath = CheckVaultPath(destinationFolderPath + seehe);
+            String destinationPath = CheckVaultPath(destinationFolderPath + documentName);
             File.Move(sourcePath, destinationPath);
         }
 
@@ -489,12 +489,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             }
             foreach (FileInfo fileInfo in sourceFolderInfo.GetFiles())
             {
-                string sourcePath = destinationFolderPath + VaultPathSeparatorChar + fileInfo.Name;
-                fileInfo.CopyTo(sourcePath);
+                string destinationFilePath = destinationFolderPath + VaultPathSeparatorChar + fileInfo.Name;
+                fileInfo.CopyTo(destinationFilePath);
                 if (String.Compare(".11000", Path.GetExtension(fileInfo.Name)) == 0
                 && isChangeSemGuid)
                 {
-                    SEMHandlerWrapper.ChangeSemSameGuid(sourcePath);
+                    SEMHandlerWrapper.ChangeSemSameGuid(destinationFilePath);
                 }
             }
         }
@@ -566,8 +566,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             {
                 return string.Empty;
             }
-            string rootPath = programId.Substring(0, 3);
-            return CheckVaultPath(RootPath + VaultPathSeparatorChar + "PROGRAM.DOCUMENT" + VaultPathSeparatorChar + rootPath + VaultPathSeparatorChar + programId);
+            string idPrefix = programId.Substring(0, 3);
+            return CheckVaultPath(RootPath + VaultPathSeparatorChar + "PROGRAM.DOCUMENT" + VaultPathSeparatorChar + idPrefix + VaultPathSeparatorChar + programId);
         }
 
         public void CopyProgramFolder(string fromProgramId, string toProgramId)
@@ -614,15 +614,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
         /// <returns></returns>
         public string CopyVaultFileToTempFolder(string filePath_)
         {
-            string sppPath = filePath_;
-            if (sppPath.EndsWith(".11000"))
+            if (filePath_.EndsWith(".11000"))
             {
-                string tempPath = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(sppPath));
+                string tempPath = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(filePath_));
                 if (File.Exists(tempPath))
                 {
                     File.Delete(tempPath);
                 }
-                File.Copy(sppPath, tempPath, true);
+                File.Copy(filePath_, tempPath, true);
                 return tempPath;
             }
             return null;

@@ -43,9 +43,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
             // 情報取得情報出力先ファイルパス
             string tempDirectoryName = vSDDInfo.TempDirectoryPath;
-            string nowprocess = "\\";
+            string pathSeparator = "\\";
             string name = Path.GetRandomFileName() + DateTime.Now.ToString("yyyyMMddHHmmss");
-            string outFileName = tempDirectoryName + nowprocess + name;
+            string outFileName = tempDirectoryName + pathSeparator + name;
 			logger.DebugFormat("Path.GetRandomFileName 114 START value = {0}", outFileName);
 
             // ProcessStartInfoを作成する
@@ -159,13 +159,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
 			StringBuilder sb = new StringBuilder();
 
-			sb.AppendFormat( "\"RenameSEM\" \"{0}\" \"{1}\"", semFileName, ExcapeParameterForCommand( newTopTitle ) );
+			sb.AppendFormat( "\"RenameSEM\" \"{0}\" \"{1}\"", semFileName, EscapeParameterForCommand( newTopTitle ) );
 			if( subNameDict != null && subNameDict.Count > 0 )
 			{
 				foreach( KeyValuePair<string,string> pair in subNameDict )
 				{
-					string oldname = ExcapeParameterForCommand( pair.Key );
-					string newname = ExcapeParameterForCommand( pair.Value );
+					string oldname = EscapeParameterForCommand( pair.Key );
+					string newname = EscapeParameterForCommand( pair.Value );
 					sb.AppendFormat( " \"{0}\" \"{1}\"", oldname, newname );
 				}
 			}
@@ -210,8 +210,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 				parent = 1;
 			}
 
-			comment = ExcapeParameterForCommand( comment );
-			name = ExcapeParameterForCommand( name );
+			comment = EscapeParameterForCommand( comment );
+			name = EscapeParameterForCommand( name );
 
 			string arg
 				= string.Format( "\"ChangeCommentSEM\" \"{0}\" \"{1}\" \"{2}\" \"{3}\"",
@@ -321,7 +321,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 		/// </list>
 		/// 
 		/// </remarks>
-		static string ExcapeParameterForCommand( string param )
+		static string EscapeParameterForCommand( string param )
 		{
 			if( string.IsNullOrEmpty( param ) )
 			{
@@ -385,7 +385,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             string semBinDirName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // ProcessStartInfoを作成する
-            string strCmdArg = string.Format("\"GetIGAFromSEM\" \"{0}\" \"{1}\" \"{2}\" \"{3}\"", semFilePath, ExcapeParameterForCommand(partsName), ExcapeParameterForCommand(instanceName), igaFilePath);
+            string strCmdArg = string.Format("\"GetIGAFromSEM\" \"{0}\" \"{1}\" \"{2}\" \"{3}\"", semFilePath, EscapeParameterForCommand(partsName), EscapeParameterForCommand(instanceName), igaFilePath);
       
             ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(semBinDirName, SemHandlerName));
 			psi.Arguments = strCmdArg;
@@ -425,9 +425,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
 			// 情報取得情報出力先ファイルパス
             string tempDirectoryName = vSDDInfo.TempDirectoryPath;
-            string nowprocess = "\\";
+            string pathSeparator = "\\";
             string name = Path.GetRandomFileName() + DateTime.Now.ToString("yyyyMMddHHmmss");
-            string outFileName = tempDirectoryName + nowprocess + name;
+            string outFileName = tempDirectoryName + pathSeparator + name;
 			logger.DebugFormat("Path.GetRandomFileName 115 START value = {0}", outFileName);
 
 			// ProcessStartInfoを作成する

@@ -97,8 +97,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 		public override void AddFile(string folderPath, string elementPath, string fileName, string fileTypeNo, string documentFilePath)
 		{
 			#region Validation
-			string exePath = Path.GetExtension(fileName);
-			if (string.Compare(exePath, ".SEM", StringComparison.CurrentCultureIgnoreCase) == 0)
+			string extension = Path.GetExtension(fileName);
+			if (string.Compare(extension, ".SEM", StringComparison.CurrentCultureIgnoreCase) == 0)
 			{
 				if (CanSaveSEM(elementPath, fileName, documentFilePath) == false)
 				{
@@ -132,7 +132,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
 			RemoveBackUpDeleteList(vaultFilePath);
 
-			if (string.Compare(exePath, ".SEM", StringComparison.CurrentCultureIgnoreCase) == 0)
+			if (string.Compare(extension, ".SEM", StringComparison.CurrentCultureIgnoreCase) == 0)
 			{
                 if (this.waitToReadSEM)
                 {
@@ -204,9 +204,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 			string newPath = vSDDPath.Combine(parentPath, newElementName);
 			string newVaultFolderPath = GetElementVaultFolderPath(newPath);
 
-			string parentPath2 = vSDDPath.GetParentPath(elementPath);
 			string randomName = Path.GetRandomFileName();
-			string tempPath = vSDDPath.Combine(parentPath2, randomName);
+			string tempPath = vSDDPath.Combine(parentPath, randomName);
 			string tempVaultFolderPath = GetElementVaultFolderPath(tempPath);
             log.DebugFormat("Path.GetRandomFileName 116 START value = {0}", tempVaultFolderPath);
 
@@ -690,23 +689,23 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
             var subs = funcSub.FindSubComponents(null, OwnerElementPath, OwnerComponentID);
 
             List<string> deletedOldPartIds = new List<string>(); //重複削除した製品ID
-            Dictionary<string, string> addOldPartIds = new Dictionary<string, string>(); //InstanceName付きで登録した製品IDを登録する
-            List<string> programIds = new List<string>();
+            Dictionary<string, string> processIdsByInstanceName = new Dictionary<string, string>(); //InstanceName付きで登録した製品IDを登録する
+            List<string> subComponentIds = new List<string>();
             List<Dictionary<string, string>> toolSetupPrograms = new List<Dictionary<string, string>>();
 
             foreach (string id in subs.Keys)
             {
-                programIds.Add(id);
+                subComponentIds.Add(id);
             }
 
         //ToolsetupプログラムIDを取得
             FuncGetToolSetupProgramIDs getToolSetupProgramIDs = new FuncGetToolSetupProgramIDs(this.funcData);
-            toolSetupPrograms = getToolSetupProgramIDs.GetToolSetupProgramIDs(null, programIds);
+            toolSetupPrograms = getToolSetupProgramIDs.GetToolSetupProgramIDs(null, subComponentIds);
 
-            var existProgramIds = new List<string>();
+            var existComponentIds = new List<string>();
             foreach (string id in subs.Keys)
             {
-                existProgramIds.Add(id);
+                existComponentIds.Add(id);
             }
 
             //2018/01/25 add・Point Setting対応　Point設定はimportしないので比較する
@@ -734,10 +733,10 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
             //削除処理
             ComDeleteProgramData comDeleteProgramData = new ComDeleteProgramData(this.funcData);
-            comDeleteProgramData.deleteToolSetupByComponentIds(existProgramIds, true, notLoadPSFromSem); //New更新対応
-            comDeleteProgramData.deletePartProcessingByComponentIds(existProgramIds, true, notLoadPSFromSem); //New更新対応
-            comDeleteProgramData.deleteProcessInstanceByComponentIds(existProgramIds, true, notLoadPSFromSem); //New更新対応
-            comDeleteProgramData.DeletePartProcessingByComponentIdsWithoutProgram(existProgramIds, notLoadPSFromSem);//New更新対応
+            comDeleteProgramData.deleteToolSetupByComponentIds(existComponentIds, true, notLoadPSFromSem); //New更新対応
+            comDeleteProgramData.deletePartProcessingByComponentIds(existComponentIds, true, notLoadPSFromSem); //New更新対応
+            comDeleteProgramData.deleteProcessInstanceByComponentIds(existComponentIds, true, notLoadPSFromSem); //New更新対応
+            comDeleteProgramData.DeletePartProcessingByComponentIdsWithoutProgram(existComponentIds, notLoadPSFromSem);//New更新対応
 
             //登録情報生成
             List<Dictionary<string, object>> lstProcessInstance = new List<Dictionary<string, object>>();
@@ -931,7 +930,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
                                 //ProcessIDは決定用
                                 string processID = string.Empty;
-                                if (!addOldPartIds.ContainsKey((string)itemValue)) //キーが無かったら
+                                if (!processIdsByInstanceName.ContainsKey((string)itemValue)) //キーが無かったら
                                 {
                                     //重複対応含む
                                     if (notLoadPSFromSem)
@@ -952,11 +951,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                         processID = PIOperatorUtil.CreateInstanceID();
                                     }
 
-                                    addOldPartIds.Add((string)itemValue, processID);
+                                    processIdsByInstanceName.Add((string)itemValue, processID);
                                 }
                                 else //キーが有ったら
                                 {
-                                    processID = addOldPartIds[(string)itemValue];
+                                    processID = processIdsByInstanceName[(string)itemValue];
                                 }
                                 processInstanceItems.Add("ProcessID", processID);
                                 partProcessingItems.Add("ProcessID", processID);
@@ -1763,11 +1762,11 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
             //toolsetup除外にしたみたいだが任意のファイル削除に伴いtoolsetupを削除することがなくなり、ない場合に対応し、もとに戻した
             List<string> deleteProgramIds = new List<string>(); 
-            foreach (Dictionary<string, string> item in toolSetupPrograms)
+            foreach (Dictionary<string, string> toolSetupProgram in toolSetupPrograms)
             {
                 //2018.02.01 ポイント設定時はプログラムを更新
-                if (item["Category"] == null || !notLoadPSFromSem
-                    || string.Compare("Welding", item["Category"], true) != 0)
+                if (toolSetupProgram["Category"] == null || !notLoadPSFromSem
+                    || string.Compare("Welding", toolSetupProgram["Category"], true) != 0)
                 {
 
                     piAndConditionToolSetup.Conditions.Clear();
@@ -1784,13 +1783,13 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
 
                     var programId = string.Empty;
 
-                    foreach (string list in item.Keys)
+                    foreach (string key in toolSetupProgram.Keys)
                     {
                         object itemValue = null;
-                        switch (list)
+                        switch (key)
                         {
                             case "ComponentID":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
 
                                 PISearchConditions.PIComponentIDCondition pIComponentIDConditionToolSetup = new PISearchConditions.PIComponentIDCondition();
                                 pIComponentIDConditionToolSetup.Value = (string)itemValue;
@@ -1799,26 +1798,26 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                 break;
 
                             case "InstanceName":
-                                instanceName = item[list];
+                                instanceName = toolSetupProgram[key];
                                 break;
 
                             case "ProcessName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 processName = (string)itemValue;
                                 break;
 
                             case "MachineName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 machineName = (string)itemValue;
                                 break;
 
                             case "AssySetupName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 assySetupName = (string)itemValue;
                                 break;
 
                             case "NodeName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
 
                                 if (itemValue == null)
                                 {
@@ -1829,7 +1828,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                 break;
 
                             case "LayoutName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 if (itemValue == null)
                                 {
                                     itemValue = "";
@@ -1840,7 +1839,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                 break;
 
                             case "ProgramName":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 if (itemValue == null)
                                 {
                                     itemValue = "";
@@ -1851,38 +1850,38 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Persistences.Stores
                                 break;
 
                             case "ProgramID":
-                                itemValue = item[list];
+                                itemValue = toolSetupProgram[key];
                                 programId = (string)itemValue;
-                                values.Add(list, itemValue);
+                                values.Add(key, itemValue);
                                 break;
 
                             case "ProcessStatus":
-                                itemValue = item[list];
-                                values.Add(list, itemValue);
+                                itemValue = toolSetupProgram[key];
+                                values.Add(key, itemValue);
                                 break;
 
                             case "ProgramDisabled":
-                                if (item[list] != string.Empty)
+                                if (toolSetupProgram[key] != string.Empty)
                                 {
-                                    itemValue = item[list];
+                                    itemValue = toolSetupProgram[key];
                                 }
                                 else
                                 {
                                     itemValue = null;
                                 }
-                                values.Add(list, itemValue);
+                                values.Add(key, itemValue);
                                 break;
 
                             case "ProgramStatus":
-                                if (item[list] != string.Empty)
+                                if (toolSetupProgram[key] != string.Empty)
                                 {
-                                    itemValue = item[list];
+                                    itemValue = toolSetupProgram[key];
                                 }
                                 else
                                 {
                                     itemValue = null;
                                 }
-                                values.Add(list, itemValue);
+                                values.Add(key, itemValue);
                                 break;
 
                             default:
