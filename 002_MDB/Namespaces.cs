@@ -1,4 +1,4 @@
-// 最初のコミットの using が参照する名前空間のうち、型を持たないもの(using の名前を解決するための宣言)。
+// using で参照されるが型を持たない名前空間(using の名前を解決するための宣言)。
 namespace Fenvilin.VSDD.CommandArgument { }
 namespace Fenvilin.VSDD.CommandServer.Common { }
 namespace Fenvilin.VSDD.CommandServer.Commons { }

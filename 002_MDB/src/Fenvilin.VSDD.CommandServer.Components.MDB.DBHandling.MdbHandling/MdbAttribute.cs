@@ -356,9 +356,9 @@ and S.AttributeName = '@attributeName'";
 
         public int Update(Hashtable dbKey, bool withComponentUpdate)
         {
-            string kind = "UPDATE Attributes SET AttributeValue='@VAL' WHERE SchemaAttributeNo='@NUM' AND OwnerID='@ID'";
-            string uSql3 = DBHandlingUtil.SqlMake(kind, dbKey);
-            int r = _accessor.Update(uSql3);
+            string sqlTemplate = "UPDATE Attributes SET AttributeValue='@VAL' WHERE SchemaAttributeNo='@NUM' AND OwnerID='@ID'";
+            string sql = DBHandlingUtil.SqlMake(sqlTemplate, dbKey);
+            int r = _accessor.Update(sql);
 
             if (withComponentUpdate)
             {
@@ -390,9 +390,9 @@ and S.AttributeName = '@attributeName'";
         /// <returns>updated count.</returns>
         public int Insert(Hashtable dbKey, bool withComponentUpdate)
         {
-            string kind = "INSERT INTO Attributes (AttributeValue,SchemaAttributeNo,OwnerID) VALUES ('@VAL','@NUM','@ID')";
-            string kind1 = DBHandlingUtil.SqlMake(kind, dbKey);
-            int r = _accessor.Insert(kind1);
+            string sqlTemplate = "INSERT INTO Attributes (AttributeValue,SchemaAttributeNo,OwnerID) VALUES ('@VAL','@NUM','@ID')";
+            string sql = DBHandlingUtil.SqlMake(sqlTemplate, dbKey);
+            int r = _accessor.Insert(sql);
 
             if (withComponentUpdate)
             {
@@ -448,7 +448,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
 			if (withComponentUpdate)
 			{
 				MdbComponent compHandler = new MdbComponent(this._accessor);
-				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), 10, updateKey["@value"].ToString());
+				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_STATUS, updateKey["@value"].ToString());
 			}
 			return r;
 		}
@@ -513,7 +513,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
 			if (withComponentUpdate)
 			{
 				MdbComponent compHandler = new MdbComponent(this._accessor);
-				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), 11, updateKey["@value"].ToString());
+				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_DUE, updateKey["@value"].ToString());
 			}
 			return r;
 		}
@@ -578,7 +578,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
 			if (withComponentUpdate)
 			{
 				MdbComponent compHandler = new MdbComponent(this._accessor);
-				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), 12, updateKey["@value"].ToString());
+				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_START, updateKey["@value"].ToString());
 			}
 			return r;
 		}
@@ -648,7 +648,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
 			if (withComponentUpdate)
 			{
 				MdbComponent compHandler = new MdbComponent(this._accessor);
-				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), 13, updateKey["@value"].ToString());
+				((IDbComponent)compHandler).UpdateAttributeValue(updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_END, updateKey["@value"].ToString());
 			}
 			return r;
 		}
@@ -725,9 +725,9 @@ delete from Attributes where OwnerId = '@documentId'";
 			{
 				throw new ArgumentException("objectType");
 			}
-			string planeName = tp.FullName;//Fenvilin.VSDD.Components.Component or Fenvilin.VSDD.Components.Folder or Fenvilin.VSDD.Components.Document
+			string schemaName = tp.FullName;//Fenvilin.VSDD.Components.Component or Fenvilin.VSDD.Components.Folder or Fenvilin.VSDD.Components.Document
 
-			sql = string.Format(sql, planeName);
+			sql = string.Format(sql, schemaName);
 			var dic = new Dictionary<string, object>();
 			dic.Add("@AttributeName", attibuteName ?? string.Empty);
 			using (VSDDDataReader reader = this._accessor.Select(sql, dic))

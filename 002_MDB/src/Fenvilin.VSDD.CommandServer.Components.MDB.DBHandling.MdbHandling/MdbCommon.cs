@@ -93,7 +93,7 @@ cp.LeafID=CL.ComponentID
 
             String strSql = sb.ToString();
 
-            int dlRet = 3;// DataLocker.STATUS_NEITHER_LOCKED_NOR_CHECKEDOUT;
+            int dlRet = ComponentLockStatus.LockParentAndChild;
 
             using (VSDDDataReader rdr = _accessor.Select(strSql, selKey))
             {
@@ -110,13 +110,13 @@ cp.LeafID=CL.ComponentID
                         && string.Compare(userName, un, true) == 0
                         && string.Compare(applicationName, an, true) == 0)
                     {
-                        dlRet = 0;// DataLocker.STATUS_LOCKED;
+                        dlRet = ComponentLockStatus.Unlock;
                     }
                     // If other's LOCK is found, done because download cannot
                     // be done anyway.
                     else
                     {
-                        dlRet = 2;
+                        dlRet = ComponentLockStatus.UnknownError;
                         break;
                     }
                 }

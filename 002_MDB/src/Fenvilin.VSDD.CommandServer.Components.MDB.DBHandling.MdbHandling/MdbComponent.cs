@@ -2767,18 +2767,18 @@ WHERE
             parameters.Add("@Name0", name);
 
             sql3 += @" OR Name like @Name1";
-            string hoge = name + "-COPY%";
-            parameters.Add("@Name1", hoge);
+            string checkStr = name + "-COPY%";
+            parameters.Add("@Name1", checkStr);
 
 
             int i = 1;
-            while (hoge.Length > 28)
+            while (checkStr.Length > 28)
             {
-                hoge = name.Substring(0, name.Length - i) + "-COPY%";
+                checkStr = name.Substring(0, name.Length - i) + "-COPY%";
                 string str = @" OR Name like @Name{0}";
                 str = string.Format(str, i + 1);
                 sql3 += str;
-                parameters.Add(string.Format("@Name{0}", i + 1), hoge);
+                parameters.Add(string.Format("@Name{0}", i + 1), checkStr);
                 i++;
             }
             sql3 += ")";

@@ -675,8 +675,8 @@ ORDER BY CP.NodeID, CP.Hop
                     {
                         string key = "ComponentID";
                         string realid = rWork.GetString(key);
-                        string publd = Fenvilin.VSDD.Components.Component.GetPublicId(realid); ;
-                        work.Add(key, publd);
+                        string publicId = Fenvilin.VSDD.Components.Component.GetPublicId(realid); ;
+                        work.Add(key, publicId);
 
                         string keyPath = "Path";
                         MdbComponent col = new MdbComponent(this._accessor);

@@ -217,7 +217,7 @@ where FolderID = '@folderId' and Type = '@folderType'");
 
         public List<String> SelectFolderID(String folderName, Boolean isCaseSensitive)
         {
-            List<String> ranFodlers = new List<String>();
+            List<String> folderIds = new List<String>();
 
             #region variables define
             StringBuilder sb = new StringBuilder();
@@ -251,10 +251,10 @@ Where
                     }
 
                     String wFolderID = dr.GetString("FolderID");
-                    ranFodlers.Add(wFolderID);
+                    folderIds.Add(wFolderID);
                 }
             }
-            return ranFodlers;
+            return folderIds;
         }
 
         // フォルダ直下のフォルダIDを取得する
@@ -631,7 +631,7 @@ WHERE
             var retInt = 0;
             using (VSDDDataReader vdr = _accessor.Select(sbSelect.ToString(), wKeys))
             {
-                if (vdr.Read() && !"".Equals(((Object)vdr.GetValue(0)).ToString()))
+                if (vdr.Read() && !"".Equals(vdr.GetValue(0).ToString()))
                 {
                     retInt = vdr.GetInt16("MAX_HOP");
                 }
@@ -651,7 +651,7 @@ WHERE
             {
                 while (vdr.Read())
                 {
-                    if (!"".Equals(((Object)vdr.GetValue(0)).ToString()))
+                    if (!"".Equals(vdr.GetValue(0).ToString()))
                     {
                         retInt = vdr.GetInt16("MAX_HOP");
                     }
@@ -743,7 +743,7 @@ Order By
           {
               while (vdr.Read())
               {
-                  folderList.Add(((Object)vdr.GetValue("FolderID")).ToString());
+                  folderList.Add(vdr.GetValue("FolderID").ToString());
               }
           }
           return folderList;

@@ -420,9 +420,9 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
             preSQL = String.Format(" CP.ParentID IN ( {0} ) ", strIdList);
 
             //　最新処理情報のみ指定
-            string venFlg = string.Empty;
+            string strCurrentOnlyWHERE = string.Empty;
             if (CurrentOnlyFlg)
-                venFlg = " AND CurrentInstanceFlg = '1' ";
+                strCurrentOnlyWHERE = " AND CurrentInstanceFlg = '1' ";
 
             // 「処理情報」に対する条件を抽出する
             Dictionary<string, string> TblInfo = new Dictionary<string, string>();
@@ -465,7 +465,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.MdbHandling
                 sddString = "( Mid(CC.Type, 1, 7) = 'SDDBEND' AND (CC.DisableProcessing=0 OR CC.DisableProcessing IS NULL))";
             }
 
-            string strSQL = String.Format(sbSQL.ToString(), preSQL, PiWhere, venFlg, AttrsWhere, bendingString, sddString);
+            string strSQL = String.Format(sbSQL.ToString(), preSQL, PiWhere, strCurrentOnlyWHERE, AttrsWhere, bendingString, sddString);
 
             return _accessor.Select(strSQL);
         }

@@ -451,8 +451,7 @@ WHERE
 
             //SQL文実行
             string strSql = sb.ToString();
-            int rowNum = _accessor.Update(strSql);
-            return rowNum;
+            return _accessor.Update(strSql);
         }
 
         /// <summary>
@@ -627,8 +626,7 @@ WHERE
             sb.Append(")");
             //SQL発行:実行結果を取得
             string strSql = sb.ToString();
-            int rowNum = _accessor.Insert(strSql);
-            return rowNum;
+            return _accessor.Insert(strSql);
 
         }
 

@@ -191,8 +191,7 @@ FROM
 																						, DisableProcessingWhere);   //Disable Flag
       #endregion
 
-      VSDDDataReader Dr = _accessor.Select(SelectSbString);
-      return Dr;
+      return _accessor.Select(SelectSbString);
     }
 
     /// <summary>
@@ -439,9 +438,7 @@ WHERE
           }
       }
 
-      VSDDDataReader Dr = _accessor.Select(CommonSbString);
-
-      return Dr;
+      return _accessor.Select(CommonSbString);
     }
 
     private static string EscapeQuote(string value)

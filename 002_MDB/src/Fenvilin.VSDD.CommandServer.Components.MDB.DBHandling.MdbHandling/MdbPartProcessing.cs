@@ -528,7 +528,7 @@ SequenceID = '@SequenceID'
         public VSDDDataReader GetInstanceNameOfPart(string componentId)
         {
             //SQLマクロ
-            string partInstancesCure = @"
+            string sql = @"
 SELECT
     ProcessInstance.ComponentID,
     ProcessInstance.InstanceName,
@@ -552,7 +552,7 @@ AND PartProcessing.Category = 'Bending'
             Dictionary<string, object> values = new Dictionary<string, object>();
             values.Add("@ComponentID", componentId);
 
-            return this._accessor.Select(partInstancesCure, values);
+            return this._accessor.Select(sql, values);
         }
 
         /// <summary>

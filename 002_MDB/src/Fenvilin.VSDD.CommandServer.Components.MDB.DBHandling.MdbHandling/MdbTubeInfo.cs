@@ -151,10 +151,10 @@ ComponentID IN ([@ComponentIDs])
                 }
 
                 string inIds = DBHandlingUtil.createQueryIn(componentIds.GetRange(i, getCount));
-                Hashtable hasIds = new Hashtable();
-                hasIds.Clear();
-                hasIds.Add("[@ComponentIDs]", inIds);
-                string dSql = DBHandlingUtil.SqlMake(sql, hasIds);
+                Hashtable sqlKey = new Hashtable();
+                sqlKey.Clear();
+                sqlKey.Add("[@ComponentIDs]", inIds);
+                string dSql = DBHandlingUtil.SqlMake(sql, sqlKey);
                 deleteCount += _accessor.Delete(dSql);
             }
             return deleteCount;

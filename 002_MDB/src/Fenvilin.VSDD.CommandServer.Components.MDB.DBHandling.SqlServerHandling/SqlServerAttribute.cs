@@ -472,7 +472,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
                 // v┮Componentow
                 IDbComponent dbComponent = new SqlServerComponent(_accessor);
                 dbComponent.UpdateAttributeValue(
-                    updateKey["@ownerId"].ToString(), 10, updateKey["@value"].ToString());
+                    updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_STATUS, updateKey["@value"].ToString());
             }
 
             return result;
@@ -512,7 +512,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
                 // v┮Componentow
                 IDbComponent dbComponent = new SqlServerComponent(_accessor);
                 dbComponent.UpdateAttributeValue(
-                    updateKey["@ownerId"].ToString(), 11, updateKey["@value"].ToString());
+                    updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_DUE, updateKey["@value"].ToString());
             }
 
             return result;
@@ -552,7 +552,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
                 // v┮Componentow
                 IDbComponent dbComponent = new SqlServerComponent(_accessor);
                 dbComponent.UpdateAttributeValue(
-                    updateKey["@ownerId"].ToString(), 12, updateKey["@value"].ToString());
+                    updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_START, updateKey["@value"].ToString());
             }
 
             return result;
@@ -596,7 +596,7 @@ update Attributes set AttributeValue = '@value' where OwnerID = '@ownerId' and S
                 // v┮Componentow
                 IDbComponent dbComponent = new SqlServerComponent(_accessor);
                 dbComponent.UpdateAttributeValue(
-                    updateKey["@ownerId"].ToString(), 13, updateKey["@value"].ToString());
+                    updateKey["@ownerId"].ToString(), ComponentsConst.SCHEMA_END, updateKey["@value"].ToString());
             }
 
             return result;

@@ -63,7 +63,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
         /// 1NはCSVぇDBの1
         /// jぇ程じ琌╊w
         /// </summary>
-        private static readonly string[] TTTargetCulumn = {
+        private static readonly string[] TSTargetCulumn = {
             "Generator",
             "IsMultiToolSetups",
             "LayoutName",
@@ -104,7 +104,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
         {
             { tableNames[0], PITargetCulumn },
             { tableNames[1], PPTargetCulumn },
-            { tableNames[2], TTTargetCulumn },
+            { tableNames[2], TSTargetCulumn },
         };
 
         public SqlServerBackupRestore(SqlServerAccessor accessor)

@@ -109,7 +109,7 @@ cp.LeafID=CL.ComponentID
 
             string strSql = sb.ToString();
 
-            Int32 nRet = (int)ComponentLockStatus.LockParentAndChild;
+            Int32 nRet = ComponentLockStatus.LockParentAndChild;
             using (VSDDDataReader sqlRdr = this._accessor.Select(strSql, selkey))
             {
                 while (sqlRdr.Read())
@@ -123,11 +123,11 @@ cp.LeafID=CL.ComponentID
                         String.Compare(userName, iUser, true) == 0 &&
                         String.Compare(applicationName, iApplication, true) == 0)
                     {
-                        nRet = (Int32)ComponentLockStatus.Unlock;//正常終了;
+                        nRet = ComponentLockStatus.Unlock;//正常終了;
                     }
                     else
                     {
-                        nRet = (int)ComponentLockStatus.UnknownError;
+                        nRet = ComponentLockStatus.UnknownError;
                         break;
                     }
                 }

@@ -707,8 +707,8 @@ ORDER BY CP.NodeID, CP.Hop
 
                         columnName = "Path";
                         SqlServerComponent cmpo = new SqlServerComponent(_accessor);
-                        string id = cmpo.FindComponentPath(componentId);
-                        data.Add(columnName, id);
+                        string path = cmpo.FindComponentPath(componentId);
+                        data.Add(columnName, path);
 
                         columnName = "Name";
                         data.Add(columnName, reader.GetString(columnName));

@@ -39,8 +39,7 @@ where O.Hop < 0 and O.NodeID = A.OwnerID";
 
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
         public int CopyTo_InsertAttributes10(Hashtable insertKeys)
         {
@@ -53,8 +52,7 @@ where O.Hop < 0 and O.NodeID = A.OwnerID";
 
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
 		public VSDDDataReader CopyTo_SelectComponentPaths1(Hashtable selectKeys)
@@ -68,8 +66,7 @@ where P1.NodeID = '@sourceComponentId'
           and P2.LeafID = '@destinationParentId')
 order by P1.Hop";
 		    sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
 		public int CopyTo_InsertComponent3(Hashtable insertKeys)
@@ -114,8 +111,7 @@ select * from
 
 			sql = DBHandlingUtil.SqlMake( sql, insertKeys );
 
-			int _ret = _accessor.Insert( sql );
-			return _ret;
+			return _accessor.Insert( sql );
 		}
 
         public int CopyTo_InsertComponent3_SubPartsSameSuffix(Hashtable insertKeys)
@@ -160,8 +156,7 @@ select * from
 
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_UpdateComponentCreationTime(Hashtable updateKeys, bool isComponentCreationTime)
@@ -180,8 +175,7 @@ where ComponentID = '@createdComponentId'";
             }
             sql = DBHandlingUtil.SqlMake(sql, updateKeys);
 
-            int _ret = _accessor.Update(sql);
-            return _ret;
+            return _accessor.Update(sql);
         }
 
         public VSDDDataReader CopyTo_SelectComponent3(Hashtable selectKeys)
@@ -193,8 +187,7 @@ where C1.ParentID = '@destinationParentId'
   and C1.Name = C2.Name and C1.Type = C2.Type
   and C2.ComponentID = '@sourceComponentId'";
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public int CopyTo_UpdateComponentName3(Hashtable updateKeys)
@@ -206,8 +199,7 @@ update Components set
 where ComponentID = '@createdComponentId'";
             sql = DBHandlingUtil.SqlMake(sql, updateKeys);
 
-            int _ret = _accessor.Update(sql);
-            return _ret;
+            return _accessor.Update(sql);
         }
 
         public int CopyTo_InsertComponentPaths8(Hashtable insertKeys)
@@ -224,8 +216,7 @@ where P1.NodeID = '@sourceComponentId' and P1.Hop >= 0
   and P2.NodeID = PN.NodeID and PN.Hop = -1";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_InsertComponentPaths2xN(Hashtable insertKeys)
@@ -236,8 +227,7 @@ select '@newId', -1, '@oldId' from Folders
 where FolderID = '@oldId'
   and not exists (select * from Folders where FolderID = '@newId')";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
 		public VSDDDataReader CopyTo_SelectComponentID4(Hashtable selectKeys)
@@ -253,8 +243,7 @@ C.ComponentID in (
     and C.ComponentID = CP.NodeID
 )";
 		    sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertComponentPaths5xN(Hashtable insertKeys)
@@ -266,8 +255,7 @@ where ComponentID = '@oldId'
   and not exists (select * from Components where ComponentID = '@newId')";
 			sql = DBHandlingUtil.SqlMake( sql, insertKeys );
 
-			int _ret = _accessor.Insert( sql );
-			return _ret;
+			return _accessor.Insert( sql );
         }
 
         public int CopyTo_InsertComponentPaths8xN(Hashtable insertKeys)
@@ -279,8 +267,7 @@ where DocumentID = '@oldId'
   and not exists (select * from Documents where DocumentID = '@newId')";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_InsertComponentPaths13(Hashtable insertKeys)
@@ -300,8 +287,7 @@ where FP.NodeID = '@sourceFolderId' and FP.Hop >= 0
   and P2.NodeID = PN.NodeID and PN.Hop = -2";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_DeleteComponentPaths14(Hashtable dbKey)
@@ -309,8 +295,7 @@ where FP.NodeID = '@sourceFolderId' and FP.Hop >= 0
             string sql = "delete from ComponentPaths where Hop < 0";
 			sql = DBHandlingUtil.SqlMake( sql, dbKey );
 
-			int _ret = _accessor.Delete( sql );
-			return _ret;
+			return _accessor.Delete( sql );
 		}
 
         public VSDDDataReader CopyTo_SelectDocuments4(Hashtable selectKeys)
@@ -322,8 +307,7 @@ D.OwnerID in (
   select P.LeafID from ComponentPaths as P
   where P.NodeID = '@sourceComponentId')";
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertDocuments6(Hashtable insertKeys)
@@ -341,8 +325,7 @@ where PD.Hop = -2 and PD.NodeID = D.DocumentID
   and D.OwnerID = PO.NodeID and PO.Hop = -1";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public VSDDDataReader CopyTo_SelectDocuments61(Hashtable selectKeys)
@@ -355,8 +338,7 @@ FROM
 WHERE PD.Hop = -2 and PD.NodeID = D.DocumentID
   and D.OwnerID = PO.NodeID and PO.Hop = -1";
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public VSDDDataReader CopyTo_SelectDocuments7(Hashtable selectKeys)
@@ -374,8 +356,7 @@ D.OwnerID in (
     and C.ComponentID = CP.NodeID
     and FP.LeafID = C.ParentID)";
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertDocuments9(Hashtable insertKeys)
@@ -393,8 +374,7 @@ where PD.Hop = -3 and PD.NodeID = D.DocumentID
   and D.OwnerID = PO.NodeID and PO.Hop in (-1, -2)";
             sql = DBHandlingUtil.SqlMake(sql, insertKeys);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public VSDDDataReader CopyTo_SelectDocuments91(Hashtable selectKeys)
@@ -407,8 +387,7 @@ FROM
 WHERE PD.Hop = -3 and PD.NodeID = D.DocumentID
   and D.OwnerID = PO.NodeID and PO.Hop in (-1, -2)";
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertFolderPaths2xN(Hashtable dbKey)
@@ -419,8 +398,7 @@ select '@newId', -1, '@oldId' from Components
 where ComponentID = '@oldId'
   and not exists (select * from Components where ComponentID = '@newId')";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_InsertFolderPaths5xN(Hashtable dbKey)
@@ -432,8 +410,7 @@ where DocumentID = '@oldId'
   and not exists (select * from Documents where DocumentID = '@newId')";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public int CopyTo_DeleteFolderPaths10(Hashtable dbKey)
@@ -442,8 +419,7 @@ where DocumentID = '@oldId'
 delete from FolderPaths where Hop < 0";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
 
-            int _ret = _accessor.Delete(sql);
-            return _ret;
+            return _accessor.Delete(sql);
         }
 
         public VSDDDataReader CopyTo_SelectFolderPaths1(Hashtable dbKey)
@@ -467,8 +443,7 @@ NOT EXISTS
 )
 ORDER BY P1.Hop";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
-			VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+			return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertFolders3(Hashtable dbKey)
@@ -499,8 +474,7 @@ select * from
 ) AS XXX";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public VSDDDataReader CopyTo_SelectFolders15(Hashtable dbKey)
@@ -512,8 +486,7 @@ where F1.ParentID = '@destinationParentId'
   and F1.Name = F2.Name
   and F2.FolderID = '@sourceFolderId'";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
-			VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+			return _accessor.Select(sql);
         }
 
         public int CopyTo_InsertFolderPaths11(Hashtable dbKey)
@@ -529,8 +502,7 @@ where P1.NodeID = '@sourceFolderId' and P1.Hop >= 0
   and P2.LeafID = PL.NodeID and PL.Hop = -1
   and P2.NodeID = PN.NodeID and PN.Hop = -1";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
-			int _ret = _accessor.Insert(sql);
-            return _ret;
+			return _accessor.Insert(sql);
         }
 
         public int CopyTo_InsertFolderPaths12(Hashtable dbKey)
@@ -552,8 +524,7 @@ where PP.LeafID = '@destinationParentId' and PP.Hop >= 0
   and PC.LeafID = PL.NodeID and PL.Hop = -1";
             sql = DBHandlingUtil.SqlMake(sql, dbKey);
 
-            int _ret = _accessor.Insert(sql);
-            return _ret;
+            return _accessor.Insert(sql);
         }
 
         public VSDDDataReader createQueryForPartProgramDocument(Hashtable selectKeys)
@@ -599,8 +570,7 @@ ORDER BY CO.ComponentID, TS.ProgramID, DO.DocumentID
 
 
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
 
         public VSDDDataReader createQueryForPartProgram(Hashtable selectKeys)
@@ -638,8 +608,7 @@ ORDER BY CO.ComponentID, TS.ProgramID
 
 
             sql = DBHandlingUtil.SqlMake(sql, selectKeys);
-            VSDDDataReader ret = _accessor.Select(sql);
-            return ret;
+            return _accessor.Select(sql);
         }
         #endregion
     }

@@ -347,9 +347,7 @@ where FolderID = '@folderId'";
 
             sql = DBHandlingUtil.SqlMake(sql, updateKeys);
 
-            int ret = this._accessor.Update(sql);
-
-            return ret;
+            return this._accessor.Update(sql);
         }
 
         /// <summary>
@@ -402,9 +400,7 @@ update Folders set");
 
             string statement = sql.ToString();
 
-            int ret = this._accessor.Update(statement);
-
-            return ret;
+            return this._accessor.Update(statement);
         }
 
 

@@ -199,12 +199,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.DBHandling.SqlServerHandlin
             sql.AppendLine(", CP.Type AS ParentType");
 
             sql.Append(", CASE WHEN ( ");
-            bool it = true;
+            bool isFirst = true;
             foreach(string cmpType in vSDDPath.CanReferTypeList)
             {
-                if(it)
+                if(isFirst)
                 {
-                    it = false;
+                    isFirst = false;
                 }
                 else
                 {

@@ -59,8 +59,7 @@ left outer join
  @ORDERBYKEY
 ";
             sqlStr = DBHandlingUtil.SqlMake(sqlStr, selKey);
-            VSDDDataReader rt = _accessor.Select(sqlStr);
-            return rt;
+            return _accessor.Select(sqlStr);
         }
 
     }

@@ -78,9 +78,7 @@ and C2.ComponentID = '@sourceComponentId'";
 
             sqlStr = DBHandlingUtil.SqlMake(sqlStr, selectKeys);
 
-            VSDDDataReader rt = _accessor.Select(sqlStr);
-
-            return rt;
+            return _accessor.Select(sqlStr);
         }
         /// <summary>
         /// フォルダの移動時に使用するテーブルFolderPaths

@@ -313,9 +313,7 @@ FROM
                 strSqlMainSDD = " (CC.Type LIKE 'SDDBEND%' AND (CC.DisableProcessing=0 OR cc.DisableProcessing IS NULL)) ";
             }
 
-            string strSql = string.Format(sb.ToString(), strWhere1, strWhere2, strCurrentOnlyWHERE, strWhere4, strSqlMain, strSqlMainSDD);
-
-            return strSql;
+            return string.Format(sb.ToString(), strWhere1, strWhere2, strCurrentOnlyWHERE, strWhere4, strSqlMain, strSqlMainSDD);
         }
 
         /// <summary>

@@ -294,8 +294,8 @@ VALUES
 
             Dictionary<string, string> tableNames = new Dictionary<string, string>();
             tableNames["ProcessInstance"] = "ProcessInstance";
-            int whereCondition = ParsePICondition.parsePICondition(cond, ref tableNames, ref query, ComponentsConst.ServerType.SqlServer);
-            if (whereCondition < 1)
+            int whereLength = ParsePICondition.parsePICondition(cond, ref tableNames, ref query, ComponentsConst.ServerType.SqlServer);
+            if (whereLength < 1)
             {
                 // " WHERE "分を削除する
                 query.Length = query.Length - 7;

@@ -284,9 +284,7 @@ AND OperatingConditions=99
             iParams.Add("@LastWriteTime", keys["@LastWriteTime"]);
             iParams.Add("@ScheduleDataId", keys["@ScheduleDataId"]);
             // SQL実行. 影響を受けた行数を取得する
-            int recordsAffected = _accessor.Update(sqltext, iParams);
-
-            return recordsAffected;
+            return _accessor.Update(sqltext, iParams);
 		}
 
         /// <summary>
@@ -322,9 +320,7 @@ WHERE SCHEDULEID IN
             iParams.Add("@LastWriteTime",   keys["@LastWriteTime"]);
             iParams.Add("@ScheduleDataId",  keys["@ScheduleDataId"]);
             // SQL実行. 影響を受けた行数を取得する
-            int recordsAffected = _accessor.Update(sqltext, iParams);
-
-            return recordsAffected;
+            return _accessor.Update(sqltext, iParams);
 		}
 
         /// <summary>
@@ -358,9 +354,7 @@ WHERE
             iParams.Add("@LastWriteTime", keys["@LastWriteTime"]);
             iParams.Add("@ScheduleId", keys["@ScheduleId"]);
             // SQL実行. 影響を受けた行数を取得する
-            int recordsAffected = _accessor.Update(sqltext, iParams);
-
-            return recordsAffected;
+            return _accessor.Update(sqltext, iParams);
         }
 
         /// <summary>

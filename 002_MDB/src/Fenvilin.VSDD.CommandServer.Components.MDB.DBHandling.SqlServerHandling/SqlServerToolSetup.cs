@@ -264,21 +264,21 @@ AND	PP.AssySetupName = '@AssySetupName'
                         {
                             string colum = ComponentsConst.ToolSetupsColumNames[i];
 
-                            if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[4]) == 0)
+                            if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[ComponentsConst.ColumIndexToolSetupProcessTimeInSeconds]) == 0)
                             {
-                                sValue = vReader.GetValue(4).ToString();
+                                sValue = vReader.GetValue(ComponentsConst.ColumIndexToolSetupProcessTimeInSeconds).ToString();
                             }
-                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[9]) == 0)
+                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[ComponentsConst.ColumIndexToolSetupCreationTime]) == 0)
                             {
-                                sValue = vReader.GetValue(9).ToString();
+                                sValue = vReader.GetValue(ComponentsConst.ColumIndexToolSetupCreationTime).ToString();
                             }
-                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[10]) == 0)
+                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[ComponentsConst.ColumIndexToolSetupUpdateTime]) == 0)
                             {
-                                sValue = vReader.GetValue(10).ToString();
+                                sValue = vReader.GetValue(ComponentsConst.ColumIndexToolSetupUpdateTime).ToString();
                             }
-                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[15]) == 0)
+                            else if (colum.CompareTo(ComponentsConst.ToolSetupsColumNames[ComponentsConst.ColumIndexToolSetupSetupNumber]) == 0)
                             {
-                                sValue = vReader.GetValue(15).ToString();
+                                sValue = vReader.GetValue(ComponentsConst.ColumIndexToolSetupSetupNumber).ToString();
                             }
                             else
                             {
@@ -954,8 +954,7 @@ WHERE ComponentID = '@ComponentID' AND
             sc = DBHandlingUtil.SqlMake(sc, hstTable);
 
             // Write On
-            int cnt = this._accessor.Update(sc);
-            return cnt;
+            return this._accessor.Update(sc);
         }
 
         public int Update(PISearchCondition cond, Dictionary<string, object> values)
