@@ -340,7 +340,7 @@ WHERE SCHEDULEID IN
 AND OperatingConditions<>0
 AND (SddScheduleOrder=0 OR SddScheduleOrder IS NULL)
 ";
-            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
 
             using (VSDDDataReader dataReader = this._accessor.Select(sql))
             {
@@ -449,7 +449,7 @@ WHERE
 ORDER BY
     S.ScheduleOrder ASC
 ";
-            sql = string.Format(sql, scheduleId == null ? null : scheduleId.Replace("'", "''"));
+            sql = string.Format(sql, EscapeQuote(scheduleId));
 
             return this._accessor.Select(sql);
         }
@@ -827,7 +827,7 @@ SELECT
 FROM SCHEDULEDATA
 WHERE ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
 
             return this._accessor.Select(sql);
         }
@@ -1307,7 +1307,7 @@ FROM ScheduleData SHD
 WHERE
     SHD.ScheduleDataID='{0}'
 ";
-            sql = string.Format(sql, scheduleDataId == null ? null : scheduleDataId.Replace("'", "''"));
+            sql = string.Format(sql, EscapeQuote(scheduleDataId));
 
             return this._accessor.Select(sql);
         }
@@ -1432,7 +1432,7 @@ ORDER BY
     C.Name,
     C.ComponentID
 ";
-            string escapedScheduleName = scheduleName == null ? null : scheduleName.Replace("'", "''");
+            string escapedScheduleName = EscapeQuote(scheduleName);
             sql = string.Format(sql, escapedScheduleName,
                 int.Parse(sddOrder, System.Globalization.CultureInfo.InvariantCulture));
 
@@ -1641,6 +1641,11 @@ WHERE ScheduleDataID=@ScheduleDataID
             };
 
             return this._accessor.Update(sql, parameters);
+        }
+
+        private static string EscapeQuote(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
         }
     }
 }
