@@ -74,6 +74,11 @@ namespace Fenvilin.VSDD.Tests
             Assert.StartsWith("2020-01-02", data[1]["DeliveryDate"]);
             Assert.Equal("10", data[0]["ProductionQuantity"]);
             Assert.StartsWith("2020-01-02", BendScheduleRows.Load(s.ScheduleId)["TopDeliveryDate"]);
+            // 生産数を省けば納期だけが変わる
+            Assert.Equal(0, Vsdd.Call("UpdateBendScheduleData", new Dictionary<string, string> { { "ScheduleDataId", s.DataIds[1] }, { "DeliveryDate", "2020/01/03" } }));
+            data = BendScheduleRows.Data(s.ScheduleId);
+            Assert.Equal("7", data[1]["ProductionQuantity"]);
+            Assert.StartsWith("2020-01-03", data[1]["DeliveryDate"]);
 
             // 対象の明細が無ければ 1、必須の値が無ければエラー
             Assert.Equal(1, Vsdd.Call("UpdateBendScheduleData", new Dictionary<string, string> { { "ScheduleDataId", Guid.NewGuid().ToString("N") } }));

@@ -82,6 +82,10 @@ FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @n ORDER BY OrderNo", "@n", sc
             Assert.Equal(new[] { "9", "2030-02-01 00:00:00Z", "sdd part", "1.6", "NC1", "PU1", "99" },
                 new[] { "ProductionQuantity", "DeliveryDate", "CommentCmp", "Thickness", "ProgramName", "PunchName", "OperatingConditions" }.Select(k => Data(list, data1)[k]));
             Assert.Equal(sddOnlyPart, Data(list, data2)["PartName"]);
+            // 生産数を省けば納期だけが変わる
+            Assert.Equal(0, Vsdd.Call("UpdateBendScheduleData", new Dictionary<string, string> { { "ScheduleDataId", data1 }, { "DeliveryDate", "2030/03/01" } }));
+            Assert.Equal(9, SddData(name)[0][3]);
+            Assert.Equal("2030-03-01 00:00:00Z", Data((IList<IDictionary<string, string>>)Vsdd.Call("SearchScheduleData", scheduleId), data1)["DeliveryDate"]);
         }
 
         [Fact]

@@ -413,14 +413,14 @@ FROM BVSDD_SDD_SCHEDULE_DATA WHERE ScheduleName = @From", parameters);
         /// <param name="scheduleName">スケジュール名</param>
         /// <param name="orderNo">加工順</param>
         /// <param name="deliveryDate">納期</param>
-        /// <param name="productQuantity">生産数</param>
-        public void Update(string scheduleName, int orderNo, string deliveryDate, int productQuantity)
+        /// <param name="productQuantity">生産数 (null のときは変えない)</param>
+        public void Update(string scheduleName, int orderNo, string deliveryDate, int? productQuantity)
         {
             Dictionary<string, object> parameters = dataKey(scheduleName, orderNo);
             parameters.Add("@DeliveryDate", string.IsNullOrEmpty(deliveryDate) ? null : deliveryDate);
             parameters.Add("@ProductQuantity", productQuantity);
             _manager.Execute(@"
-UPDATE BVSDD_SDD_SCHEDULE_DATA SET DeliveryDate = @DeliveryDate, ProductQuantity = @ProductQuantity
+UPDATE BVSDD_SDD_SCHEDULE_DATA SET DeliveryDate = @DeliveryDate, ProductQuantity = COALESCE(@ProductQuantity, ProductQuantity)
 WHERE ScheduleName = @ScheduleName AND OrderNo = @OrderNo", parameters);
         }
 

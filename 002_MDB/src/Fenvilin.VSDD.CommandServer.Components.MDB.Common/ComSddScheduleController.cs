@@ -163,7 +163,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Common
             _bendSchedule.Rename(scheduleNameFrom, scheduleNameTo);
         }
 
-        internal void Update(string scheduleName, int orderNo, string deliveryDate, int productQuantity)
+        internal void Update(string scheduleName, int orderNo, string deliveryDate, int? productQuantity)
         {
             _bendSchedule.Update(scheduleName, orderNo, deliveryDate, productQuantity);
         }

@@ -92,7 +92,7 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
                     string scheduleName = (string)dicSddScheduleInfo["ScheduleName"];
                     int sddScheduleOrder = (int)dicSddScheduleInfo["SddScheduleOrder"];
 
-                    int iProductionQuantity = int.Parse(productionQuantity);
+                    int? iProductionQuantity = productionQuantity == null ? (int?)null : int.Parse(productionQuantity);
 
                     ComSddScheduleController comSddScheduleController = new ComSddScheduleController(this.FuncData);
                     comSddScheduleController.Update(scheduleName, sddScheduleOrder, deliveryDate, iProductionQuantity);
@@ -102,8 +102,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
 
             // スケジュールデータ納期、数量の更新
             htParam = new System.Collections.Hashtable();
-            htParam.Add("@ProductionQuantity", productionQuantity);
-            htParam.Add("@DeliveryDate", deliveryDate);
+            if (productionQuantity != null) htParam.Add("@ProductionQuantity", productionQuantity);
+            if (deliveryDate != null) htParam.Add("@DeliveryDate", deliveryDate);
             htParam.Add("@LastWriteTime", lastWriteTime);
             htParam.Add("@ScheduleDataID", realScheduleDataId);
             dbScheduleData.UpdateQuantityAndDeliveryDate(htParam);
