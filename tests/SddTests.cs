@@ -256,6 +256,12 @@ namespace Fenvilin.VSDD.Tests
             // SDDに形状の無いパーツは登録できない
             Assert.Contains("GetSddigaModfyDate", register(sddPart, new SheetComponentParts { Component = vsddPart, DataName = part, IsVsdd = true, Quantity = 1 }));
             Assert.Empty((List<object>)Vsdd.Call("GetSheetPartsRef", sheet, folder));
+            // SDDを指定しなければ、展開日の無いSDDパーツは登録できず、実行データの日付はSDDに無いときと同じになる
+            Assert.Contains("GetSddigaModfyDate", Assert.ThrowsAny<FaultException>(() => Vsdd.Call("RegisterSheetPartsRef", sheet, folder, new List<SheetComponentParts> { sddPart }, "", "", "")).Message);
+            string programSheet = Vsdd.NewName("s") + ".UTLX";
+            Vsdd.CreateComponent(folder, vSDDPath.GetElementTitle(programSheet), "UTLX");
+            Vsdd.Call("RegisterSheetPartsRef", programSheet, folder, new List<SheetComponentParts> { new SheetComponentParts { Component = gone, DataName = gone, Program = "LC1", Quantity = 1, UnfoldDate = DateTime.Now } }, "", "", "");
+            Assert.Single((List<object>)Vsdd.Call("GetSheetPartsRef", programSheet, folder));
 
             var goneParts = new List<SheetComponentParts> { new SheetComponentParts { Component = gone, DataName = gone, Quantity = 1, UnfoldDate = DateTime.Now } };
             Vsdd.Call("RegisterSheetPartsRef", sheet, folder, goneParts, "", "", "");

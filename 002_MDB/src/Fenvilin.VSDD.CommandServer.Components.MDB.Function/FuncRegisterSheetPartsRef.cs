@@ -279,7 +279,8 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
             DateTime sddIgaModfyDate = default(DateTime);
             try
             {
-                string nativeShapeModifyDate = this.sddController.LoadIgaModifyDate(partNo);
+                // SDDの指定が無ければ、SDDに形状の無いパーツと同じく取得できない
+                string nativeShapeModifyDate = this.sddController == null ? null : this.sddController.LoadIgaModifyDate(partNo);
 
                 if (string.IsNullOrEmpty(nativeShapeModifyDate))
                 {
@@ -304,6 +305,12 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         private DateTime GetSddProgramModifyDate(string partNo, string machineName)
         {
             DateTime programModifyDate = SqlDateTime.MinValue.Value;
+            if (this.sddDbManager == null)
+            {
+                // SDDの指定が無ければ、SDDに実行データが無いときと同じ
+                return programModifyDate;
+            }
+
             try
             {
                 using (SqlDataReader reader = this.sddDbManager.GetDbParts().SelectBlankProgram(partNo))
