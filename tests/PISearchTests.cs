@@ -130,6 +130,9 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal("PRG1", row["ProgramName"]);
             Assert.Equal(SearchData.ProgramIds(id)[0], row["ProgramID"]);
             Assert.Equal(1, Vsdd.Call("PICount", root, 0));
+            // 加工区分を指定すれば、その区分のPIだけを数える
+            Assert.Equal(1, Vsdd.Call("PICount", root, 1));
+            Assert.Equal(0, Vsdd.Call("PICount", root, 2));
         }
 
         [Fact]

@@ -73,6 +73,14 @@ namespace Fenvilin.VSDD.CommandServer.Components.MDB.Function
         /// <remarks>LineOperatable属性は必須であり、LineIDCondはサポートされていない。</remarks>
         public int PICount(PISearchConditionRoot rootCond, Category category, BlankSearchAngleType angleType)
         {
+            // 加工区分の指定があれば、その区分のPIに絞る
+            switch (category)
+            {
+                case Category.Blanking: { rootCond.Conditions.Add(new PICategoryCondition() { Value = "Blanking" }); break; }
+                case Category.Bending: { rootCond.Conditions.Add(new PICategoryCondition() { Value = "Bending" }); break; }
+                case Category.Welding: { rootCond.Conditions.Add(new PICategoryCondition() { Value = "Welding" }); break; }
+            }
+
             // PI検索を行い件数のみを返却する
             FuncPISearch searchPI = new FuncPISearch(FuncData);
             return searchPI.PISearchCount(null, rootCond, false, angleType);
