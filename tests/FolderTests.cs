@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using Fenvilin.VSDD.Components.Persistences;
 using Xunit;
@@ -30,6 +32,9 @@ namespace Fenvilin.VSDD.Tests
             Assert.Equal(top + @"\" + renamed, Vsdd.Call("RenameFolder", new EntityKey(subId, null), renamed));
             subFolders = (IDictionary<string, IDictionary<string, object>>)Vsdd.Call("LoadSubFolders", new EntityKey(null, top));
             Assert.Equal(subId, subFolders[renamed]["FolderID"]);
+
+            // 引数に現れない型 (ここでは Uri) は復元されない
+            Assert.ThrowsAny<SerializationException>(() => Vsdd.Call("RenameFolder", new EntityKey(subId, null), new Uri("http://localhost/x")));
         }
 
         [Fact]

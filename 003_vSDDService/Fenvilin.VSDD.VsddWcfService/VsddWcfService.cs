@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
 using System.Threading;
@@ -218,7 +219,39 @@ namespace Fenvilin.VSDD.VsddWcfService
             }
             using (MemoryStream stream = new MemoryStream(data))
             {
-                return (object[])new BinaryFormatter().Deserialize(stream);
+                return (object[])new BinaryFormatter { Binder = new ArgumentBinder() }.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// 引数に現れる型 (基本型、コレクションとその配列、vSDD のアセンブリの型) だけを復元させるバインダーです。
+        /// </summary>
+        private sealed class ArgumentBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !isArgumentType(type))
+                {
+                    throw new SerializationException("type not allowed in arguments: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool isArgumentType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return isArgumentType(type.GetElementType());
+                }
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return isArgumentType(type.GetGenericTypeDefinition()) && Array.TrueForAll(type.GetGenericArguments(), isArgumentType);
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(object) || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)
+                    || type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic"
+                    || type.Assembly.GetName().Name.StartsWith("Fenvilin.", StringComparison.Ordinal);
             }
         }
 
